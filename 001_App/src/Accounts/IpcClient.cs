@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Accounts
+{
+    public interface IDataSource
+    {
+        Task<ConnectResult> FetchAsync();
+        void Refresh();
+    }
+
+    public interface IVisitor
+    {
+        void Visit(ExecutableCommand command);
+    }
+
+    /// <summary>
+    /// Expiry is an absolute offset time, so comparisons with now do not depend on local time zone.
+    /// </summary>
+    public interface ILease
+    {
+        DateTimeOffset Expiry { get; }
+
+        Task RenewAsync(TimeSpan duration);
+    }
+
+    public interface INavigator
+    {
+        void Navigate(Uri uri);
+    }
+
+    public interface IFilter
+    {
+        bool Matches(Notice notice);
+    }
+
+    /// <summary>
+    /// Snapshot returns raw bytes; callers holding the array hold a copy of stored secret material.
+    /// </summary>
+    public interface ISecureStore
+    {
+        string ReadToken();
+        void WriteToken(string token);
+        void Clear();
+        byte[] Snapshot();
+        void Flush();
+    }
+
+    public interface IRunnable
+    {
+        void Run();
+        Task RunAsync();
+    }
+
+    internal interface INamedItem
+    {
+        string DisplayName { get; }
+        string Describe { get; }
+    }
+
+    public interface IToggleable
+    {
+        bool IsEnabled { get; }
+        bool Probe();
+        bool SetEnabled(bool enabled);
+        void Reset();
+    }
+
+    public interface ILocalizer
+    {
+        string Label { get; set; }
+        string Translate(string key);
+        /// <summary>
+        /// Values are passed as a params array, so calling with none yields an empty array rather
+        /// than null.
+        /// </summary>
+        string Format(string key, params object[] values);
+    }
+
+    public interface IValueHolder
+    {
+        Report GetValue();
+        void SetValue(Report value);
+    }
+}
+namespace App.Serialization
+{
+    public interface IStreamOpener
+    {
+        /// <summary>
+        /// The returned handle is async-disposable; callers own it and must dispose it to release
+        /// Content.
+        /// </summary>
+        Task<IStreamHandle> OpenAsync(CancellationToken cancellationToken);
+    }
+
+    public interface IStreamCounters
+    {
+        /// <summary>
+        /// Counters are unsigned, so they never go negative and subtraction between them wraps on
+        /// underflow.
+        /// </summary>
+        uint Size { get; }
+        bool Validate();
+        uint ReadCount();
+        uint WriteCount();
+        uint Capacity();
+    }
+
+    public interface IDelayer
+    {
+        /// <summary>
+        /// Cancellation ends the wait early; with standard Task.Delay semantics that surfaces as a
+        /// cancelled task.
+        /// </summary>
+        Task DelayAsync(TimeSpan delay, CancellationToken cancellationToken);
+    }
+
+    public interface IStreamHandle : IAsyncDisposable
+    {
+        Stream Content { get; }
+
+        IStreamCounters GetCounters { get; }
+    }
+
+    public interface IShutdown
+    {
+        void Shutdown();
+    }
+}

@@ -1,0 +1,57 @@
+namespace App.Models;
+
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using App.Metadata;
+using App.Serialization;
+
+public sealed record Region : IShutdown
+{
+    [JsonPropertyName("id")]
+    public required int ChannelId { get; init; }
+
+    [JsonPropertyName("name")]
+    public required string ChannelName { get; init; }
+
+    [JsonPropertyName("level")]
+    public required string Level { get; init; }
+
+    public void Shutdown()
+    {
+        Validators.RequireInRange(ChannelId, 1L, int.MaxValue, StringResources.CachedString379());
+        Validators.RequireLengthInRange(ChannelName, 1, 128, StringResources.CachedString592());
+        Validators.RequireOneOf(Level, PlanTiers.AllTiers(), StringResources.CachedString594());
+    }
+}
+
+public sealed record Country : IShutdown
+{
+    [JsonPropertyName("code")]
+    public required string Code { get; init; }
+
+    [JsonPropertyName("lines")]
+    public required IReadOnlyList<Region> Lines { get; init; }
+
+    /// <summary>
+    /// Not required, so an absent key reads as false. False is left out when writing.
+    /// </summary>
+    [JsonPropertyName("partial")]
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+    public bool IsPartial { get; init; }
+
+    public void Shutdown()
+    {
+        Validators.RequireTwoLetterCode(Code, StringResources.CachedString404());
+        // && binds tighter than ||, so a null list always fails, while an empty list passes only
+        // when IsPartial is set.
+        if (Lines == null || Lines.Count == 0 && !IsPartial)
+        {
+            throw new ParseException(StringResources.CachedString573());
+        }
+        foreach (Region line in Lines)
+        {
+            // Each line is null-checked before its own fields are validated.
+            Validators.RequireNotNull(line, StringResources.CachedString573()).Shutdown();
+        }
+    }
+}

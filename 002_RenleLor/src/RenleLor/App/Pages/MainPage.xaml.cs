@@ -1,0 +1,167 @@
+using System;
+using AppHelpers;
+using RenleLor.Core.ViewModels;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Windows.UI.ViewManagement;
+
+namespace RenleLor.App.Pages;
+
+public sealed partial class MainPage : Page, IAnimatedPage
+{
+    private readonly DispatcherQueueTimer refreshTimer;
+    private XamlRoot? hostRoot;
+    private bool connectButtonHadFocus;
+    private readonly MainViewModel viewModel;
+
+    public MainPage()
+    {
+        viewModel = App.GetShellViewModel().MainViewModel;
+        InitializeComponent();
+
+        refreshTimer = DispatcherQueue.CreateTimer();
+        refreshTimer.Interval = TimeSpan.FromSeconds(1);
+        refreshTimer.Tick += OnRefreshTimerTick;
+
+        Loaded += OnLoaded;
+        Unloaded += OnUnloaded;
+    }
+
+    public MainViewModel ViewModel
+    {
+        get
+        {
+            return viewModel;
+        }
+    }
+
+    /// <summary>
+    /// Animation runs only when connecting and the system animation setting is on.
+    /// </summary>
+    private bool ShouldAnimate(bool e)
+    {
+        return e && new UISettings().AnimationsEnabled;
+    }
+
+    public UIElement ContentBorder
+    {
+        get
+        {
+            return ContentHost;
+        }
+    }
+
+    public void AnimateColumn(double width, bool animate)
+    {
+        GridLayout.SetColumnWidth(VpnControlsGrid, LocationSelectorColumn, width, animate);
+    }
+
+    private void OnSecondaryActionClick(object e, RoutedEventArgs f)
+    {
+        MoreActionsFlyout.Hide();
+        ViewModel.SecondaryActionCommand.Execute(null);
+    }
+
+    private void OnSplitTunnelingClick(object e, RoutedEventArgs f)
+    {
+        MoreActionsFlyout.Hide();
+        App.GetShellViewModel().OpenSettings(SettingsSection.Split_Tunneling);
+    }
+
+    private void OnPrimaryActionClick(object e, RoutedEventArgs f)
+    {
+        MoreActionsFlyout.Hide();
+        ViewModel.PrimaryActionCommand.Execute(null);
+    }
+
+    private void OnHelpCenterClick(object e, RoutedEventArgs f)
+    {
+        MoreActionsFlyout.Hide();
+        App.GetShellViewModel().OpenSettings(SettingsSection.Help_Center);
+    }
+
+    private void OnLoaded(object e, RoutedEventArgs f)
+    {
+        // The root is kept so the Changed handler can be detached on unload, when XamlRoot may no
+        // longer be reachable.
+        hostRoot = XamlRoot;
+        if (hostRoot is not null)
+            hostRoot.Changed += OnXamlRootChanged;
+        UpdateRefreshTimer();
+    }
+
+    private void OnUnloaded(object e, RoutedEventArgs f)
+    {
+        refreshTimer.Stop();
+        if (hostRoot is not null)
+        {
+            hostRoot.Changed -= OnXamlRootChanged;
+            hostRoot = null;
+        }
+    }
+
+    private void OnXamlRootChanged(XamlRoot e, XamlRootChangedEventArgs f)
+    {
+        UpdateRefreshTimer();
+    }
+
+    /// <summary>
+    /// Refreshes immediately and ticks every second only while the host window is visible; hidden
+    /// or minimized windows stop polling.
+    /// </summary>
+    private void UpdateRefreshTimer()
+    {
+        if (hostRoot is { IsHostVisible: true })
+        {
+            ViewModel.RefreshStatus();
+            refreshTimer.Start();
+            return;
+        }
+        refreshTimer.Stop();
+    }
+
+    private void OnRefreshTimerTick(DispatcherQueueTimer sender, object args)
+    {
+        ViewModel.RefreshStatus();
+    }
+
+    /// <summary>
+    /// Tracked only while enabled, because losing focus on disable would otherwise clear the flag
+    /// needed to restore it.
+    /// </summary>
+    private void OnConnectButtonFocusChanged(object e, RoutedEventArgs f)
+    {
+        if (ConnectButton.IsEnabled)
+            connectButtonHadFocus = ConnectButton.FocusState != FocusState.Unfocused;
+    }
+
+    /// <summary>
+    /// When the button disables while focused, focus moves to the status headline so keyboard users
+    /// keep a usable target; when it re-enables, focus returns only if it is still parked on the
+    /// headline.
+    /// </summary>
+    private void OnConnectButtonIsEnabledChanged(object e, DependencyPropertyChangedEventArgs f)
+    {
+        if (ConnectButton.IsEnabled)
+        {
+            if (connectButtonHadFocus && FocusManager.GetFocusedElement(XamlRoot) == StatusHeadlineText)
+                ConnectButton.Focus(FocusState.Programmatic);
+            return;
+        }
+        if (connectButtonHadFocus)
+        {
+            // A TextBlock is not a tab stop by default, so it is made one just long enough to take
+            // focus.
+            StatusHeadlineText.IsTabStop = true;
+            StatusHeadlineText.Focus(FocusState.Programmatic);
+        }
+    }
+
+    private void OnStatusHeadlineLostFocus(object e, RoutedEventArgs f)
+    {
+        // Drops the temporary tab stop so the headline leaves the tab order once focus moves on.
+        StatusHeadlineText.IsTabStop = false;
+    }
+}
