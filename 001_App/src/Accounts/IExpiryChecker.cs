@@ -13,6 +13,6 @@ public interface IExpiryChecker
     /// </summary>
     public async Task<ExpiredChoice> GetExpiredChoiceAsync()
     {
-        return await IsExpiredAsync().ConfigureAwait(true) ? ExpiredChoice.Renew : ExpiredChoice.None;
+        return await IsExpiredAsync().ConfigureAwait(true) ? ExpiredChoice.Renew : ExpiredChoice.Close;
     }
 }

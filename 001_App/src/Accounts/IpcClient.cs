@@ -7,8 +7,17 @@ namespace Accounts
 {
     public interface IDataSource
     {
-        Task<ConnectResult> FetchAsync();
+        Task<ConnectResult?> FetchAsync();
         void Refresh();
+
+        /// <summary>
+        /// The endpoint last loaded or saved; null until loaded or when none is saved.
+        /// </summary>
+        Credentials? Current { get; }
+
+        Task<Credentials?> LoadAsync() => FetchAsync();
+
+        void Save(Credentials credentials);
     }
 
     public interface IVisitor
@@ -81,8 +90,8 @@ namespace Accounts
 
     public interface IValueHolder
     {
-        Report GetValue();
-        void SetValue(Report value);
+        AccountState GetValue();
+        void SetValue(AccountState value);
     }
 }
 namespace App.Serialization

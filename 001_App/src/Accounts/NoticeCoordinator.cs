@@ -105,7 +105,7 @@ public sealed class NoticeCoordinator : IDisposable
 
         bool suppressed = _isSuppressed();
         // A disconnect in progress in the session overrides the tunnel's own command.
-        TunnelCommand command = _session.State.IsDisconnecting ? TunnelCommand.Disconnect : _tunnels.ActiveCommand;
+        TunnelCommand command = _session.State.IsDisconnectPending ? TunnelCommand.Disconnect : _tunnels.ActiveCommand;
         // This is read before the snapshot is replaced, because a stop resets SessionId to 0.
         int previousSessionId = _snapshot.SessionId;
         (NoticeKind kind, NoticeSnapshot next) = NoticeClassifier.Classify(_snapshot, status, command, suppressed);
@@ -235,11 +235,11 @@ public sealed class NoticeCoordinator : IDisposable
     private string DescribeConnection(int sessionId)
     {
         // An unknown id falls back to a generic text.
-        ConnectionInfo connection = _tunnels.FindConnectionById(sessionId);
+        ProfileEntry? connection = _tunnels.FindConnectionById(sessionId);
         if (connection is not null)
         {
             return _localizer.Format(StringResources.CachedString121(),
-                new object[] { LocalizerExtensions.LocalizeUpper(_localizer, connection.Country), connection.City });
+                new object[] { LocalizerExtensions.LocalizeUpper(_localizer, connection.Name), connection.Country });
         }
         return LocalizerExtensions.Localize(_localizer, StringResources.CachedString165());
     }

@@ -9,10 +9,11 @@ namespace Accounts;
 /// </summary>
 public sealed class PriceOffer
 {
-    internal PriceOffer(string planName, string price, string discountText,
-        string originalPriceText, string savingText,
-        string perMonthText, string periodText, bool isPopular)
+    internal PriceOffer(string id, string planName, string price, string discountText,
+        string? originalPriceText, string? savingText,
+        string? perMonthText, string periodText, bool isPopular)
     {
+        this.Id = id;
         this.GetPlanName = planName;
         this.GetPrice = price;
         this.GetDiscountText = discountText;
@@ -27,6 +28,8 @@ public sealed class PriceOffer
         string[] parts = [price, discountText, savingText, perMonthText];
         this.GetSummary = string.Join(StringResources.CachedString201(), parts.Where(static s => !string.IsNullOrEmpty(s)));
     }
+
+    public string Id { get; }
 
     public string GetPlanName { get; }
 

@@ -24,10 +24,10 @@ public sealed class ServerLocation
 
 	public ServerLocation( Region region, string countryCode, string slug, string? recentTitle, string? badgeText, string tierLabel, string searchKey, Action<ServerLocation> onConnect, string? displayName = null )
 	{
-		serverId = region.a;
+		serverId = region.Id;
 		this.countryCode = countryCode;
 		this.slug = slug;
-		regionName = region.B;
+		regionName = region.Name;
 		// Without an explicit display name the region name is used, and the recent display falls
 		// back to it too.
 		this.displayName = displayName ?? GetRegionName();

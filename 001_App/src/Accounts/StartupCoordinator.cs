@@ -74,7 +74,7 @@ public sealed class StartupCoordinator
 
         // Only guest sessions that have a non-empty email are signed in again; every other session
         // is cleared and the user is sent to settings.
-        if (profile.Kind == SessionKind.Guest && profile.Email is { Length: > 0 } email)
+        if (profile.Kind == SessionKind.Guest && profile.GuestCode is { Length: > 0 } email)
         {
             await SignInAsync(profile, email);
             return;
@@ -145,10 +145,10 @@ public sealed class StartupCoordinator
 
         // Only Id and Key come from the sign-in result; every other field of the saved profile is
         // carried over.
-        AccountInfo updated = account with { Id = result.Account.Id, Key = result.Account.Key };
+        AccountInfo updated = account with { Id = result.Session.UserId, Key = result.Session.Token };
         TrySaveProfile(profiles, updated);
         auth.Profile = updated;
-        auth.Token = result.Session;
+        auth.Token = result.Account;
         auth.Username = null;
         settingsView.Refresh();
     }

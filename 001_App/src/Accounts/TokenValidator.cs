@@ -6,8 +6,8 @@ public static class TokenValidator
 {
 public static bool IsValid(SessionInfo? cfg, DateTimeOffset now)
 {
-// C is compared in Unix seconds and must be strictly later than now.
-return cfg is not null && cfg.V == "2.0" && cfg.C > now.ToUnixTimeSeconds();
+// The expiry is compared in Unix seconds and must be strictly later than now.
+return cfg is not null && cfg.ExpiresAt > now.ToUnixTimeSeconds();
 }
 }
 }

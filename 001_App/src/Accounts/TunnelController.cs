@@ -96,7 +96,7 @@ public sealed class TunnelController : ObservableObject
             return _activeServerId;
         }
 
-        return _shell.State.CurrentConnection?.Id ?? 0;
+        return _shell.State.SelectedEntry?.Id ?? 0;
     }
 
     public static bool IsSystemTunnelName(string status) =>
@@ -314,7 +314,7 @@ public sealed class TunnelController : ObservableObject
         }
 
         var state = _shell.State;
-        var current = state.CurrentConnection;
+        var current = state.SelectedEntry;
         if (current is not null && current.Id == id)
         {
             return current;
@@ -335,7 +335,7 @@ public sealed class TunnelController : ObservableObject
         {
             var request = new ConnectRequest
             {
-                AccountId = profile.AccountId,
+                AccountId = profile.Id,
                 ServerId = serverId,
                 ServerName = this.FindConnectionById(serverId)?.DisplayName,
                 Protocol = settings.Protocol == StringResources.CachedString172() ? null : settings.Protocol,
@@ -386,7 +386,7 @@ public sealed class TunnelController : ObservableObject
         }
         catch (IpcException exception)
         {
-            this.HandleFailure(generation, TunnelCommand.Connect, serverId, exception.ErrorCode);
+            this.HandleFailure(generation, TunnelCommand.Connect, serverId, exception.Code);
         }
         catch (Exception)
         {
@@ -426,14 +426,14 @@ public sealed class TunnelController : ObservableObject
         {
             // This error code clears the pending flag even when silent, so the background sync
             // does not keep retrying.
-            if (exception.ErrorCode == StringResources.CachedString170() && generation == _activeGeneration)
+            if (exception.Code == StringResources.CachedString170() && generation == _activeGeneration)
             {
                 this.ClearDisconnectPending();
             }
 
             if (!silent)
             {
-                this.HandleFailure(generation, TunnelCommand.Disconnect, 0, exception.ErrorCode);
+                this.HandleFailure(generation, TunnelCommand.Disconnect, 0, exception.Code);
             }
         }
         catch (Exception)
@@ -469,9 +469,9 @@ public sealed class TunnelController : ObservableObject
     {
         _disconnectQueued = false;
         _queuedServerId = null;
-        // Failures from a stale generation, a client that is not Ready, or codes in IgnoredCodes
+        // Failures from a stale generation, a client that is not Ready, or codes in ClientErrorCodes
         // show no message.
-        if (generation != _activeGeneration || _session.ConnectionState != ClientState.Ready || AccountErrorChecker.IgnoredCodes.Contains(message))
+        if (generation != _activeGeneration || _session.ConnectionState != ClientState.Ready || AccountErrorChecker.ClientErrorCodes.Contains(message))
         {
             return;
         }

@@ -43,6 +43,24 @@ public sealed record ClientStatus : IShutdown
     [JsonPropertyName("error")]
     public required string Error { get; init; }
 
+    /// <summary>
+    /// The names the view models read: the state, the line (a server id), the generation that
+    /// stamps the session and each tunnel operation, the connect time and the error code.
+    /// </summary>
+    [JsonIgnore] public string Status => State;
+
+    [JsonIgnore] public int ServerId => Line;
+
+    [JsonIgnore] public int SelectedServerId => Line;
+
+    [JsonIgnore] public long SessionId => Generation;
+
+    [JsonIgnore] public long UpdatedAtTicks => Generation;
+
+    [JsonIgnore] public long ConnectedAt => Since;
+
+    [JsonIgnore] public string Reason => Error;
+
     public void Shutdown()
     {
         global::App.Serialization.Validators.RequireOneOf(this.State, global::App.Serialization.ConnectionStates.AllStates, StringResources.CachedString179());

@@ -18,6 +18,12 @@ public sealed record ActiveSession : IShutdown
     [JsonPropertyName("tx")]
     public required long TransmitCursor { get; init; }
 
+    [JsonIgnore] public long Id => Generation;
+
+    [JsonIgnore] public long BytesReceived => ReceiveCursor;
+
+    [JsonIgnore] public long BytesSent => TransmitCursor;
+
     public void Shutdown()
     {
         // 9007199254740991 is 2^53 - 1, the largest integer a double holds exactly, so values stay
@@ -74,7 +80,7 @@ public sealed record SessionInfo : IShutdown
         Validators.RequireInRange(UserId, 1L, 9007199254740991L, StringResources.CachedString533());
         // An empty email passes because only the length is bounded.
         Validators.RequireLengthInRange(Email, 0, 320, StringResources.CachedString542());
-        Validators.RequireOneOf(UserStatus, AccountStatuses.AllStatuses(), StringResources.CachedString544());
+        Validators.RequireOneOf(UserStatus, AccountStatuses.AllStatuses, StringResources.CachedString544());
         Validators.RequireInRange(ExpiresAt, 0L, 9007199254740991L, StringResources.CachedString546());
         // Negative minutes fail. The int widens to long for the check.
         Validators.RequireInRange(GiftMinutes, 0L, int.MaxValue, StringResources.CachedString548());

@@ -24,7 +24,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     private long snapshotVersion;
     private ClientState pendingState;
     private volatile ClientState state;
-    private volatile ClientStatus snapshot = ClientStatus.Empty;
+    private volatile ClientStatus snapshot = ClientStatus.Default;
     private ActiveSession? status;
     private volatile IReadOnlyList<string> pageNames = [];
     private long appliedVersion;
@@ -39,7 +39,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     {
         store = connector ?? throw new ArgumentNullException(StringResources.CachedString564());
         this.pipeName = pipeName ?? throw new ArgumentNullException(StringResources.CachedString840());
-        retryDelay = delay ?? TaskDelay.Instance;
+        retryDelay = delay ?? SystemDelay.Instance;
         syncContext = SynchronizationContext.Current;
     }
 
@@ -91,7 +91,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         return Volatile.Read(ref appliedVersion);
     }
 
-    public ActiveSession? Status { get => status; }
+    public ActiveSession? ActiveSession { get => status; }
 
     public IReadOnlyList<string> GetPageNames()
     {
@@ -123,7 +123,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     {
         return RequestAsync<TunnelStartResult>(
             StringResources.CachedString683(),
-            new ConnectPayload { ConfigurationXml = configurationXml, UserName = userName },
+            new ConnectPayload { Account = configurationXml, Password = userName },
             cancellationToken);
     }
 
@@ -136,17 +136,17 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     {
         var response = await RequestAsync<ExecuteResponse>(
                 StringResources.CachedString685(),
-                new CachePayload { Cache = cache },
+                new CachePayload { Session = cache },
                 cancellationToken)
             .ConfigureAwait(false);
-        return response.Error;
+        return response.Account;
     }
 
     public async Task SendAsync(IFileBackedCache cache, CancellationToken cancellationToken = default)
     {
         await RequestAsync<EmptyPayload>(
                 StringResources.CachedString686(),
-                new CachePayload { Cache = cache },
+                new CachePayload { Session = cache },
                 cancellationToken)
             .ConfigureAwait(false);
     }
@@ -155,7 +155,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     {
         return RequestAsync<PageListResponse>(
             StringResources.CachedString687(),
-            new PagePayload { Cache = cache, Name = name },
+            new PagePayload { Session = cache, Language = name },
             cancellationToken);
     }
 
@@ -166,12 +166,12 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     {
         // A strict request is tried first. If the service rejects it with that code, the request
         // is resent non-strict and every returned item is marked Selected.
-        var payload = new PagePayload { Cache = cache, Name = name, Strict = true };
+        var payload = new PagePayload { Session = cache, Language = name, Strict = true };
         try
         {
             var response = await RequestAsync<PageListResponse>(StringResources.CachedString687(), payload, cancellationToken)
                 .ConfigureAwait(false);
-            return response.Items;
+            return response.Countries;
         }
         catch (IpcException exception) when (exception.Code == StringResources.CachedString653())
         {
@@ -180,15 +180,15 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
                     payload with { Strict = false },
                     cancellationToken)
                 .ConfigureAwait(false);
-            return response.Items.Select(country => country with { Selected = true }).ToArray();
+            return response.Countries.Select(country => country with { Selected = true }).ToArray();
         }
     }
 
-    public Task<QueryResponse> QueryAsync(IFileBackedCache cache, string name, CancellationToken cancellationToken = default)
+    public Task<QueryResponse> GetCatalogAsync(IFileBackedCache cache, string name, CancellationToken cancellationToken = default)
     {
         return RequestAsync<QueryResponse>(
             StringResources.CachedString688(),
-            new QueryPayload { Cache = cache, Name = name },
+            new QueryPayload { Session = cache, Language = name },
             cancellationToken);
     }
 
@@ -199,7 +199,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
 
     public Task<OperationResult> ReadAsync(IFileBackedCache cache, int operation, CancellationToken cancellationToken = default)
     {
-        return ReadAsync(new AckPayload { Payload = cache, Operation = operation }, cancellationToken);
+        return ReadAsync(new AckPayload { AccountId = cache.UserId, ServerId = operation }, cancellationToken);
     }
 
     public async Task<OperationResult> ReadAsync(AckPayload payload, CancellationToken cancellationToken = default)
@@ -209,7 +209,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
             var (accepted, version) = await RequestVersionedAsync<AckAccepted>(
                     StringResources.CachedString690(), payload, cancellationToken)
                 .ConfigureAwait(false);
-            return new OperationResult(accepted.Config, version);
+            return new OperationResult(accepted.Generation, version);
         }
         catch (IpcException exception) when (exception.Code == StringResources.CachedString653() && payload.RequiresMatch)
         {
@@ -222,7 +222,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         var (accepted, version) = await RequestVersionedAsync<AckAccepted>(
                 StringResources.CachedString691(), EmptyPayload.Instance, cancellationToken)
             .ConfigureAwait(false);
-        return new OperationResult(accepted.Config, version);
+        return new OperationResult(accepted.Generation, version);
     }
 
     public void CancelConnection()
@@ -390,7 +390,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
 
             // The thrown message describes the last state the loop recorded, or falls back to the
             // default close reason.
-            throw new IpcException(ClientStateText.Describe(pendingState) ?? StringResources.CachedString13());
+            throw new IpcException(ClientStateMessages.Describe(pendingState) ?? StringResources.CachedString13());
         }
     }
 
@@ -402,7 +402,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
             {
                 // Frames are limited to 1048576 bytes, which is 1 MiB. A null frame means the
                 // stream ended and causes a normal close.
-                var frame = await FrameReader.ReadAsync(connection.GetTransport().Content, 1048576, connection.GetToken())
+                var frame = await FrameReader.ReadFrameAsync(connection.GetTransport().Content, 1048576, connection.GetToken())
                     .ConfigureAwait(false);
                 if (frame is null)
                 {

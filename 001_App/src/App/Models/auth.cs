@@ -16,11 +16,17 @@ public sealed record Region : IShutdown
     [JsonPropertyName("level")]
     public required string Level { get; init; }
 
+    [JsonIgnore] public int Id => ChannelId;
+
+    [JsonIgnore] public string Name => ChannelName;
+
+    [JsonIgnore] public string Type => Level;
+
     public void Shutdown()
     {
         Validators.RequireInRange(ChannelId, 1L, int.MaxValue, StringResources.CachedString379());
         Validators.RequireLengthInRange(ChannelName, 1, 128, StringResources.CachedString592());
-        Validators.RequireOneOf(Level, PlanTiers.AllTiers(), StringResources.CachedString594());
+        Validators.RequireOneOf(Level, PlanTiers.AllTiers, StringResources.CachedString594());
     }
 }
 
@@ -38,6 +44,20 @@ public sealed record Country : IShutdown
     [JsonPropertyName("partial")]
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
     public bool IsPartial { get; init; }
+
+    [JsonIgnore] public string Id => Code;
+
+    [JsonIgnore] public string Name => Code;
+
+    [JsonIgnore] public IReadOnlyList<Region> Regions => Lines;
+
+    /// <summary>
+    /// Set by the client, never sent: the service answered a non-strict region request, so every
+    /// country it listed is shown as recommended.
+    /// </summary>
+    [JsonIgnore] public bool Selected { get; init; }
+
+    [JsonIgnore] public bool IsRecommended => Selected;
 
     public void Shutdown()
     {

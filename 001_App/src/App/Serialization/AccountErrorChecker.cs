@@ -101,6 +101,9 @@ public static class AccountErrorChecker
 
     public static IReadOnlyList<string> ClientErrorCodes => clientErrorCodes;
 
+    /// <summary>A code from either published list.</summary>
+    public static bool IsKnownCode(string? code) => code is not null && (allErrorCodes.Contains(code) || clientErrorCodes.Contains(code));
+
     /// <summary>
     /// Accepts dot-separated codes of 3 to 64 characters with at least two segments.
     /// "auth.forbidden" passes; "auth" fails with one segment; ".auth", "auth..x" and "auth." fail

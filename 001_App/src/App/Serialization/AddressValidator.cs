@@ -34,7 +34,7 @@ namespace App.Serialization
 
         public static bool IsValidEndpoint(Endpoint endpoint)
         {
-            if (endpoint is null || !IsRoutableIPv4(endpoint.Address))
+            if (endpoint is null || !IsRoutableIPv4(endpoint.Host))
                 return false;
             return !endpoint.Port.HasValue || IsValidPort(endpoint.Port.Value);
         }

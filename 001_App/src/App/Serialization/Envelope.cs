@@ -11,7 +11,29 @@ using App.Models;
 namespace App.Serialization
 {
     /// <summary>Base type of every decoded frame.</summary>
-    public abstract record Envelope;
+    public abstract class Envelope : IEquatable<Envelope>
+    {
+        protected Envelope()
+        {
+        }
+
+        protected Envelope(Envelope original)
+        {
+        }
+
+        /// <summary>The concrete frame type; two frames are equal only when it matches.</summary>
+        protected virtual Type PayloadType => typeof(Envelope);
+
+        protected virtual bool AppendExtraFields(StringBuilder builder) => false;
+
+        public abstract Envelope CreateCopy();
+
+        public virtual bool Equals(Envelope? other) => (object)this == other || (other is not null && PayloadType == other.PayloadType);
+
+        public override bool Equals(object? obj) => Equals(obj as Envelope);
+
+        public override int GetHashCode() => PayloadType.GetHashCode();
+    }
 
     /// <summary>The compact-JSON frames crossing the control pipe in either direction.</summary>
     public static class JsonCodec
@@ -102,9 +124,9 @@ namespace App.Serialization
                 throw new ParseException(StringResources.CachedString636());
             // A failed response carries only its error code; a missing code falls back to a
             // generic message.
-            if (!response.Ok)
+            if (!response.IsSuccess)
                 throw new IpcException(response.Error ?? StringResources.CachedString637());
-            return DeserializeElement<T>(response.Payload);
+            return DeserializeElement<T>(response.Result);
         }
 
         public static T DeserializeElement<T>(JsonElement value) where T : class, IShutdown
@@ -329,7 +351,7 @@ namespace App.Serialization
                     throw new ParseException(StringResources.CachedString650());
                 // The error text must be 1 to 256 characters; it is checked but not kept, so only
                 // the code reaches the caller.
-                Bounds.Check(text.GetString(), 1, 256, StringResources.CachedString650());
+                Validators.RequireLengthInRange(text.GetString(), 1, 256, StringResources.CachedString650());
                 return new ResponseFrame(id0, false, default, code.GetString());
             }
 
@@ -358,7 +380,7 @@ namespace App.Serialization
             // TryGetInt64 also rejects integers too large for a long.
             if (value.ValueKind != JsonValueKind.Number || !value.TryGetInt64(out long result))
                 throw new ParseException(error);
-            Bounds.Check(result, minimum, maximum, error);
+            Validators.RequireInRange(result, minimum, maximum, error);
             return result;
         }
     }

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App.Metadata;
 using App.Models;
+using RenleLor.Core.Ipc;
 
 namespace App.Serialization;
 
@@ -31,4 +32,25 @@ public interface FeatureAccess : INotifyPropertyChanged
     Task<ClientStatus> GetSnapshotAsync(CancellationToken cancellationToken = default);
     Task<TrafficStats> GetTrafficAsync(CancellationToken cancellationToken = default);
     void Reset();
+
+    ClientState State { get; }
+    ClientState ConnectionState => State;
+    ClientStatus Status => CurrentSnapshot;
+    long Generation => Version;
+    ActiveSession? ActiveSession { get; }
+    IReadOnlyList<string> SupportedModes => Messages;
+    IReadOnlyList<string> AvailableModes => Messages;
+
+    Task<LoginResult> SignInAsync(string account, string password, CancellationToken cancellationToken = default);
+    Task<AuthResult> SignInAsGuestAsync(CancellationToken cancellationToken = default);
+    Task<SessionInfo> RefreshSessionAsync(SessionToken session, CancellationToken cancellationToken = default);
+    Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<Country>> LoadLocationsAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
+    Task<IReadOnlyList<Country>> GetCountriesAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
+    Task SyncAccountAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => SendAsync(session, language, cancellationToken);
+    Task EndSessionAsync(SessionToken session, CancellationToken cancellationToken = default) => ConnectAsync(session, cancellationToken);
+    Task<ConnectResponse> ConnectAsync(ConnectRequest request, CancellationToken cancellationToken = default);
+    Task<ConnectResponse> DisconnectAsync(CancellationToken cancellationToken = default);
+    void CancelPendingOperation() => Reset();
+    void AbortEndSession() => Reset();
 }

@@ -44,6 +44,10 @@ namespace App.Models
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(SettingsRecord);
+        public int Id => _number;
+        public bool IsSuccess => _enabled;
+        public global::System.Text.Json.JsonElement Result => _payload;
+        public string Error => _label;
         public int GetNumber()
         {
             return _number;
@@ -182,6 +186,8 @@ namespace App.Models
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(NumberedEntry);
+        public long Sequence => _serial;
+        public ClientStatus Snapshot => _child;
         public long GetSerial()
         {
             return _serial;
@@ -290,6 +296,8 @@ namespace App.Models
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(KeyedEntry);
+        public long Sequence => _identifier;
+        public ActiveSession Status => _link;
         public long GetIdentifier()
         {
             return _identifier;

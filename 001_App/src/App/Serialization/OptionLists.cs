@@ -49,5 +49,16 @@ public static class OptionLists
 
     internal static readonly string[] AutomaticArguments = [StringResources.CachedString163(), StringResources.CachedString695(), StringResources.CachedString462()];
 
+    /// <summary>
+    /// The settings' choices are these shared lists.
+    /// </summary>
+    public static string[] Modes => VlessArguments;
+
+    public static IReadOnlyList<string> Regions => DefaultProtocols;
+
+    public static string[] DnsProviders => FallbackArguments;
+
+    public static string[] Proxies => SocksArguments;
+
     internal static readonly string[] FallbackArguments = [StringResources.CachedString163(), StringResources.CachedString695(), StringResources.CachedString696(), StringResources.CachedString697(), StringResources.CachedString698()];
 }

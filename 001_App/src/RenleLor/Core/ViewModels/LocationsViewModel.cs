@@ -480,7 +480,7 @@ public sealed class LocationsViewModel : ObservableObject
 			IReadOnlyList<Country>? countries = null;
 			try
 			{
-				countries = await _catalog.LoadLocationsAsync(profile.CatalogId, locale, default);
+				countries = await _catalog.LoadLocationsAsync(profile.Credentials, locale, default);
 			}
 			catch (Exception)
 			{
@@ -526,7 +526,7 @@ public sealed class LocationsViewModel : ObservableObject
 				throw new IpcException(StringResources.CachedString241());
 			}
 			string locale = CultureCatalog.NormalizeChineseVariant(_loc.Label);
-			IReadOnlyList<Country> countries = await _catalog.LoadLocationsAsync(profile.CatalogId, locale, default);
+			IReadOnlyList<Country> countries = await _catalog.LoadLocationsAsync(profile.Credentials, locale, default);
 			if (requestId != _requestId)
 			{
 				return;
@@ -543,7 +543,7 @@ public sealed class LocationsViewModel : ObservableObject
 		}
 		catch (IpcException ex)
 		{
-			errorKey = ex.MessageKey;
+			errorKey = ex.Code;
 		}
 		catch (Exception)
 		{
@@ -755,9 +755,7 @@ public sealed class LocationsViewModel : ObservableObject
 		ProfileEntry entry = new ProfileEntry(server.GetServerId(), server.GetCountryCode(), server.GetRegionName());
 		_session.Update((AccountState state) =>
 		{
-			AccountState updated = state.Clone();
-			updated.SelectedEntry = entry;
-			return updated;
+			return state with { SelectedEntry = entry };
 		});
 		if (_tunnel.IsActive)
 		{
@@ -770,7 +768,7 @@ public sealed class LocationsViewModel : ObservableObject
 	{
 		List<ServerGroup> list = new List<ServerGroup>();
 		Dictionary<int, ServerLocation> recentServers = new Dictionary<int, ServerLocation>();
-		HashSet<int> recentIds = _session.State.RecentEntries.Select((ProfileEntry entry) => entry.GetServerId()).ToHashSet();
+		HashSet<int> recentIds = _session.State.RecentConnections.Select((ProfileEntry entry) => entry.GetServerId()).ToHashSet();
 		bool tokenValid = TokenValidator.IsValid(_session.Token, _lease.Expiry);
 		string statusText = LocalizerExtensions.Localize(_loc, StringResources.CachedString53());
 		string dynamicText = LocalizerExtensions.Localize(_loc, StringResources.CachedString54());
@@ -804,7 +802,7 @@ public sealed class LocationsViewModel : ObservableObject
 		_cachedCountryRows = list;
 		// Recent rows follow the order of RecentEntries, and entries no longer in the catalog are
 		// dropped by OfType.
-		_cachedCityRows = _session.State.RecentEntries.Select((ProfileEntry entry) => recentServers.GetValueOrDefault(entry.GetServerId())).OfType<ServerLocation>().ToArray();
+		_cachedCityRows = _session.State.RecentConnections.Select((ProfileEntry entry) => recentServers.GetValueOrDefault(entry.GetServerId())).OfType<ServerLocation>().ToArray();
 		RebuildFiltered();
 	}
 
@@ -853,12 +851,12 @@ public sealed class LocationsViewModel : ObservableObject
 				IReadOnlyList<ServerLocation> servers = ((tokens.Length != 0) ? group.GetLocations().Where((ServerLocation server) => tokens.All((string t) => ContainsAll(server.GetDisplayName(), t))).ToArray() : group.GetLocations());
 				// A recommended group stays visible with zero servers only when the country itself
 				// matched every token.
-				if (servers.Count > 0 || (group.IsRecommended && tokens.Length == 0))
+				if (servers.Count > 0 || (group.IsRecommended() && tokens.Length == 0))
 				{
 					hashSet.UnionWith(servers.Select((ServerLocation server) => server.GetServerId()));
 					bool flag = servers.Count < group.GetLocations().Count;
-					string subtitle = (group.IsRecommended ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : (flag ? _loc.Format(StringResources.CachedString60(), new object[] { servers.Count, group.GetLocations().Count }) : group.GetCountry()));
-					list.Add(new ServerGroup(group.GetName(), group.GetSubtitle(), subtitle, group.GetCity(), group.BadgeText, servers, servers.Count > 0, null, flag, group.IsRecommended));
+					string subtitle = (group.IsRecommended() ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : (flag ? _loc.Format(StringResources.CachedString60(), new object[] { servers.Count, group.GetLocations().Count }) : group.GetCountry()));
+					list.Add(new ServerGroup(group.GetName(), group.GetSubtitle(), subtitle, group.GetCity(), group.BadgeText, servers, servers.Count > 0, null, flag, group.IsRecommended()));
 				}
 			}
 			SetVisibleCountries(list);
@@ -892,7 +890,7 @@ public sealed class LocationsViewModel : ObservableObject
 	/// </summary>
 	private void SetExpanded(ServerGroup group)
 	{
-		if (group.IsSelected)
+		if (group.IsSelected())
 		{
 			_expanded.Add(group.GetName());
 			return;

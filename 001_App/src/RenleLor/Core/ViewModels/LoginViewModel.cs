@@ -26,7 +26,7 @@ public sealed class LoginViewModel : ObservableObject
 	/// count reject such text.
 	/// </summary>
 	private static readonly UTF8Encoding strictUtf8 = new UTF8Encoding( false, true );
-	private static readonly IReadOnlyList<string> supportedTags = CultureCatalog.SupportedTags();
+	private static readonly IReadOnlyList<string> supportedTags = CultureCatalog.SupportedTags;
 
 	private readonly FeatureAccess featureAccess;
 	private readonly Q store;
@@ -64,12 +64,12 @@ public sealed class LoginViewModel : ObservableObject
 		// the view re-queries this.
 		loginCommand = new AsyncRelayCommand( LoginAsync, () => !IsBusy() );
 		guestLoginCommand = new AsyncRelayCommand( GuestLoginAsync, () => !IsBusy() );
-		selectPlanOneCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.SupportEndpoint() ) );
-		selectPlanTwoCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.UpdateEndpoint() ) );
-		selectPlanThreeCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.StatusEndpoint() ) );
-		selectPlanFourCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.AccountEndpoint() ) );
-		selectPlanFiveCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.ReportEndpoint() ) );
-		serverDisplayNames = CultureCatalog.DisplayNames();
+		selectPlanOneCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.SupportEndpoint ) );
+		selectPlanTwoCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.UpdateEndpoint ) );
+		selectPlanThreeCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.StatusEndpoint ) );
+		selectPlanFourCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.AccountEndpoint ) );
+		selectPlanFiveCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.ReportEndpoint ) );
+		serverDisplayNames = CultureCatalog.DisplayNames;
 		// ResetForm runs last because it reads the session and localizer and raises change notices
 		// for the fields set above.
 		ResetForm( false );
@@ -179,9 +179,7 @@ public sealed class LoginViewModel : ObservableObject
 		// The session state is copied and changed rather than edited in place.
 		session.Update( state =>
 		{
-			AccountState copy = state.K();
-			copy.ao_ = selectedServer;
-			return copy;
+			return state with { Locale = selectedServer };
 		} );
 		localizer.Label = selectedServer;
 		settingsView.Hide();
@@ -200,8 +198,8 @@ public sealed class LoginViewModel : ObservableObject
 	{
 		AccountState state = session.State;
 		if (!keepEmail)
-			SetEmail( state.g() ? state.H() : StringResources.CachedString23() );
-		SetReady( state.g() );
+			SetEmail( state.RememberAccount ? state.RememberedAccount : StringResources.CachedString23() );
+		SetReady( state.RememberAccount );
 		SetPassword( StringResources.CachedString23() );
 		EmailError = null;
 		PasswordError = null;
@@ -246,13 +244,13 @@ public sealed class LoginViewModel : ObservableObject
 			// Pending tunnel status is fetched before signing in; a failure here is reported like
 			// a sign-in failure.
 			await tunnelController.FetchPendingStatusAsync();
-			LoginResult result = await featureAccess.A( accountName, enteredPassword, default( CancellationToken ) );
+			LoginResult result = await featureAccess.SignInAsync( accountName, enteredPassword, default( CancellationToken ) );
 			AccountInfo profile = new AccountInfo
 			{
-				a = result.a.a,
-				B = result.a.B,
-				b = accountName.Contains( '@' ) ? SessionKind.Email : SessionKind.Username,
-				C = result.B.B.Length > 0 ? result.B.B : accountName
+				Id = result.Session.UserId,
+				Key = result.Session.Token,
+				Kind = accountName.Contains( '@' ) ? SessionKind.Email : SessionKind.Id,
+				DisplayName = result.Account.Email.Length > 0 ? result.Account.Email : accountName
 			};
 			StartupCoordinator.TrySaveProfile( store, profile );
 			// The remember choice is read once before the session update, so the lambda uses a
@@ -260,23 +258,20 @@ public sealed class LoginViewModel : ObservableObject
 			bool keepSignedIn = IsReady();
 			session.Update( state =>
 			{
-				AccountState copy = state.K();
-				copy.b( keepSignedIn );
-				copy.E( keepSignedIn ? accountName : StringResources.CachedString23() );
-				return copy;
+				return state with { RememberAccount = keepSignedIn, RememberedAccount = keepSignedIn ? accountName : StringResources.CachedString23() };
 			} );
 			session.Profile = profile;
-			session.Token = result.B;
+			session.Token = result.Account;
 			session.Username = null;
 			SetPassword( StringResources.CachedString23() );
 			settingsView.Refresh();
 		}
 		catch (IpcException ex)
 		{
-			ShowError( ex.A() );
+			ShowError( ex.Code );
 			// The password is cleared only when the error key is the same one used for invalid
 			// input; other server errors keep it.
-			if (ex.A() == StringResources.CachedString239())
+			if (ex.Code == StringResources.CachedString239())
 				SetPassword( StringResources.CachedString23() );
 		}
 		catch (Exception)
@@ -302,24 +297,24 @@ public sealed class LoginViewModel : ObservableObject
 		try
 		{
 			await tunnelController.FetchPendingStatusAsync();
-			AuthResult result = await featureAccess.A( default( CancellationToken ) );
+			AuthResult result = await featureAccess.SignInAsGuestAsync( default( CancellationToken ) );
 			AccountInfo profile = new AccountInfo
 			{
-				a = result.a.a,
-				B = result.a.B,
-				b = SessionKind.Guest,
-				C = StringResources.CachedString23(),
-				c = result.b
+				Id = result.Session.UserId,
+				Key = result.Session.Token,
+				Kind = SessionKind.Guest,
+				DisplayName = StringResources.CachedString23(),
+				GuestCode = result.GuestPassword
 			};
 			StartupCoordinator.TrySaveProfile( store, profile );
 			session.Profile = profile;
-			session.Token = result.B;
+			session.Token = result.Account;
 			session.Username = null;
 			settingsView.Refresh();
 		}
 		catch (IpcException ex)
 		{
-			ShowError( ex.A() );
+			ShowError( ex.Code );
 		}
 		catch (Exception)
 		{

@@ -123,7 +123,7 @@ public sealed class MainViewModel : ObservableObject
         tunnel.PropertyChanged += this.OnSourcePropertyChanged;
         // Expiry is handled through its own callback, separately from the property-change handler,
         // and runs HandleExpiredAsync without awaiting it.
-        tunnel.AddStateChanged(this.OnTunnelExpired);
+        tunnel.StateChanged += this.OnTunnelExpired;
 
         // Seeding these from the current client lets the first TrackConnectionState call compare
         // against the real state instead of treating startup as a generation change.
@@ -480,7 +480,7 @@ public sealed class MainViewModel : ObservableObject
             this.GetTimeText = profile.Kind == SessionKind.Guest || profile.DisplayName.Length == 0
                 ? LocalizerExtensions.Localize(this.localizer, StringResources.CachedString125())
                 : profile.DisplayName;
-            string accountNumber = profile.Number.ToString(CultureInfo.InvariantCulture);
+            string accountNumber = profile.Id.ToString(CultureInfo.InvariantCulture);
             SessionInfo? current = this.session.Token;
             this.GetHintText = current is null
                 ? this.localizer.Format(StringResources.CachedString129(), new object[] { accountNumber })
@@ -640,7 +640,7 @@ public sealed class MainViewModel : ObservableObject
             return ErrorAction.None;
         }
 
-        return AccountErrorChecker.IsAccountError(error) ? ErrorAction.RetryAccount : ErrorAction.RetryConnect;
+        return AccountErrorChecker.IsErrorCode(error) ? ErrorAction.RetryAccount : ErrorAction.RetryConnect;
     }
 
     public static string FormatDuration(long seconds)
@@ -769,7 +769,7 @@ public sealed class MainViewModel : ObservableObject
 
         AccountInfo? profile = this.session.Profile;
         if (profile is null ||
-            (this.session.State.SelectedEntry is null && this.session.State.RecentEntries.Count == 0) ||
+            (this.session.State.SelectedEntry is null && this.session.State.RecentConnections.Count == 0) ||
             this.syncedGeneration == this.client.Generation)
         {
             return;
@@ -790,7 +790,7 @@ public sealed class MainViewModel : ObservableObject
 
         try
         {
-            await this.client.SyncAccountAsync(profile.GetAccessKey(), CultureCatalog.NormalizeChineseVariant(this.localizer.Label), CancellationToken.None);
+            await this.client.SyncAccountAsync(profile.Credentials, CultureCatalog.NormalizeChineseVariant(this.localizer.Label), CancellationToken.None);
         }
         catch (Exception)
         {
@@ -921,7 +921,7 @@ public sealed class MainViewModel : ObservableObject
             !this.tunnel.HasRequestedCommand &&
             this.session.Username == null &&
             this.session.Profile is not null &&
-            (this.session.State.SelectedEntry is not null || this.session.State.RecentEntries.Count > 0);
+            (this.session.State.SelectedEntry is not null || this.session.State.RecentConnections.Count > 0);
     }
 
     private async Task RefreshSessionCacheAsync()
@@ -938,7 +938,7 @@ public sealed class MainViewModel : ObservableObject
         this.lastSyncAt = startedAt;
         try
         {
-            await this.client.SyncAccountAsync(profile.GetAccessKey(), CultureCatalog.NormalizeChineseVariant(this.localizer.Label), CancellationToken.None);
+            await this.client.SyncAccountAsync(profile.Credentials, CultureCatalog.NormalizeChineseVariant(this.localizer.Label), CancellationToken.None);
         }
         catch (Exception)
         {
@@ -956,7 +956,7 @@ public sealed class MainViewModel : ObservableObject
             long generation = this.client.Generation;
             IReadOnlyList<Country> previous = this.session.Alerts;
             string language = CultureCatalog.NormalizeChineseVariant(this.localizer.Label);
-            IReadOnlyList<Country> countries = await this.client.GetCountriesAsync(profile.GetAccessKey(), language, CancellationToken.None);
+            IReadOnlyList<Country> countries = await this.client.GetCountriesAsync(profile.Credentials, language, CancellationToken.None);
             // The countries are applied only if nothing changed during the await: same client
             // generation and profile, the alerts list untouched, and the same language.
             if (this.client.State == ClientState.Ready &&
@@ -1208,7 +1208,7 @@ public sealed class MainViewModel : ObservableObject
             {
                 try
                 {
-                    await this.client.EndSessionAsync(profile.GetAccessKey(), timeout.Token);
+                    await this.client.EndSessionAsync(profile.Credentials, timeout.Token);
                 }
                 catch (OperationCanceledException)
                 {

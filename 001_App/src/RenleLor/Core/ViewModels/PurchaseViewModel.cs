@@ -85,7 +85,7 @@ public sealed class PurchaseViewModel : ObservableObject
         {
             Offer? picked = SelectedItem;
             if (picked is null) return StringResources.CachedString23();
-            return localizer.Format(StringResources.CachedString211(), new object[] { picked.Period });
+            return localizer.Format(StringResources.CachedString211(), new object[] { picked.GetPeriodText });
         }
     }
 
@@ -190,12 +190,12 @@ public sealed class PurchaseViewModel : ObservableObject
         // is ordinal and case-sensitive.
         HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal);
         List<Offer> loaded = new List<Offer>();
-        foreach (CatalogEntry entry in catalog.Entries)
+        foreach (CatalogEntry entry in catalog.Products)
         {
             if (seen.Add(entry.Id))
                 loaded.Add(CreateOffer(entry, culture));
         }
-        payUrl = catalog.PaymentUrl;
+        payUrl = catalog.PurchaseUrl;
         // Remembering which profile this catalog and payment link were fetched for lets Purchase
         // detect an account switch and avoid building a link for the wrong account.
         catalogProfile = profile;
@@ -205,7 +205,7 @@ public sealed class PurchaseViewModel : ObservableObject
             SetState(PurchaseState.Empty, null);
             return;
         }
-        int current = loaded.FindIndex(offer => offer.IsCurrent);
+        int current = loaded.FindIndex(offer => offer.IsPopular);
         // The state becomes List before the selection is set, because CanPurchase requires List
         // and the selection setter raises the command's CanExecute change.
         SetState(PurchaseState.List, null);
@@ -271,24 +271,24 @@ public sealed class PurchaseViewModel : ObservableObject
 
     private Offer CreateOffer(CatalogEntry entry, CultureInfo culture)
     {
-        string duration = FormatDuration(entry.Period, entry.PeriodUnit, culture);
-        string price = LocationException.FormatMoney(entry.PriceMinor, entry.Currency, culture);
+        string duration = FormatDuration(entry.Duration, entry.DurationUnit, culture);
+        string price = LocationException.FormatPrice(entry.PriceMinor, entry.Currency, culture);
         // An old price is shown only when it exceeds the current price, so equal or lower values
         // produce no strikethrough.
-        string? oldPrice = entry.OldPriceMinor > entry.PriceMinor ? LocationException.FormatMoney(entry.OldPriceMinor, entry.Currency, culture) : null;
-        long? discount = LocationException.DiscountPercent(entry.PriceMinor, entry.OldPriceMinor);
+        string? oldPrice = entry.OriginalPriceMinor > entry.PriceMinor ? LocationException.FormatPrice(entry.OriginalPriceMinor, entry.Currency, culture) : null;
+        long? discount = LocationException.DiscountPercent(entry.PriceMinor, entry.OriginalPriceMinor);
         string? discountText = discount is { } percent
             ? localizer.Format(StringResources.CachedString217(), new object[] { percent.ToString(culture) })
             : null;
         // A per-unit price appears only for this period unit and only when there is more than one
         // period, e.g. a 12-period offer shows its price divided by 12.
-        string? perUnitText = entry.PeriodUnit == StringResources.CachedString218() && entry.Period > 1
+        string? perUnitText = entry.DurationUnit == StringResources.CachedString218() && entry.Duration > 1
             ? localizer.Format(StringResources.CachedString219(), new object[]
             {
-                LocationException.FormatMoney(LocationException.PricePerUnit(entry.PriceMinor, entry.Period), entry.Currency, culture)
+                LocationException.FormatPrice(LocationException.DivideRounded(entry.PriceMinor, entry.Duration), entry.Currency, culture)
             })
             : null;
-        return new Offer(entry.Id, duration, price, oldPrice, discountText, perUnitText, entry.Title.Trim(), entry.IsCurrent);
+        return new Offer(entry.Id, entry.Name.Trim(), price, discountText ?? StringResources.CachedString23(), oldPrice, null, perUnitText, duration, entry.IsHot);
     }
 
     internal string FormatDuration(int count, string unit, CultureInfo culture)
@@ -312,7 +312,7 @@ public sealed class PurchaseViewModel : ObservableObject
         // When the catalog was loaded for a different or absent profile, the generic fallback page
         // opens in place of an account-specific payment link.
         navigator.Navigate(profile is not null && ReferenceEquals(profile, catalogProfile)
-            ? HttpsUris.BuildRequestUri(payUrl, profile.Credentials.AccountId, offer.Id)
+            ? HttpsUris.BuildRequestUri(payUrl, profile.Credentials.UserId, offer.Id)
             : HttpsUris.FallbackUri);
         // After the browser hands off, the view is marked pending so that RetryPendingPurchase
         // starts checking for the new subscription.

@@ -74,7 +74,7 @@ public sealed class SettingsViewModel : ObservableObject
         _activationCode = session.State.ActivationCode;
         // The baseline snapshot is taken at construction, so the first refresh notifies only if
         // settings changed since then.
-        _snapshot = ProtocolSettings.From(session.State, (Credentials?)null);
+        _snapshot = ProtocolSettings.Create(session.State, (Credentials?)null);
         _activateCommand = new RelayCommand(ApplyActivation, CanApplyActivation);
         _resetCommand = new RelayCommand(Reset);
 
@@ -530,7 +530,7 @@ public sealed class SettingsViewModel : ObservableObject
         // Bumping the version here cancels any delayed refresh still waiting, so an immediate
         // refresh is not followed by a redundant one.
         _version++;
-        var snapshot = ProtocolSettings.From(_session.State, (Credentials?)null);
+        var snapshot = ProtocolSettings.Create(_session.State, (Credentials?)null);
         // Listeners are told only when the derived settings actually differ; for example,
         // switching a mode and back within the delay raises nothing.
         if (snapshot == _snapshot)
@@ -683,7 +683,7 @@ public sealed class SettingsViewModel : ObservableObject
                 return StringResources.CachedString23();
             }
 
-            return _session.Token?.DisplayName ?? StringResources.CachedString23();
+            return _session.Token?.Email ?? StringResources.CachedString23();
         }
     }
 
@@ -701,7 +701,7 @@ public sealed class SettingsViewModel : ObservableObject
     {
         get
         {
-            long? unix = _session.Token?.ExpiresAtUnix;
+            long? unix = _session.Token?.ExpiresAt;
             // Rejects missing or non-positive expiries and values past 253402300799, the last
             // second that DateTimeOffset.FromUnixTimeSeconds accepts, which would otherwise throw.
             if (!unix.HasValue || unix.Value <= 0 || unix.Value > 253_402_300_799L)
@@ -711,7 +711,7 @@ public sealed class SettingsViewModel : ObservableObject
 
             return _localizer.Format(StringResources.CachedString214(), new object[]
             {
-                DateTimeOffset.FromUnixTimeSeconds(_session.Token!.ExpiresAtUnix)
+                DateTimeOffset.FromUnixTimeSeconds(_session.Token!.ExpiresAt)
                     .ToLocalTime()
                     .ToString(StringResources.CachedString215(), MainViewModel.GetCultureOrInvariant(_localizer.Label)),
             });

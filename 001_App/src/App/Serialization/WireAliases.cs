@@ -1,0 +1,33 @@
+// The client code names each wire frame and payload under several names; each alias points one of
+// those names at the single type that carries it on the wire.
+global using ResponseFrame = App.Models.SettingsRecord;
+global using TransferResult = App.Models.SettingsRecord;
+global using StatusRequest = App.Models.NumberedEntry;
+global using SnapshotPush = App.Models.NumberedEntry;
+global using SessionRequest = App.Models.KeyedEntry;
+global using StatusPush = App.Models.KeyedEntry;
+global using ConnectPayload = App.Serialization.LoginCredentials;
+global using TunnelStartResult = App.Models.SessionAccountRequest;
+global using LoginResult = App.Models.SessionAccountRequest;
+global using StatusResult = App.Models.GuestLoginRequest;
+global using AuthResult = App.Models.GuestLoginRequest;
+global using EmptyPayload = App.Models.EmptyMessage;
+global using CachePayload = App.Serialization.ServerResponse;
+global using ExecuteResponse = App.Models.AccountRequest;
+global using RemoteException = App.Models.SessionInfo;
+global using PagePayload = BatchSummary;
+global using PageListResponse = App.Models.CountryListRequest;
+global using QueryPayload = App.Serialization.SessionLanguageRequest;
+global using QueryResponse = App.Models.ProductCatalog;
+global using Catalog = App.Models.ProductCatalog;
+global using CatalogEntry = App.Models.Product;
+global using AckAccepted = App.Models.GenerationRequest;
+global using AckPayload = ConfigRecord;
+global using ConnectRequest = ConfigRecord;
+global using OperationResult = App.Serialization.ConnectResponse;
+global using IFileBackedCache = App.Models.SessionToken;
+global using ConnectResult = Accounts.Credentials;
+global using Endpoint = Accounts.Credentials;
+global using Q = Accounts.ProfileStore;
+global using ConnectionInfo = Accounts.ProfileEntry;
+global using Offer = Accounts.PriceOffer;
