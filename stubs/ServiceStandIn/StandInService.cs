@@ -49,6 +49,9 @@ public sealed class StandInService
     /// <summary>While set, connect requests get no reply, as from a service that hangs.</summary>
     public bool HoldConnectReplies { get; set; }
 
+    /// <summary>While set, account and catalog requests fail with this code, as when the service cannot reach its servers.</summary>
+    public string? OutageCode { get; set; }
+
     public ClientStatus Status
     {
         get { lock (gate) return status; }
@@ -242,6 +245,11 @@ public sealed class StandInService
             }
 
             return new Manifest { Snapshot = status, Modes = hello.WantProtocolModes ? OfferedModes.ToArray() : [] };
+        }
+
+        if (OutageCode is { } outage && OperationNames.AllOperations.Take(7).Skip(1).Contains(type))
+        {
+            throw new IpcException(outage);
         }
 
         if (type == StringResources.CachedString683())

@@ -1,3 +1,4 @@
+using System.Text.Json.Serialization;
 using App.Serialization;
 using RenleLor.Core.Storage;
 
@@ -13,11 +14,12 @@ public sealed record AccountState
 
     public WindowTheme WindowTheme { get; init; }
 
-    public bool NotificationsEnabled { get; init; } = true;
-
     public bool OptionOne { get; init; }
 
-    public bool OptionTwo { get; init; }
+    /// <summary>The settings' second switch turns the connection notices on and off.</summary>
+    public bool OptionTwo { get; init; } = true;
+
+    [JsonIgnore] public bool NotificationsEnabled => OptionTwo;
 
     public string Mode { get; init; } = OptionLists.Modes[2];
 

@@ -80,7 +80,7 @@ namespace Accounts
     public interface ILocalizer
     {
         string Label { get; set; }
-        string Translate(string key);
+        string? Translate(string key);
         /// <summary>
         /// Values are passed as a params array, so calling with none yields an empty array rather
         /// than null.
