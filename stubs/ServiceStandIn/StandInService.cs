@@ -20,6 +20,7 @@ public sealed class StandInService
     private readonly Dictionary<long, Account> accounts = new();
     private readonly Dictionary<string, Session> sessions = new(StringComparer.Ordinal);
     private readonly List<Connection> connections = new();
+    private readonly List<(Connection, int, Tunnel)> held = new();
     private long nextAccountId = 1000;
     private long generation;
     private ClientStatus status = ClientStatus.Default;
@@ -46,11 +47,35 @@ public sealed class StandInService
     /// <summary>How long the tunnel stays in its starting states before it is connected.</summary>
     public TimeSpan ConnectDuration { get; set; } = TimeSpan.Zero;
 
-    /// <summary>While set, connect requests get no reply, as from a service that hangs.</summary>
+    /// <summary>While set, connect replies are held back, as by a slow service, until ReleaseConnectReplies.</summary>
     public bool HoldConnectReplies { get; set; }
+
+    public void ReleaseConnectReplies()
+    {
+        lock (gate)
+        {
+            HoldConnectReplies = false;
+            foreach (var (connection, id, started) in held)
+            {
+                Send(connection, Response(id, new GenerationRequest { Generation = started.Generation }));
+                if (ReferenceEquals(tunnel, started))
+                {
+                    StartTunnel(started);
+                }
+            }
+
+            held.Clear();
+        }
+    }
 
     /// <summary>While set, account and catalog requests fail with this code, as when the service cannot reach its servers.</summary>
     public string? OutageCode { get; set; }
+
+    /// <summary>The connect request the running tunnel was started with.</summary>
+    public ConfigRecord? TunnelRequest
+    {
+        get { lock (gate) return tunnel?.Request; }
+    }
 
     public ClientStatus Status
     {
@@ -198,19 +223,21 @@ public sealed class StandInService
                     throw new IpcException(StringResources.CachedString655());
                 }
 
-                object? reply = Dispatch(connection, type, payload);
-                if (reply is not null)
+                object reply = Dispatch(connection, type, payload);
+                if (type == StringResources.CachedString690() && HoldConnectReplies)
                 {
-                    Send(connection, Response(id, reply));
+                    held.Add((connection, id, tunnel!));
+                    return;
                 }
 
+                Send(connection, Response(id, reply));
                 if (type == StringResources.CachedString682())
                 {
                     connection.HelloDone = true;
                 }
-                else if (type == StringResources.CachedString690() && tunnel is not null && reply is not null)
+                else if (type == StringResources.CachedString690())
                 {
-                    StartTunnel(tunnel);
+                    StartTunnel(tunnel!);
                 }
                 else if (type == StringResources.CachedString691() && reply is GenerationRequest stopped)
                 {
@@ -229,7 +256,7 @@ public sealed class StandInService
         }
     }
 
-    private object? Dispatch(Connection connection, string type, JsonElement payload)
+    private object Dispatch(Connection connection, string type, JsonElement payload)
     {
         if (type == StringResources.CachedString682())
         {
@@ -331,7 +358,7 @@ public sealed class StandInService
         throw new IpcException(StringResources.CachedString653());
     }
 
-    private GenerationRequest? Connect(ConfigRecord request)
+    private GenerationRequest Connect(ConfigRecord request)
     {
         var account = accounts.GetValueOrDefault(request.AccountId);
         if (account is null || !sessions.Values.Any(session => session.AccountId == account.Id && session.ExpiresAt > Now))
@@ -345,21 +372,25 @@ public sealed class StandInService
             throw new IpcException(StringResources.CachedString144());
         }
 
-        if (request.Protocol is not null && !OfferedModes.Contains(request.Protocol))
-        {
-            throw new IpcException(StringResources.CachedString168());
-        }
-
         tunnel = new Tunnel(++generation, account.Id, line.ChannelId, request);
-        return HoldConnectReplies ? null : new GenerationRequest { Generation = tunnel.Generation };
+        return new GenerationRequest { Generation = tunnel.Generation };
     }
 
-    /// <summary>The starting states are pushed at once; the connected state after ConnectDuration.</summary>
+    /// <summary>
+    /// The starting states are pushed at once; the connected state after ConnectDuration. A mode the
+    /// service does not offer stops the tunnel while it starts.
+    /// </summary>
     private void StartTunnel(Tunnel started)
     {
         SetStatus(StringResources.CachedString9(), started.Generation, started.ServerId, 0, string.Empty);
         SetStatus(StringResources.CachedString10(), started.Generation, started.ServerId, 0, string.Empty);
         SetStatus(StringResources.CachedString11(), started.Generation, started.ServerId, 0, string.Empty);
+        if (started.Request.Protocol is { } mode && !OfferedModes.Contains(mode))
+        {
+            StopTunnel(StringResources.CachedString168());
+            return;
+        }
+
         if (ConnectDuration <= TimeSpan.Zero)
         {
             SetConnected(started);

@@ -59,6 +59,25 @@ internal sealed class ShellHarness : IAsyncDisposable
         await Shell.Login.LoginCommand().ExecuteAsync(null);
     }
 
+    /// <summary>Signs an account in through the sign-in page; the country list is loaded as the location page would.</summary>
+    public async Task<long> SignedInAsync(string name, bool paid = false)
+    {
+        long id = Service.AddAccount(name, "pw");
+        if (paid)
+        {
+            Service.MarkPaid(id, TimeSpan.FromDays(30));
+        }
+
+        await SignInAsync(name, "pw");
+        Shell.Session.Alerts = await Client.QueryAsync(Shell.Session.Profile!.Credentials, "en");
+        return id;
+    }
+
+    public void Choose(int line, string country, string region) =>
+        Shell.Session.Update(state => state with { SelectedEntry = new ProfileEntry(line, country, region) });
+
+    public Task WaitForStateAsync(string state) => LinkHarness.WaitUntil(() => Client.CurrentSnapshot.State == state && Service.Status.State == state);
+
     public async ValueTask DisposeAsync()
     {
         await Shell.ShutdownAsync();
