@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
+using App.Metadata;
 using App.Models;
 namespace Accounts
 {
+/// <summary>
+/// The signed-in session and saved settings. Profile, Token and State are announced under the
+/// names their listeners compare with.
+/// </summary>
 public sealed class SessionViewModel : ObservableObject
 {
 private readonly IValueHolder _store;
@@ -22,12 +27,12 @@ public AccountState State => _settings;
 public AccountInfo? Profile
 {
 get => _selectedProfile;
-set => SetProperty(ref _selectedProfile, value);
+set => SetProperty(ref _selectedProfile, value, StringResources.CachedString1());
 }
 public SessionInfo? Token
 {
 get => _connectConfig;
-set => SetProperty(ref _connectConfig, value);
+set => SetProperty(ref _connectConfig, value, StringResources.CachedString2());
 }
 public IReadOnlyList<Country>? Alerts
 {
@@ -61,7 +66,7 @@ catch (System.IO.IOException)
 catch (UnauthorizedAccessException)
 {
 }
-OnPropertyChanged(nameof(State));
+OnPropertyChanged(StringResources.CachedString6());
 }
 public void Reset()
 {
