@@ -1,6 +1,8 @@
 // Stand-in data: the country/region and product catalog the RenleLor service would fetch from its
-// servers. It is read from catalog.json (or handed in by the caller); the file names tiers, units
-// and currencies by the core's literal constants, which map onto the core's lists in order.
+// servers. It is read from catalog.json (or handed in by the caller). The file names tiers and
+// currencies by the core's literal constants, which map onto the core's lists in order, and a
+// duration unit by its index in DurationUnits.Units(), whose order the core does not tie to its
+// constants.
 using System.Text.Json;
 using App.Models;
 using App.Serialization;
@@ -30,7 +32,7 @@ public sealed record StandInCatalog(IReadOnlyList<Country> Countries, IReadOnlyL
             Name = product.GetProperty("name").GetString()!,
             Description = product.GetProperty("description").GetString()!,
             Duration = product.GetProperty("duration").GetInt32(),
-            DurationUnit = Map(product.GetProperty("duration_unit").GetString(), [DurationUnits.Hour, DurationUnits.Day, DurationUnits.Month], DurationUnits.Units()),
+            DurationUnit = DurationUnits.Units()[product.GetProperty("duration_unit").GetInt32()],
             PriceMinor = product.GetProperty("price_minor").GetInt64(),
             OriginalPriceMinor = product.GetProperty("original_price_minor").GetInt64(),
             Currency = Map(product.GetProperty("currency").GetString(), [Currencies.UsdCode, Currencies.CnyCode], Currencies.Codes()),
