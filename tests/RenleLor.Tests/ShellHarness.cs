@@ -17,7 +17,7 @@ internal sealed class ShellHarness : IAsyncDisposable
     {
         this.link = link;
         Directory = directory;
-        Shell = new ShellViewModel(link.Client, Navigator, Expiry, Notices, StartupStore, directory, "/opt/renlelor/RenleLor");
+        Shell = new ShellViewModel(link.Client, Navigator, Expiry, Notices, StartupStore, Exit, directory, "/opt/renlelor/RenleLor");
     }
 
     public string Directory { get; }
@@ -35,6 +35,8 @@ internal sealed class ShellHarness : IAsyncDisposable
     public NoticeSink Notices { get; } = new();
 
     public MemoryStore StartupStore { get; } = new();
+
+    public ExitRecorder Exit { get; } = new();
 
     /// <summary>A started shell; before runs first, for example to leave a profile as a previous run did.</summary>
     public static async Task<ShellHarness> StartAsync(Action<StandInService>? setup = null, Func<LinkHarness, string, Task>? before = null, string? directory = null)
@@ -126,6 +128,17 @@ internal sealed class NoticeSink : IFilter
     {
         lock (shown) shown.Add(notice);
         return true;
+    }
+}
+
+internal sealed class ExitRecorder : IShutdownHandler
+{
+    public int Calls { get; private set; }
+
+    public Task ShutdownAsync()
+    {
+        Calls++;
+        return Task.CompletedTask;
     }
 }
 

@@ -38,7 +38,9 @@ namespace RenleLor.Core.ViewModels
         Connection,
         Account,
         Appearance,
-        About
+        About,
+        Split_Tunneling,
+        Help_Center
     }
 
     /// <summary>
@@ -59,9 +61,9 @@ namespace RenleLor.Core.ViewModels
 
     public enum TrayIconState
     {
-        Off,
-        Working,
-        On,
+        Disconnected,
+        Connecting,
+        Connected,
     }
 
     /// <summary>

@@ -11,9 +11,9 @@ namespace RenleLor.Core.ViewModels;
 
 /// <summary>
 /// The app's composition of the core: it creates the session, the tunnel, the coordinators and
-/// the page view models from what only the host can hand in, and it is the navigation surface
-/// (ISettingsView) they all take. The current page and settings section are raised as property
-/// changes.
+/// the page and tray view models from what only the host can hand in, and it is the navigation
+/// surface (ISettingsView) they all take. The current page and settings section are raised as
+/// property changes.
 /// </summary>
 public sealed class ShellViewModel : ObservableObject, ISettingsView
 {
@@ -27,6 +27,7 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         IExpiryChecker expiryChecker,
         IFilter filter,
         ISecureStore startupStore,
+        IShutdownHandler shutdownHandler,
         string? dataDirectory = null,
         string? executable = null)
     {
@@ -45,6 +46,7 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         this.Purchase = new PurchaseViewModel(client, this.Session, localizer, navigator, lease);
         this.Settings = new SettingsViewModel(this.Session, localizer, lease, client, this, new StartupRegistration(startupStore, executable), this.Tunnel.Endpoints);
         this.GoBackCommand = new RelayCommand(this.Hide);
+        this.Tray = new TrayViewModel(this, client, localizer, shutdownHandler);
     }
 
     public SessionViewModel Session { get; }
@@ -64,6 +66,8 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
     public PurchaseViewModel Purchase { get; }
 
     public SettingsViewModel Settings { get; }
+
+    public TrayViewModel Tray { get; }
 
     public IRelayCommand GoBackCommand { get; }
 
