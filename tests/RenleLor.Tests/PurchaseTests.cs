@@ -27,7 +27,7 @@ public class PurchaseTests
         Assert.Equal(LocationException.FormatPrice(5988, usd, culture), yearly.GetPrice);
         Assert.Equal(LocationException.FormatPrice(11988, usd, culture), yearly.OriginalPrice);
         Assert.True(yearly.HasPerMonthText);
-        Assert.False(string.IsNullOrEmpty(yearly.GetDiscountText));
+        Assert.True(yearly.HasSavingText);
         Assert.False(purchase.Items[0].HasOriginalPrice);
         Assert.False(purchase.Items[0].HasPerMonthText);
         Assert.Equal(1, purchase.SelectedIndex);

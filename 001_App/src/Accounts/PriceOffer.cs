@@ -35,6 +35,8 @@ public sealed class PriceOffer
 
     public string GetPrice { get; }
 
+    public bool HasPrice => this.GetPrice.Length > 0;
+
     public string GetDiscountText { get; }
 
     /// <summary>

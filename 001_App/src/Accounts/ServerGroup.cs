@@ -78,6 +78,9 @@ public sealed class ServerGroup : ObservableObject
 		return isSelected;
 	}
 
+	/// <summary>The expanded state as one two-way value, for the location page.</summary>
+	public bool IsExpanded { get => IsSelected(); set => SetSelected( value ); }
+
 	public void SetSelected( bool value )
 	{
 		// SetProperty returns false when the value is unchanged, so repeated sets raise no events

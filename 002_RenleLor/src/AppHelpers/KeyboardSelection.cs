@@ -36,12 +36,12 @@ internal static class KeyboardSelection
         // the list so the first or last enabled item is found.
         var candidate = e.Key switch
         {
-            Windows.System.VirtualKey.Left => GridMath.NextEnabledIndex(current, rightToLeft ? 1 : -1, isEnabled),
-            Windows.System.VirtualKey.Right => GridMath.NextEnabledIndex(current, rightToLeft ? -1 : 1, isEnabled),
-            Windows.System.VirtualKey.Up => GridMath.NextEnabledIndex(current, -1, isEnabled),
-            Windows.System.VirtualKey.Down => GridMath.NextEnabledIndex(current, 1, isEnabled),
-            Windows.System.VirtualKey.Home => GridMath.NextEnabledIndex(-1, 1, isEnabled),
-            Windows.System.VirtualKey.End => GridMath.NextEnabledIndex(isEnabled.Length, -1, isEnabled),
+            Windows.System.VirtualKey.Left => global::App.Serialization.Grid.FindNextSet(current, rightToLeft ? 1 : -1, isEnabled),
+            Windows.System.VirtualKey.Right => global::App.Serialization.Grid.FindNextSet(current, rightToLeft ? -1 : 1, isEnabled),
+            Windows.System.VirtualKey.Up => global::App.Serialization.Grid.FindNextSet(current, -1, isEnabled),
+            Windows.System.VirtualKey.Down => global::App.Serialization.Grid.FindNextSet(current, 1, isEnabled),
+            Windows.System.VirtualKey.Home => global::App.Serialization.Grid.FindNextSet(-1, 1, isEnabled),
+            Windows.System.VirtualKey.End => global::App.Serialization.Grid.FindNextSet(isEnabled.Length, -1, isEnabled),
             _ => -2
         };
 

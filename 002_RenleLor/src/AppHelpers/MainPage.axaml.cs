@@ -16,4 +16,6 @@ internal sealed class LazyPageHost : NavigablePage
     {
         this.page = page;
     }
+
+    protected override Microsoft.UI.Xaml.UIElement CreatePage() => page();
 }

@@ -10,8 +10,9 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using AppHelpers;
-using b;
-using C;
+using ConnectionService = global::App.Models.IpcClient;
+using ServiceHost = global::App.Models.IpcClient;
+using TunnelService = Accounts.TunnelController;
 using ResourceStrings = Resources.ResourceStrings;
 
 namespace RenleLor.App;
@@ -143,7 +144,7 @@ public partial class App : Application, IShutdownHandler
         trayIconHost?.Dispose();
         // The coordinator is given the shell shutdown, the service host stop, the service stop and
         // the exit, in that order.
-        await new ShutdownCoordinator().RunAsync(
+        await new Accounts.TimeoutPolicy().RunSequence(
             () => GetShellViewModel().ShutdownAsync(),
             StopServiceHostAsync,
             StopServicesAsync,

@@ -246,6 +246,11 @@ public sealed class LocationsViewModel : ObservableObject
 		}
 	}
 
+	/// <summary>The search box's two-way text.</summary>
+	public string SearchText { get => GetSearchText(); set => SetSearchText(value); }
+
+	public bool IsRefreshing => GetIsRefreshing();
+
 	public int GetSelectedTab()
 	{
 		return _listMode;

@@ -185,6 +185,12 @@ public sealed class LoginViewModel : ObservableObject
 		settingsView.Hide();
 	}
 
+	/// <summary>The sign-in page's two-way fields.</summary>
+	public string Account { get => GetEmail(); set => SetEmail( value ); }
+	public string Password { get => GetPassword(); set => SetPassword( value ); }
+	public bool? RememberMe { get => GetReadyNullable(); set => SetReadyNullable( value ); }
+	public int SelectedLanguageIndex { get => GetSelectedIndex(); set => SetSelectedIndex( value ); }
+
 	public IAsyncRelayCommand LoginCommand() => loginCommand;
 	public IAsyncRelayCommand GuestLoginCommand() => guestLoginCommand;
 	public IRelayCommand SelectPlanOneCommand() => selectPlanOneCommand;

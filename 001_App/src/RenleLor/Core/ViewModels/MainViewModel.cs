@@ -169,6 +169,8 @@ public sealed class MainViewModel : ObservableObject
         private set => this.SetProperty(ref this.locationText, value, StringResources.CachedString85());
     }
 
+    public bool IsLocationHintVisible => !this.HasLocation;
+
     public bool HasLocation
     {
         get => this.hasLocation;

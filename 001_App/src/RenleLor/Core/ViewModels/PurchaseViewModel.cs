@@ -288,7 +288,7 @@ public sealed class PurchaseViewModel : ObservableObject
                 LocationException.FormatPrice(LocationException.DivideRounded(entry.PriceMinor, entry.Duration), entry.Currency, culture)
             })
             : null;
-        return new Offer(entry.Id, entry.Name.Trim(), price, discountText ?? StringResources.CachedString23(), oldPrice, null, perUnitText, duration, entry.IsHot);
+        return new Offer(entry.Id, entry.Name.Trim(), price, StringResources.CachedString23(), oldPrice, discountText, perUnitText, duration, entry.IsHot);
     }
 
     internal string FormatDuration(int count, string unit, CultureInfo culture)

@@ -52,11 +52,13 @@ namespace RenleLor.App.Pages
             GridLayout.SetColumnWidth(RootGrid, ListAreaColumn, width, animate);
         }
 
+        void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => ResizeSideColumn(width, isCollapsed);
+
         private void View_SearchModeChanged(Microsoft.UI.Xaml.Controls.SelectorBar sender, Microsoft.UI.Xaml.Controls.SelectorBarSelectionChangedEventArgs e)
         {
             if (sender.SelectedItem != null)
             {
-                _vm.SetSearchMode(sender.SelectedItem == SearchModeTab);
+                _vm.SetSelectedTab(sender.SelectedItem == SearchModeTab ? 1 : 0);
                 // A pending offset may have been skipped because its list was hidden, so switching
                 // views retries the restore.
                 if (IsLoaded && (_pendingScrollOffset.HasValue || _pendingSearchScrollOffset.HasValue))
@@ -135,13 +137,13 @@ namespace RenleLor.App.Pages
                 UpdateLayout();
                 // A pending offset is only applied and cleared while its list is shown. A hidden
                 // list keeps its value until View_SearchModeChanged makes it visible and retries.
-                if (_vm.ShowLocationList && _pendingScrollOffset is { } verticalOffset)
+                if (_vm.HasCountries && _pendingScrollOffset is { } verticalOffset)
                 {
                     _ = _scrollArea.ChangeView(null, verticalOffset, null, disableAnimation: true);
                     _pendingScrollOffset = null;
                 }
 
-                if (_vm.ShowSearchList && _pendingSearchScrollOffset is { } searchVerticalOffset)
+                if (_vm.HasServers && _pendingSearchScrollOffset is { } searchVerticalOffset)
                 {
                     _ = _searchScrollArea.ChangeView(null, searchVerticalOffset, null, disableAnimation: true);
                     _pendingSearchScrollOffset = null;
@@ -161,10 +163,10 @@ namespace RenleLor.App.Pages
 
         private bool FocusSearchResultOrVpnLocation()
         {
-            if (_vm.ShowSearchList)
+            if (_vm.HasServers)
                 return FocusFirstFocusableAndScrollToTop(SearchResults, 0, SearchResults);
 
-            if (!_vm.ShowLocationList)
+            if (!_vm.HasCountries)
                 return false;
 
             var group = GetVisibleItemContainer<Expander>(LocationGroups, 0);
@@ -185,6 +187,29 @@ namespace RenleLor.App.Pages
         {
             _vm.SearchText = global::Resources.ResourceStrings.ClearedSearchText();
             _ = SearchBox.Focus(FocusState.Keyboard);
+        }
+
+        /// <summary>
+        /// A country's info or "more locations" button carries the country code in its Tag: the
+        /// search is cleared and that country opens in the list.
+        /// </summary>
+        private void LocationInfo_Click(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement { Tag: string countryCode })
+                _vm.SelectCountry(countryCode);
+        }
+
+        /// <summary>The group of the chosen location is brought into view when it appears.</summary>
+        private void GroupExpander_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is Expander { DataContext: Accounts.ServerGroup group } expander && group.GetName() == App.GetShellViewModel().Session.State.SelectedEntry?.Name)
+                expander.StartBringIntoView();
+        }
+
+        /// <summary>The shortcut opens the country of the chosen location.</summary>
+        private void ShortcutButton_Click(object sender, RoutedEventArgs e)
+        {
+            _vm.GetSelectedCountry();
         }
 
         private void ShowLocations_ButtonClick(object sender, RoutedEventArgs e)
@@ -268,7 +293,7 @@ namespace RenleLor.App.Pages
             var didFocus = firstItemFocusTarget.Focus(FocusState.Keyboard);
             // A ratio of 0.4 places the item a little above the middle of the viewport. The scroll
             // runs even when Focus fails, but only the focus result is returned.
-            _ = scrollContainer.StartBringIntoView(
+            scrollContainer.StartBringIntoView(
                 new BringIntoViewOptions
                 {
                     TargetRect = new(0, elementY, scrollContainer.ActualWidth, firstItemFocusTarget.ActualHeight),

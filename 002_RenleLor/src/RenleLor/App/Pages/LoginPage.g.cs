@@ -27,12 +27,12 @@ namespace RenleLor.App.Pages
 
         private void OnPrimaryLinkClick(global::Microsoft.UI.Xaml.Documents.Hyperlink sender, global::Microsoft.UI.Xaml.Documents.HyperlinkClickEventArgs args)
         {
-            ((global::System.Windows.Input.ICommand)this.ViewModel.PrimaryLinkCommand).Execute(null);
+            ((global::System.Windows.Input.ICommand)this.ViewModel.SelectPlanOneCommand()).Execute(null);
         }
 
         private void OnSecondaryLinkClick(global::Microsoft.UI.Xaml.Documents.Hyperlink sender, global::Microsoft.UI.Xaml.Documents.HyperlinkClickEventArgs args)
         {
-            ((global::System.Windows.Input.ICommand)this.ViewModel.SecondaryLinkCommand).Execute(null);
+            ((global::System.Windows.Input.ICommand)this.ViewModel.SelectPlanFiveCommand()).Execute(null);
         }
     }
 }

@@ -58,10 +58,12 @@ public sealed partial class MainPage : Page, IAnimatedPage
         GridLayout.SetColumnWidth(VpnControlsGrid, LocationSelectorColumn, width, animate);
     }
 
+    void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => AnimateColumn(width, isCollapsed);
+
     private void OnSecondaryActionClick(object e, RoutedEventArgs f)
     {
         MoreActionsFlyout.Hide();
-        ViewModel.SecondaryActionCommand.Execute(null);
+        ViewModel.GetRetryCommand.Execute(null);
     }
 
     private void OnSplitTunnelingClick(object e, RoutedEventArgs f)
@@ -73,7 +75,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     private void OnPrimaryActionClick(object e, RoutedEventArgs f)
     {
         MoreActionsFlyout.Hide();
-        ViewModel.PrimaryActionCommand.Execute(null);
+        ViewModel.GetNavigateCommand.Execute(null);
     }
 
     private void OnHelpCenterClick(object e, RoutedEventArgs f)

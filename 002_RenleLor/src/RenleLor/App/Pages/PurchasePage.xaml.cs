@@ -25,4 +25,6 @@ public sealed partial class PurchasePage : Page, IAnimatedPage
 
     public void SetColumnLayout(double width, bool isCompact)
         => GridLayout.SetColumnWidth(LayoutRoot, ContentColumn, width, isCompact);
+
+    void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => SetColumnLayout(width, isCollapsed);
 }

@@ -66,7 +66,7 @@ public sealed class LabelRowPanel : Panel
 
         // The result is kept for ArrangeOverride, which must lay out in the same mode that measure
         // chose.
-        _horizontal = GapLayout.HorizontallyFeasible(labelWidth, valueDesired.Width, GetColumnGap(), availableSize.Width);
+        _horizontal = global::Accounts.TimeBudget.FitsWithinBudget(labelWidth, valueDesired.Width, GetColumnGap(), availableSize.Width);
         if (_horizontal)
         {
             var labelDesired = label.DesiredSize;

@@ -48,7 +48,7 @@ public sealed class SegmentPanel : Panel
 
         // The column count is stored so that ArrangeOverride uses the same grid that measure
         // built.
-        _columns = GridMath.ColumnsFor(count, maxChildWidth, availableSize.Width, GetSpacing());
+        _columns = global::App.Serialization.Grid.CountThatFits(count, maxChildWidth, availableSize.Width, GetSpacing());
         var childWidth = ResolveChildWidth(availableSize.Width, maxChildWidth);
         // Ceiling division: 5 children in 2 columns give 3 rows.
         var rows = (count + _columns - 1) / _columns;
@@ -59,8 +59,8 @@ public sealed class SegmentPanel : Panel
             // Children are measured again at the shared column width so their heights reflect any
             // wrapping.
             child.Measure(new Size(childWidth, double.PositiveInfinity));
-            var position = GridMath.PositionFor(i, _columns);
-            _rowHeights[position.Row] = Math.Max(_rowHeights[position.Row], child.DesiredSize.Height);
+            var position = global::App.Serialization.Grid.SplitIndex(i, _columns);
+            _rowHeights[position.Full] = Math.Max(_rowHeights[position.Full], child.DesiredSize.Height);
         }
 
         // For example, 3 columns of 100 with spacing 8 give 3*100 + 2*8 = 316, capped at the
@@ -78,15 +78,15 @@ public sealed class SegmentPanel : Panel
         var currentRow = -1;
         for (var i = 0; i < Children.Count; i++)
         {
-            var position = GridMath.PositionFor(i, _columns);
+            var position = global::App.Serialization.Grid.SplitIndex(i, _columns);
             // Stops at any child whose row was not measured, such as a child added after the last
             // measure.
-            if (position.Row >= _rowHeights.Length)
+            if (position.Full >= _rowHeights.Length)
             {
                 break;
             }
 
-            if (position.Row != currentRow)
+            if (position.Full != currentRow)
             {
                 if (currentRow >= 0)
                 {
@@ -94,10 +94,10 @@ public sealed class SegmentPanel : Panel
                     // begins.
                     y += _rowHeights[currentRow] + GetSpacing();
                 }
-                currentRow = position.Row;
+                currentRow = position.Full;
             }
 
-            Children[i].Arrange(new Rect(position.Column * (childWidth + GetSpacing()), y, childWidth, _rowHeights[position.Row]));
+            Children[i].Arrange(new Rect(position.Remainder * (childWidth + GetSpacing()), y, childWidth, _rowHeights[position.Full]));
         }
 
         return finalSize;
