@@ -47,6 +47,9 @@ public sealed class StandInService
     /// <summary>How long the tunnel stays in its starting states before it is connected.</summary>
     public TimeSpan ConnectDuration { get; set; } = TimeSpan.Zero;
 
+    /// <summary>How often a connected tunnel pushes its rising counters; infinite turns the pushes off.</summary>
+    public TimeSpan CounterInterval { get; set; } = TimeSpan.FromSeconds(1);
+
     /// <summary>While set, connect replies are held back, as by a slow service, until ReleaseConnectReplies.</summary>
     public bool HoldConnectReplies { get; set; }
 
@@ -414,6 +417,27 @@ public sealed class StandInService
         string protocol = started.Request.Protocol is { } mode && OptionLists.ProtocolNames.Contains(mode) ? mode : OptionLists.ProtocolNames[1];
         status = status with { Protocol = protocol };
         SetStatus(StringResources.CachedString8(), started.Generation, started.ServerId, Now, string.Empty);
+        if (CounterInterval != Timeout.InfiniteTimeSpan)
+        {
+            _ = CountAsync(started, CounterInterval);
+        }
+    }
+
+    private async Task CountAsync(Tunnel counted, TimeSpan interval)
+    {
+        while (true)
+        {
+            await Task.Delay(interval).ConfigureAwait(false);
+            lock (gate)
+            {
+                if (!ReferenceEquals(tunnel, counted))
+                {
+                    return;
+                }
+            }
+
+            PushCounters();
+        }
     }
 
     private void StopTunnel(string error)

@@ -16,7 +16,8 @@ internal sealed class LinkHarness : IAsyncDisposable
 
     public LinkHarness(Action<StandInService>? setup = null, bool start = true, uint? foreignOwner = null)
     {
-        Service = new StandInService();
+        // The tests push the counters themselves, so the values they expect are exact.
+        Service = new StandInService { CounterInterval = Timeout.InfiniteTimeSpan };
         setup?.Invoke(Service);
         Host = new StandInHost(Service);
         if (start)

@@ -112,7 +112,8 @@ public class LocationTests
     [Fact]
     public async Task Cache_GivesTheListOnlyForItsAccountAndLanguage()
     {
-        var cache = new LocationCache(Path.Combine(Path.GetTempPath(), "renlelor-cache-" + Guid.NewGuid().ToString("N")));
+        string directory = Path.Combine(Path.GetTempPath(), "renlelor-cache-" + Guid.NewGuid().ToString("N"));
+        var cache = new LocationCache(directory);
         cache.Save(new CachedLocations { AccountId = 5, Locale = "en", CachedAt = DateTimeOffset.UnixEpoch, Countries = [] });
 
         Assert.NotNull(await cache.LoadAsync(5, "en"));
@@ -120,6 +121,7 @@ public class LocationTests
         Assert.Null(await cache.LoadAsync(5, "zh-Hans"));
         cache.Clear();
         Assert.Null(await cache.LoadAsync(5, "en"));
+        Directory.Delete(directory);
     }
 
     [Fact]
