@@ -14,7 +14,8 @@ public class LocationTests
     {
         var app = await ShellHarness.StartAsync(directory: directory);
         await app.SignedInAsync(name, paid);
-        await app.Shell.Locations.ClearSearchAsync();
+        app.Shell.Reset();
+        await LinkHarness.WaitUntil(() => app.Shell.Locations.IsShowingList);
         return app;
     }
 

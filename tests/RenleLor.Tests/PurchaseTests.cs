@@ -16,9 +16,10 @@ public class PurchaseTests
         await app.SignedInAsync("pia");
         var purchase = app.Shell.Purchase;
 
-        await purchase.LoadAsync();
+        app.Shell.MainViewModel.GetNavigateCommand.Execute(null);
+        await LinkHarness.WaitUntil(() => purchase.IsListShown);
 
-        Assert.True(purchase.IsListShown);
+        Assert.Equal(RenleLor.Core.Services.PageKind.Purchase, app.Shell.CurrentPage);
         Assert.Equal(new[] { "month-1", "month-12", "day-7" }, purchase.Items.Select(offer => offer.Id));
         var culture = CultureInfo.InvariantCulture;
         string usd = Currencies.Codes()[0];

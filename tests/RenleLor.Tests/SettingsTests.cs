@@ -40,6 +40,22 @@ public class SettingsTests
     }
 
     [Fact]
+    public async Task ConnectionSettings_ChangedWhileConnectedReconnectTheTunnel()
+    {
+        await using var app = await ShellHarness.StartAsync();
+        await app.SignedInAsync("ben");
+        app.Choose(301, "us", "New York");
+        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.WaitForStateAsync(StringResources.CachedString8());
+
+        app.Shell.Settings.ProxyIndex = 2;
+
+        await LinkHarness.WaitUntil(() => app.Service.TunnelRequest?.Obfuscation == OptionLists.Proxies[2]);
+        await app.WaitForStateAsync(StringResources.CachedString8());
+        Assert.Equal(301, app.Client.CurrentSnapshot.Line);
+    }
+
+    [Fact]
     public async Task Modes_TheServiceDoesNotOfferAreNotAvailable()
     {
         await using var app = await ShellHarness.StartAsync();

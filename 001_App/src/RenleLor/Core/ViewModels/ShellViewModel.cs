@@ -45,6 +45,8 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         this.Locations = new LocationsViewModel(client, this.Session, localizer, lease, this, this.Tunnel, new LocationCache(dataDirectory));
         this.Purchase = new PurchaseViewModel(client, this.Session, localizer, navigator, lease);
         this.Settings = new SettingsViewModel(this.Session, localizer, lease, client, this, new StartupRegistration(startupStore, executable), this.Tunnel.Endpoints);
+        // Changed connection settings reach a running tunnel by reconnecting it.
+        this.Settings.SnapshotChanged += (_, _) => _ = this.Tunnel.Refresh();
         this.GoBackCommand = new RelayCommand(this.Hide);
         this.Tray = new TrayViewModel(this, client, localizer, shutdownHandler);
     }
@@ -114,13 +116,22 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         ? PageKind.Login
         : this.currentPage is PageKind.None or PageKind.Login ? PageKind.Main : this.currentPage;
 
-    public void Reset() => this.CurrentPage = PageKind.Locations;
+    /// <summary>Opens the location choice, which loads its list.</summary>
+    public void Reset()
+    {
+        this.CurrentPage = PageKind.Locations;
+        _ = this.Locations.ClearSearchAsync();
+    }
 
     /// <summary>A location was chosen: back to the main page.</summary>
     public void Save() => this.Hide();
 
-    /// <summary>Renewing the account opens the plans.</summary>
-    public void Dismiss() => this.CurrentPage = PageKind.Purchase;
+    /// <summary>Renewing the account opens the plans, which load the catalog.</summary>
+    public void Dismiss()
+    {
+        this.CurrentPage = PageKind.Purchase;
+        _ = this.Purchase.LoadAsync();
+    }
 
     public void NavigateTo(SettingsSection value)
     {

@@ -6,9 +6,20 @@ namespace RenleLor.App.Pages;
 
 public sealed partial class PurchasePage : Page, IAnimatedPage
 {
+    private readonly Microsoft.UI.Dispatching.DispatcherQueueTimer pendingCheck;
+
+    /// <summary>
+    /// While the page is shown, a pending purchase is checked every second; the view model lets
+    /// a check through only as often as it allows.
+    /// </summary>
     public PurchasePage()
     {
         InitializeComponent();
+        pendingCheck = DispatcherQueue.CreateTimer();
+        pendingCheck.Interval = TimeSpan.FromSeconds(1);
+        pendingCheck.Tick += (_, _) => Purchase.RetryPendingPurchase();
+        Loaded += (_, _) => pendingCheck.Start();
+        Unloaded += (_, _) => pendingCheck.Stop();
     }
 
     public Core.ViewModels.ShellViewModel Shell => App.GetShellViewModel();
