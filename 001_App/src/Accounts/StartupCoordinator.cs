@@ -72,7 +72,7 @@ public sealed class StartupCoordinator
             return;
         }
 
-        // Only guest sessions that have a non-empty email are signed in again; every other session
+        // Only guest sessions that have a saved guest code are signed in again; every other session
         // is cleared and the user is sent to settings.
         if (profile.Kind == SessionKind.Guest && profile.GuestCode is { Length: > 0 } email)
         {
