@@ -122,6 +122,11 @@ namespace App.Serialization
         {
             if (Deserialize(frame) is not ResponseFrame response)
                 throw new ParseException(StringResources.CachedString636());
+            return DeserializeResult<T>(response);
+        }
+
+        public static T DeserializeResult<T>(ResponseFrame response) where T : class, IShutdown
+        {
             // A failed response carries only its error code; a missing code falls back to a
             // generic message.
             if (!response.IsSuccess)
