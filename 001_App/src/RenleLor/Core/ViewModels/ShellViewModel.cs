@@ -19,7 +19,6 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
 {
     private readonly FeatureAccess client;
     private PageKind currentPage;
-    private SettingsSection section;
 
     public ShellViewModel(
         FeatureAccess client,
@@ -84,11 +83,7 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         }
     }
 
-    public SettingsSection Section
-    {
-        get => this.section;
-        private set => this.SetProperty(ref this.section, value);
-    }
+    public SettingsSection Section => this.Settings.Section;
 
     /// <summary>
     /// Restores the saved session once the service link is ready; with no saved profile the
@@ -136,7 +131,7 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
     public void NavigateTo(SettingsSection value)
     {
         this.Settings.Section = value;
-        this.Section = value;
+        this.OnPropertyChanged(nameof(this.Section));
         this.CurrentPage = PageKind.Settings;
     }
 
