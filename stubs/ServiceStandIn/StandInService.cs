@@ -249,13 +249,15 @@ public sealed class StandInService
                 }
             }
         }
-        catch (Exception exception) when (exception is JsonException or InvalidOperationException or KeyNotFoundException or FormatException)
+        catch (Exception exception)
         {
-            lock (gate) Send(connection, Failure(id, StringResources.CachedString652()));
-        }
-        catch (IpcException exception)
-        {
-            lock (gate) Send(connection, Failure(id, exception.Code));
+            // No exception filter here: a Release build left gate held when Dispatch threw inside it.
+            if (exception is not (IpcException or JsonException or InvalidOperationException or KeyNotFoundException or FormatException))
+            {
+                throw;
+            }
+
+            lock (gate) Send(connection, Failure(id, exception is IpcException failure ? failure.Code : StringResources.CachedString652()));
         }
     }
 
@@ -485,6 +487,7 @@ public sealed class StandInService
         UserStatus = account.PaidUntil > Now ? AccountStatuses.AllStatuses[0] : account.PaidUntil == 0 ? AccountStatuses.AllStatuses[2] : AccountStatuses.AllStatuses[1],
         ExpiresAt = Math.Max(0, account.PaidUntil),
         GiftMinutes = 0,
+        V = "2.0",
     };
 
     private static T Read<T>(JsonElement payload) => JsonSerializer.Deserialize<T>(payload, JsonCodec.Options) ?? throw new JsonException();

@@ -111,18 +111,14 @@ public class LocationTests
     }
 
     [Fact]
-    public async Task Cache_GivesTheListOnlyForItsAccountAndLanguage()
+    public async Task List_CachedForAnotherAccountIsFetchedAfresh()
     {
-        string directory = Path.Combine(Path.GetTempPath(), "renlelor-cache-" + Guid.NewGuid().ToString("N"));
-        var cache = new LocationCache(directory);
-        cache.Save(new CachedLocations { AccountId = 5, Locale = "en", CachedAt = DateTimeOffset.UnixEpoch, Countries = [] });
+        string directory = Path.Combine(Path.GetTempPath(), "renlelor-tests-" + Guid.NewGuid().ToString("N"));
+        new LocationCache(directory).Save(new CachedLocations { AccountId = 5, Locale = Locale, CachedAt = DateTimeOffset.UnixEpoch, Countries = [] });
 
-        Assert.NotNull(await cache.LoadAsync(5, "en"));
-        Assert.Null(await cache.LoadAsync(6, "en"));
-        Assert.Null(await cache.LoadAsync(5, "zh-Hans"));
-        cache.Clear();
-        Assert.Null(await cache.LoadAsync(5, "en"));
-        Directory.Delete(directory);
+        await using var app = await WithListAsync("gus", directory);
+
+        Assert.Equal(4, app.Shell.Locations.GetVisibleCountries().Count);
     }
 
     [Fact]

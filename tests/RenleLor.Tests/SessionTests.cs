@@ -118,6 +118,10 @@ public class SessionTests
         Assert.Equal(StringResources.CachedString23(), app.Shell.Login.GetPassword());
         Assert.Null(app.Shell.Session.Profile);
         Assert.Equal(PageKind.Login, app.Shell.CurrentPage);
+
+        // The service goes on answering after the error: the right password signs in.
+        await app.SignInAsync("eve", "right");
+        Assert.Equal(PageKind.Main, app.Shell.CurrentPage);
     }
 
     [Theory]

@@ -6,7 +6,8 @@ namespace Accounts;
 
 /// <summary>
 /// The user's saved settings, replaced as a whole through SessionViewModel.Update. Each choice
-/// starts at the first entry of its list; the first mode is the one every service offers.
+/// starts at the first entry of its list, except Mode, which starts at Modes[2]; the first mode is
+/// the one every service offers.
 /// </summary>
 public sealed record AccountState
 {

@@ -26,8 +26,8 @@ public sealed record CachedLocations
 }
 
 /// <summary>
-/// The last fetched country list on disk. It is handed back only for the account and language it
-/// was fetched for.
+/// The last fetched country list on disk, handed back as it was read; the caller checks its
+/// account and language.
 /// </summary>
 public sealed class LocationCache : ILocationCache
 {
@@ -40,8 +40,7 @@ public sealed class LocationCache : ILocationCache
 
     public Task<CachedLocations?> LoadAsync(long accountId, string locale)
     {
-        CachedLocations? cached = DataFolder.Read<CachedLocations>(this.path);
-        return Task.FromResult(cached is not null && cached.AccountId == accountId && string.Equals(cached.Locale, locale, StringComparison.Ordinal) ? cached : null);
+        return Task.FromResult(DataFolder.Read<CachedLocations>(this.path));
     }
 
     public void Save(CachedLocations locations)

@@ -1,6 +1,6 @@
 // Stand-in for the app's hidden string table: each method returns the fixed token "resource." + its
 // name in lower case, except the tray property names, which are the names TrayViewModel raises.
-// The real values are not in this repository; see ../shared/notes/README.md.
+// The real values are not in this repository; see the README's Stand-ins section.
 using RenleLor.Core.ViewModels;
 
 namespace Resources;

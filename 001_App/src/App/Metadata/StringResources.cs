@@ -1,5 +1,5 @@
 // Stand-in for the hidden string table: each id returns the fixed token "cached.string" + N.
-// The real values stay hidden; see ../shared/notes/README.md.
+// The real values stay hidden; see the README's Stand-ins section.
 namespace App.Metadata;
 
 public static class StringResources

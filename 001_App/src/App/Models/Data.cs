@@ -75,6 +75,10 @@ public sealed record SessionInfo : IShutdown
     [JsonPropertyName("gift_minutes")]
     public required int GiftMinutes { get; init; }
 
+    /// <summary>The session format version the service writes; TokenValidator accepts "2.0" only.</summary>
+    [JsonPropertyName("v")]
+    public required string V { get; init; }
+
     public void Shutdown()
     {
         Validators.RequireInRange(UserId, 1L, 9007199254740991L, StringResources.CachedString533());

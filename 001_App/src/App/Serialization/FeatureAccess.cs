@@ -44,7 +44,7 @@ public interface FeatureAccess : INotifyPropertyChanged
     Task<LoginResult> SignInAsync(string account, string password, CancellationToken cancellationToken = default);
     Task<AuthResult> SignInAsGuestAsync(CancellationToken cancellationToken = default);
     Task<SessionInfo> RefreshSessionAsync(SessionToken session, CancellationToken cancellationToken = default);
-    Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default);
+    Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => RequestAsync(session, language, cancellationToken);
     Task<IReadOnlyList<Country>> LoadLocationsAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
     Task<IReadOnlyList<Country>> GetCountriesAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
     Task SyncAccountAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => SendAsync(session, language, cancellationToken);

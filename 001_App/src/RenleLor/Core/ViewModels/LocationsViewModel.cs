@@ -805,7 +805,7 @@ public sealed class LocationsViewModel : ObservableObject
 			list.Add(new ServerGroup(country.Id, countryName, country.IsRecommended ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : FormatLocationCount(servers.Count), statusText, allDynamic ? dynamicText : null, servers, _expanded.Contains(country.Id), SetExpanded, false, country.IsRecommended));
 		}
 		_cachedCountryRows = list;
-		// Recent rows follow the order of RecentEntries, and entries no longer in the catalog are
+		// Recent rows follow the order of RecentConnections, and entries no longer in the catalog are
 		// dropped by OfType.
 		_cachedCityRows = _session.State.RecentConnections.Select((ProfileEntry entry) => recentServers.GetValueOrDefault(entry.GetServerId())).OfType<ServerLocation>().ToArray();
 		RebuildFiltered();

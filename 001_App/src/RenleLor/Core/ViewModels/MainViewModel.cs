@@ -174,7 +174,14 @@ public sealed class MainViewModel : ObservableObject
     public bool HasLocation
     {
         get => this.hasLocation;
-        private set => this.SetProperty(ref this.hasLocation, value, StringResources.CachedString86());
+        private set
+        {
+            if (this.SetProperty(ref this.hasLocation, value, StringResources.CachedString86()))
+            {
+                // IsLocationHintVisible is derived from this field, so its change is raised alongside.
+                this.OnPropertyChanged(nameof(this.IsLocationHintVisible));
+            }
+        }
     }
 
     public string? StatusMessage
