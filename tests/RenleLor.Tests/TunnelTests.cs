@@ -42,6 +42,20 @@ public class TunnelTests
     }
 
     [Fact]
+    public async Task Quit_DisconnectsARunningTunnelWhileTheLinkIsOpen()
+    {
+        await using var app = await ShellHarness.StartAsync();
+        await app.SignedInAsync("ari");
+        app.Choose(301, "us", "New York");
+        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.WaitForStateAsync(Connected);
+
+        await app.Shell.ShutdownAsync();
+
+        Assert.Equal(Idle, app.Service.Status.State);
+    }
+
+    [Fact]
     public async Task Toggle_WhileConnectingCancelsTheConnect()
     {
         await using var app = await ShellHarness.StartAsync(service => service.ConnectDuration = TimeSpan.FromSeconds(30));

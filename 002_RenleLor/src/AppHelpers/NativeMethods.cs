@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 namespace AppHelpers;
 
 /// <summary>
-/// The user32, shell32, kernel32 and uxtheme calls behind the tray icon, its menu and the window
-/// theme.
+/// The user32, shell32, kernel32 and uxtheme calls behind the tray icon, its menu, the window
+/// theme and the window's display scale.
 /// </summary>
 internal static class NativeMethods
 {
@@ -121,6 +121,9 @@ internal static class NativeMethods
 
     [DllImport("user32.dll")]
     public static extern bool SetForegroundWindow(nint window);
+
+    [DllImport("user32.dll")]
+    public static extern uint GetDpiForWindow(nint window);
 
     [DllImport("uxtheme.dll", EntryPoint = "#133")]
     public static extern bool AllowDarkModeForWindow(nint window, bool allow);

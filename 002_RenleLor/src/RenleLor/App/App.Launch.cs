@@ -19,8 +19,10 @@ public partial class App
     {
         var client = new global::App.Models.IpcClient(
             new global::App.Models.PipeServiceClient(), global::App.Models.PipeServiceClient.PipeName, global::App.Models.SystemDelay.Instance);
+        // The service host's stop closes the link on quit, after the shell has disconnected the
+        // tunnel; connectionService stays null, so the stop at session end leaves the link open
+        // for the tunnel's disconnect.
         serviceHost = client;
-        connectionService = client;
         client.Start();
 
         var shell = new ShellViewModel(
@@ -40,6 +42,8 @@ public partial class App
         var window = new MainWindow(shell);
         mainWindow = window;
         window.AppWindow.Closing += OnMainWindowClosing;
+        // Attached before any notice is shown, so a click on one comes to this copy.
+        activationListener = new ActivationListener(() => window.DispatcherQueue.TryEnqueue(window.ShowWindow));
 
         trayViewModel = shell.Tray;
         ((ObservableObject)trayViewModel).PropertyChanged += OnTrayViewModelPropertyChanged;

@@ -70,7 +70,8 @@ internal sealed class TrayIconController(DispatcherQueue dispatcher, Action upda
 
 /// <summary>
 /// The stop steps of shutdown for the services the app runs: the tunnel (a disconnect bounded by
-/// the grace time) and the service connection.
+/// the grace time, which needs the link open) and the service connection (the link closes; the
+/// app leaves that field null and closes the link through the service host's stop instead).
 /// </summary>
 internal static class ServiceStops
 {

@@ -58,3 +58,32 @@ internal sealed class ToastFilter : IFilter
         }
     }
 }
+
+/// <summary>
+/// Shows the running copy's window when one of its notices is clicked. It is attached before
+/// ToastFilter registers the app, as Windows otherwise starts a new copy for the click.
+/// </summary>
+internal sealed class ActivationListener : IDisposable
+{
+    private readonly Action activate;
+
+    public ActivationListener(Action activate)
+    {
+        this.activate = activate;
+        AppNotificationManager.Default.NotificationInvoked += OnNotificationInvoked;
+    }
+
+    public void Dispose()
+    {
+        AppNotificationManager.Default.NotificationInvoked -= OnNotificationInvoked;
+        try
+        {
+            AppNotificationManager.Default.Unregister();
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    private void OnNotificationInvoked(AppNotificationManager sender, AppNotificationActivatedEventArgs args) => activate();
+}

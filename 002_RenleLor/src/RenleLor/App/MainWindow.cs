@@ -1,4 +1,6 @@
 using AppHelpers;
+using Microsoft.UI;
+using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
@@ -6,17 +8,18 @@ using RenleLor.App.Pages;
 using RenleLor.Core.Services;
 using RenleLor.Core.Storage;
 using RenleLor.Core.ViewModels;
+using TileSizing = App.Serialization.TileSizing;
 
 namespace RenleLor.App;
 
 /// <summary>
 /// The app's window: it shows the page the shell names, builds each page the first time it is
-/// shown, follows the saved theme, hides to the tray and lets Escape clear a page's search.
+/// shown, follows the saved theme, hides to the tray and lets Escape clear a page's search. Its
+/// size and place come from TileSizing.
 /// </summary>
 public sealed class MainWindow : Window
 {
     private const double SideColumnWidth = 360;
-    private const double CompactWidth = 720;
 
     private readonly ShellViewModel shell;
     private readonly Grid root = new();
@@ -36,8 +39,8 @@ public sealed class MainWindow : Window
             [PageKind.Settings] = new LazyPageHost(() => new SettingsPage()),
         };
         root.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(OnKeyDown), true);
-        root.SizeChanged += (_, _) => ApplyLayout();
         Content = root;
+        PlaceWindow();
         RefreshContent();
     }
 
@@ -73,13 +76,27 @@ public sealed class MainWindow : Window
 
     public void HideWindow() => AppWindow.Hide();
 
-    /// <summary>A narrow window collapses the page's side column.</summary>
+    /// <summary>The page's content column keeps its width; it is never collapsed.</summary>
     private void ApplyLayout()
     {
         if (shown?.Page is IAnimatedPage page)
         {
-            page.ApplyColumnWidth(SideColumnWidth, root.ActualWidth > 0 && root.ActualWidth < CompactWidth);
+            page.ApplyColumnWidth(SideColumnWidth, false);
         }
+    }
+
+    /// <summary>The default tile size scaled by the display, fitted into the work area and kept on screen.</summary>
+    private void PlaceWindow()
+    {
+        var area = DisplayArea.GetFromWindowId(AppWindow.Id, DisplayAreaFallback.Primary).WorkArea;
+        double scale = NativeMethods.GetDpiForWindow(Win32Interop.GetWindowFromWindowId(AppWindow.Id)) / 96.0;
+        var (width, height) = TileSizing.ComputeTileSize(area.Width, area.Height, scale);
+        var position = AppWindow.Position;
+        AppWindow.MoveAndResize(new Windows.Graphics.RectInt32(
+            TileSizing.ClampOffset(position.X, width, area.X, area.Width),
+            TileSizing.ClampOffset(position.Y, height, area.Y, area.Height),
+            width,
+            height));
     }
 
     private void OnKeyDown(object sender, KeyRoutedEventArgs e)

@@ -135,10 +135,14 @@ public sealed class ShellViewModel : ObservableObject, ISettingsView
         this.CurrentPage = PageKind.Settings;
     }
 
+    /// <summary>
+    /// The first step of quitting: the notices stop, and a running tunnel is disconnected within
+    /// the 1.5 s grace while the service link is still open; the host closes the link after this.
+    /// </summary>
     public Task ShutdownAsync()
     {
         this.Notices.Dispose();
-        return Task.CompletedTask;
+        return this.Tunnel.DisconnectWithTimeoutAsync(TimeSpan.FromMilliseconds(1500));
     }
 
     private async Task WhenReadyAsync()
