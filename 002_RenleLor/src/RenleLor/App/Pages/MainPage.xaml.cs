@@ -142,7 +142,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     /// <summary>
     /// When the button disables while focused, focus moves to the status headline so keyboard users
     /// keep a usable target; when it re-enables, focus returns only if it is still parked on the
-    /// headline.
+    /// headline, and otherwise the flag is cleared.
     /// </summary>
     private void OnConnectButtonIsEnabledChanged(object e, DependencyPropertyChangedEventArgs f)
     {
@@ -150,6 +150,8 @@ public sealed partial class MainPage : Page, IAnimatedPage
         {
             if (connectButtonHadFocus && FocusManager.GetFocusedElement(XamlRoot) == StatusHeadlineText)
                 ConnectButton.Focus(FocusState.Programmatic);
+            else
+                connectButtonHadFocus = false;
             return;
         }
         if (connectButtonHadFocus)
