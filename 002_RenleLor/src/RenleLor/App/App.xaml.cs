@@ -128,7 +128,7 @@ public partial class App : Application, IShutdownHandler
         if (isShuttingDown)
             return;
         isShuttingDown = true;
-        Diagnostics2.MarkShutdown();
+        Diagnostics.MarkShutdown();
         try
         {
             mainWindow?.HideWindow();

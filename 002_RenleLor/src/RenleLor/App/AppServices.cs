@@ -40,7 +40,7 @@ internal static class SingleInstanceGate
 }
 
 /// <summary>Marks the start of shutdown, so that late work can tell the app is closing.</summary>
-internal static class Diagnostics2
+internal static class Diagnostics
 {
     public static DateTimeOffset? ShutdownStartedAt { get; private set; }
 

@@ -1,8 +1,0 @@
-using System.Text.Json.Serialization;
-using App.Models;
-
-namespace App.Serialization;
-
-internal partial class AppJsonContext : JsonSerializerContext
-{
-}

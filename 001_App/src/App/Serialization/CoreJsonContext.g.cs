@@ -1,6 +1,0 @@
-namespace App.Serialization
-{
-    internal partial class AppJsonContext : global::System.Text.Json.Serialization.JsonSerializerContext
-    {
-    }
-}
