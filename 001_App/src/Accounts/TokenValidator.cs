@@ -4,10 +4,10 @@ namespace Accounts
 {
 public static class TokenValidator
 {
-public static bool IsValid(SessionInfo? cfg, DateTimeOffset now)
+public static bool IsValid(SessionInfo? session, DateTimeOffset now)
 {
 // The expiry is compared in Unix seconds and must be strictly later than now.
-return cfg is not null && cfg.V == "2.0" && cfg.ExpiresAt > now.ToUnixTimeSeconds();
+return session is not null && session.V == "2.0" && session.ExpiresAt > now.ToUnixTimeSeconds();
 }
 }
 }

@@ -64,13 +64,13 @@ public sealed record ClientStatus : IShutdown
     public void Shutdown()
     {
         global::App.Serialization.Validators.RequireOneOf(this.State, global::App.Serialization.ConnectionStates.AllStates, StringResources.CachedString179());
-        // 9007199254740991 is 2^53 − 1, the largest integer a double holds exactly, so the value
+        // MaxSafeInteger is 2^53 − 1, the largest integer a double holds exactly, so the value
         // survives readers that parse JSON numbers as doubles.
-        global::App.Serialization.Validators.RequireInRange(this.Generation, 0, 9007199254740991L, StringResources.CachedString577());
+        global::App.Serialization.Validators.RequireInRange(this.Generation, 0, global::App.Serialization.Validators.MaxSafeInteger, StringResources.CachedString577());
         // The upper bound equals int.MaxValue, so in practice only negative lines fail.
-        global::App.Serialization.Validators.RequireInRange((long)this.Line, 0, 2147483647, StringResources.CachedString52());
+        global::App.Serialization.Validators.RequireInRange(this.Line, 0, int.MaxValue, StringResources.CachedString52());
         global::App.Serialization.Validators.RequireOneOf(this.Protocol, global::App.Serialization.OptionLists.ProtocolNames, StringResources.CachedString581());
-        global::App.Serialization.Validators.RequireInRange(this.Since, 0, 9007199254740991L, StringResources.CachedString626());
+        global::App.Serialization.Validators.RequireInRange(this.Since, 0, global::App.Serialization.Validators.MaxSafeInteger, StringResources.CachedString626());
         // An empty Error is accepted; a non-empty one must pass IsWellFormedCode. Null is rejected
         // explicitly, because required only ensures the property is present in the JSON.
         if (Error is null || (Error.Length != 0 && !global::App.Serialization.AccountErrorChecker.IsWellFormedCode(Error))) throw new global::App.Serialization.ParseException(StringResources.CachedString628());

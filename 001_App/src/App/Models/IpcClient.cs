@@ -402,7 +402,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
             {
                 // Frames are limited to 1048576 bytes, which is 1 MiB. A null frame means the
                 // stream ended and causes a normal close.
-                var frame = await FrameReader.ReadFrameAsync(connection.GetTransport().Content, 1048576, connection.GetToken())
+                var frame = await FrameReader.ReadFrameAsync(connection.GetTransport().Content, FrameReader.MaxPayloadSize, connection.GetToken())
                     .ConfigureAwait(false);
                 if (frame is null)
                 {

@@ -260,7 +260,7 @@ internal sealed class PipeServerInfo : IStreamCounters
                 }
 
                 // Any state other than running, such as start pending, yields 0.
-                return status.CurrentState == ServiceRunning ? (uint)status.ProcessId : 0;
+                return status.CurrentState == ServiceRunning ? status.ProcessId : 0;
             }
             finally
             {

@@ -26,11 +26,11 @@ public sealed record ActiveSession : IShutdown
 
     public void Shutdown()
     {
-        // 9007199254740991 is 2^53 - 1, the largest integer a double holds exactly, so values stay
+        // MaxSafeInteger is 2^53 - 1, the largest integer a double holds exactly, so values stay
         // exact for JSON readers that parse numbers as doubles.
-        Validators.RequireInRange(Generation, 0L, 9007199254740991L, StringResources.CachedString577());
-        Validators.RequireInRange(ReceiveCursor, 0L, 9007199254740991L, StringResources.CachedString622());
-        Validators.RequireInRange(TransmitCursor, 0L, 9007199254740991L, StringResources.CachedString624());
+        Validators.RequireInRange(Generation, 0L, Validators.MaxSafeInteger, StringResources.CachedString577());
+        Validators.RequireInRange(ReceiveCursor, 0L, Validators.MaxSafeInteger, StringResources.CachedString622());
+        Validators.RequireInRange(TransmitCursor, 0L, Validators.MaxSafeInteger, StringResources.CachedString624());
     }
 }
 
@@ -45,7 +45,7 @@ public sealed record SessionToken : IShutdown
     public void Shutdown()
     {
         // User ids start at 1, so zero is rejected.
-        Validators.RequireInRange(UserId, 1L, 9007199254740991L, StringResources.CachedString533());
+        Validators.RequireInRange(UserId, 1L, Validators.MaxSafeInteger, StringResources.CachedString533());
         Validators.RequireVisibleAsciiText(Token, StringResources.CachedString620());
     }
 
@@ -81,11 +81,11 @@ public sealed record SessionInfo : IShutdown
 
     public void Shutdown()
     {
-        Validators.RequireInRange(UserId, 1L, 9007199254740991L, StringResources.CachedString533());
+        Validators.RequireInRange(UserId, 1L, Validators.MaxSafeInteger, StringResources.CachedString533());
         // An empty email passes because only the length is bounded.
         Validators.RequireLengthInRange(Email, 0, 320, StringResources.CachedString542());
         Validators.RequireOneOf(UserStatus, AccountStatuses.AllStatuses, StringResources.CachedString544());
-        Validators.RequireInRange(ExpiresAt, 0L, 9007199254740991L, StringResources.CachedString546());
+        Validators.RequireInRange(ExpiresAt, 0L, Validators.MaxSafeInteger, StringResources.CachedString546());
         // Negative minutes fail. The int widens to long for the check.
         Validators.RequireInRange(GiftMinutes, 0L, int.MaxValue, StringResources.CachedString548());
     }

@@ -316,7 +316,7 @@ namespace App.Serialization
             if (type.ValueKind != JsonValueKind.String)
                 throw new ParseException(StringResources.CachedString635());
             // Request numbers run from 1 to 2^53 - 1, the range of exact integers in JSON.
-            long number = ReadRange(value.GetProperty(StringResources.CachedString646()), 1, 9007199254740991L, StringResources.CachedString646());
+            long number = ReadRange(value.GetProperty(StringResources.CachedString646()), 1, Validators.MaxSafeInteger, StringResources.CachedString646());
             JsonElement payload = value.GetProperty(StringResources.CachedString463());
             string name = type.GetString();
             if (name == StringResources.CachedString200())

@@ -17,7 +17,7 @@ namespace App.Serialization
         private static readonly IReadOnlyList<string> ignoredQueryKeys = [StringResources.CachedString533(), StringResources.CachedString534(), StringResources.CachedString535()];
         private static readonly Uri fallbackUri = new(StringResources.CachedString536());
         private static readonly IReadOnlyList<string> allowedDomainSuffixes = [StringResources.CachedString537()];
-        private const long MaxVersion = 9007199254740991L;
+        private const long MaxVersion = Validators.MaxSafeInteger;
 
         public static IReadOnlyList<string> IgnoredQueryKeys { get => ignoredQueryKeys; }
 
@@ -26,37 +26,37 @@ namespace App.Serialization
         public static IReadOnlyList<string> AllowedDomainSuffixes { get => allowedDomainSuffixes; }
 
         /// <summary>Appends the version and description query pairs to a validated root URI, dropping ignored keys. Invalid inputs yield <see cref="FallbackUri"/>.</summary>
-        public static Uri BuildRequestUri(string text, long version, string desc)
+        public static Uri BuildRequestUri(string text, long version, string description)
         {
             // MaxVersion is 2^53 - 1, the largest integer a JSON double holds exactly, so the
             // version survives a round trip through a JavaScript number.
-            if (version < 1 || version > MaxVersion || !IsValidDescription(desc) || !TryCreateSafeUri(text, out Uri root))
+            if (version < 1 || version > MaxVersion || !IsValidDescription(description) || !TryCreateSafeUri(text, out Uri root))
                 return FallbackUri;
 
             // Query keeps its leading '?', so one character is stripped; a query of just "?" or
             // none at all leaves nothing to split.
             string existing = root.Query.Length > 1 ? root.Query[1..] : StringResources.CachedString23();
             List<string> pairs = [];
-            foreach (string p in existing.Split('&'))
+            foreach (string pair in existing.Split('&'))
             {
                 // Empty segments from "a&&b" or a trailing '&' are dropped, as are existing
                 // ignored keys, so the appended pairs are never duplicated by ones already in the
                 // root.
-                if (p.Length == 0 || IsIgnoredQueryPair(p))
+                if (pair.Length == 0 || IsIgnoredQueryPair(pair))
                     continue;
-                pairs.Add(p);
+                pairs.Add(pair);
             }
 
             pairs.Add(StringResources.CachedString527() + version.ToString(CultureInfo.InvariantCulture));
-            pairs.Add(StringResources.CachedString528() + Uri.EscapeDataString(desc));
+            pairs.Add(StringResources.CachedString528() + Uri.EscapeDataString(description));
             pairs.Add(StringResources.CachedString529() + Uri.EscapeDataString(StringResources.CachedString530()));
 
             // Port -1 makes UriBuilder omit the port, which is already the HTTPS default because
             // the root passed TryCreateSafeUri.
-            Uri u = new UriBuilder(root) { Query = string.Join(StringResources.CachedString531(), pairs), Port = -1 }.Uri;
+            Uri built = new UriBuilder(root) { Query = string.Join(StringResources.CachedString531(), pairs), Port = -1 }.Uri;
             // The rebuilt URI is checked again because appending the pairs can push it past
             // MaxUrlLength or change what the checks see.
-            return u.AbsoluteUri.Length <= MaxUrlLength && TryCreateSafeUri(u.AbsoluteUri, out _) ? u : FallbackUri;
+            return built.AbsoluteUri.Length <= MaxUrlLength && TryCreateSafeUri(built.AbsoluteUri, out _) ? built : FallbackUri;
         }
 
         /// <summary>Accepts only <c>https://host[/path][?query]</c> on the default port with an allowed host.</summary>
@@ -82,14 +82,14 @@ namespace App.Serialization
         }
 
         /// <summary>Rejects empty hosts, trailing dots and malformed labels; otherwise accepts an exact or subdomain match against an allowed suffix.</summary>
-        public static bool IsAllowedHost(string t)
+        public static bool IsAllowedHost(string host)
         {
             // A trailing dot would let "example.com." pass a suffix match while naming a different
             // absolute host, so it is rejected first.
-            if (string.IsNullOrEmpty(t) || t.EndsWith('.'))
+            if (string.IsNullOrEmpty(host) || host.EndsWith('.'))
                 return false;
-            string d = t.ToLowerInvariant();
-            foreach (string label in d.Split('.'))
+            string lowerHost = host.ToLowerInvariant();
+            foreach (string label in lowerHost.Split('.'))
             {
                 // Empty labels, as in "a..b", fail this test, as do labels with the prefix from
                 // CachedString532.
@@ -102,33 +102,33 @@ namespace App.Serialization
             {
                 // The suffix is matched with a separator in front, so a host is accepted only as
                 // the root itself or as a subdomain, and "evilroot" never matches "root".
-                if (d == root || d.EndsWith(StringResources.CachedString437() + root, StringComparison.Ordinal))
+                if (lowerHost == root || lowerHost.EndsWith(StringResources.CachedString437() + root, StringComparison.Ordinal))
                     return true;
             }
             return false;
         }
 
-        private static bool IsValidDescription(string t) => t is { Length: >= 1 and <= 64 } && t.All(c => c is >= '!' and <= '~'); // 1 to 64 printable ASCII characters.
+        private static bool IsValidDescription(string description) => description is { Length: >= 1 and <= 64 } && description.All(c => c is >= '!' and <= '~'); // 1 to 64 printable ASCII characters.
 
-        private static bool IsIgnoredQueryPair(string t)
+        private static bool IsIgnoredQueryPair(string pair)
         {
-            int i = t.IndexOf('=');
-            string n = i < 0 ? t : t[..i];
-            string d;
+            int separator = pair.IndexOf('=');
+            string name = separator < 0 ? pair : pair[..separator];
+            string decoded;
             try
             {
                 // A '+' stands for a space in form-encoded queries; malformed percent escapes fall
                 // back to the raw name instead of throwing.
-                d = Uri.UnescapeDataString(n.Replace('+', ' '));
+                decoded = Uri.UnescapeDataString(name.Replace('+', ' '));
             }
             catch (UriFormatException)
             {
-                d = n;
+                decoded = name;
             }
 
             // Trimming and case-insensitive matching catch variants such as "%20Key" or "KEY" of
             // an ignored key.
-            return IgnoredQueryKeys.Contains(d.Trim(), StringComparer.OrdinalIgnoreCase);
+            return IgnoredQueryKeys.Contains(decoded.Trim(), StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -17,16 +17,16 @@ namespace App.Serialization
                 dpiScale = 1.0;
 
             // At a scale of 1.5 this is 630 by 1020 pixels.
-            int want_w = (int)System.Math.Round(DefaultWidth * dpiScale);
-            int want_h = (int)System.Math.Round(DefaultHeight * dpiScale);
+            int wantWidth = (int)System.Math.Round(DefaultWidth * dpiScale);
+            int wantHeight = (int)System.Math.Round(DefaultHeight * dpiScale);
             if (width <= 0 || height <= 0)
-                return (want_w, want_h);
+                return (wantWidth, wantHeight);
 
             // Negative margins count as zero, and the result is never below 1, even when the
             // margin fills the whole area.
             int maxW = System.Math.Max(1, width - System.Math.Max(0, marginWidth));
             int maxH = System.Math.Max(1, height - System.Math.Max(0, marginHeight));
-            return (System.Math.Min(want_w, maxW), System.Math.Min(want_h, maxH));
+            return (System.Math.Min(wantWidth, maxW), System.Math.Min(wantHeight, maxH));
         }
 
         /// <summary>Moves <paramref name="left"/> so the item's right edge stays within <paramref name="workLeft"/> + <paramref name="workWidth"/>, but never left of <paramref name="workLeft"/>.</summary>

@@ -41,9 +41,9 @@ namespace App.Models
     {
         [JsonPropertyName("generation")] public required long Generation { get; init; }
         /// <summary>
-        /// 9007199254740991 is 2^53−1, the largest integer a double holds exactly.
+        /// MaxSafeInteger is 2^53−1, the largest integer a double holds exactly.
         /// </summary>
-        public void Shutdown() => Validators.RequireInRange(Generation, 0L, 9007199254740991L, StringResources.CachedString577());
+        public void Shutdown() => Validators.RequireInRange(Generation, 0L, Validators.MaxSafeInteger, StringResources.CachedString577());
     }
 
     public sealed record SessionAccountRequest : IShutdown
