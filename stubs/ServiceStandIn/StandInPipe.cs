@@ -106,30 +106,30 @@ public sealed class StandInPipeOpener(StandInHost host) : IStreamOpener
             throw new IpcException(StringResources.CachedString675());
         }
 
-        return new Handle(new NetworkStream(socket, true), new Counters(socket, serviceProcess, host, ReportedOwner));
+        return new Handle(new NetworkStream(socket, true), new PeerServerInfo(socket, serviceProcess, host, ReportedOwner));
     }
 
-    private sealed class Handle(Stream content, IStreamCounters counters) : IStreamHandle
+    private sealed class Handle(Stream content, IStreamCounters serverInfo) : IStreamHandle
     {
         public Stream Content => content;
 
-        public IStreamCounters GetCounters => counters;
+        public IStreamCounters ServerInfo => serverInfo;
 
         public ValueTask DisposeAsync() => content.DisposeAsync();
     }
 
-    /// <summary>The same counters as PipeServerInfo, read from the socket's peer credentials.</summary>
-    private sealed class Counters(Socket socket, uint serviceProcess, StandInHost host, uint? reportedOwner) : IStreamCounters
+    /// <summary>The same checks as PipeServerInfo, read from the socket's peer credentials.</summary>
+    private sealed class PeerServerInfo(Socket socket, uint serviceProcess, StandInHost host, uint? reportedOwner) : IStreamCounters
     {
-        public uint Size => serviceProcess;
+        public uint ServiceProcessId => serviceProcess;
 
-        public bool Validate() => (reportedOwner ?? Peer().Uid) == host.SystemAccount;
+        public bool IsOwnedBySystem() => (reportedOwner ?? Peer().Uid) == host.SystemAccount;
 
-        public uint ReadCount() => host.SessionId;
+        public uint GetServerSessionId() => host.SessionId;
 
-        public uint WriteCount() => Peer().Pid;
+        public uint GetServerProcessId() => Peer().Pid;
 
-        public uint Capacity() => host.ProcessId;
+        public uint GetRunningServiceProcessId() => host.ProcessId;
 
         /// <summary>SO_PEERCRED: the process id, user id and group id of the server end.</summary>
         private (uint Pid, uint Uid) Peer()

@@ -108,14 +108,13 @@ namespace App.Serialization
     public interface IStreamCounters
     {
         /// <summary>
-        /// Counters are unsigned, so they never go negative and subtraction between them wraps on
-        /// underflow.
+        /// Process and session ids are unsigned, as Windows reports them.
         /// </summary>
-        uint Size { get; }
-        bool Validate();
-        uint ReadCount();
-        uint WriteCount();
-        uint Capacity();
+        uint ServiceProcessId { get; }
+        bool IsOwnedBySystem();
+        uint GetServerSessionId();
+        uint GetServerProcessId();
+        uint GetRunningServiceProcessId();
     }
 
     public interface IDelayer
@@ -131,11 +130,11 @@ namespace App.Serialization
     {
         Stream Content { get; }
 
-        IStreamCounters GetCounters { get; }
+        IStreamCounters ServerInfo { get; }
     }
 
     public interface IShutdown
     {
-        void Shutdown();
+        void Validate();
     }
 }

@@ -5,7 +5,7 @@ using App.Serialization;
 namespace App.Models;
 
 /// <summary>
-/// Status snapshot received from the service. Shutdown checks each field in turn and throws at the
+/// Status snapshot received from the service. Validate checks each field in turn and throws at the
 /// first invalid one.
 /// </summary>
 public sealed record ClientStatus : IShutdown
@@ -61,7 +61,7 @@ public sealed record ClientStatus : IShutdown
 
     [JsonIgnore] public string Reason => Error;
 
-    public void Shutdown()
+    public void Validate()
     {
         global::App.Serialization.Validators.RequireOneOf(this.State, global::App.Serialization.ConnectionStates.AllStates, StringResources.CachedString179());
         // MaxSafeInteger is 2^53 − 1, the largest integer a double holds exactly, so the value

@@ -22,7 +22,7 @@ public sealed record Region : IShutdown
 
     [JsonIgnore] public string Type => Level;
 
-    public void Shutdown()
+    public void Validate()
     {
         Validators.RequireInRange(ChannelId, 1L, int.MaxValue, StringResources.CachedString379());
         Validators.RequireLengthInRange(ChannelName, 1, 128, StringResources.CachedString592());
@@ -59,7 +59,7 @@ public sealed record Country : IShutdown
 
     [JsonIgnore] public bool IsRecommended => Selected;
 
-    public void Shutdown()
+    public void Validate()
     {
         Validators.RequireTwoLetterCode(Code, StringResources.CachedString404());
         // && binds tighter than ||, so a null list always fails, while an empty list passes only
@@ -71,7 +71,7 @@ public sealed record Country : IShutdown
         foreach (Region line in Lines)
         {
             // Each line is null-checked before its own fields are validated.
-            Validators.RequireNotNull(line, StringResources.CachedString573()).Shutdown();
+            Validators.RequireNotNull(line, StringResources.CachedString573()).Validate();
         }
     }
 }

@@ -17,9 +17,9 @@ public sealed class Manifest : IShutdown
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
     public IReadOnlyList<string> Modes { get; init; } = [];
 
-    public void Shutdown()
+    public void Validate()
     {
-        Validators.RequireNotNull(Snapshot, StringResources.CachedString193()).Shutdown();
+        Validators.RequireNotNull(Snapshot, StringResources.CachedString193()).Validate();
         if (Modes is null || Modes.Count > OptionLists.MaxSlots) throw new ParseException(StringResources.CachedString588());
         foreach (string mode in Modes) Validators.RequireLengthInRange(mode, 1, 64, StringResources.CachedString588());
     }

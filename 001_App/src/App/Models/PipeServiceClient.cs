@@ -133,19 +133,19 @@ public sealed class PipeServiceClient : IStreamOpener
     private sealed class PipeConnection : IStreamHandle, System.IAsyncDisposable
     {
         private readonly Stream stream;
-        private readonly IStreamCounters counters;
+        private readonly IStreamCounters serverInfo;
 
-        public PipeConnection(NamedPipeClientStream stream, IStreamCounters counters)
+        public PipeConnection(NamedPipeClientStream stream, IStreamCounters serverInfo)
         {
             this.stream = stream;
-            // The counters share the stream's handle without owning it, so they work only until
+            // The server info shares the stream's handle without owning it, so they work only until
             // the stream is disposed.
-            this.counters = counters;
+            this.serverInfo = serverInfo;
         }
 
         public Stream Content => this.stream;
 
-        public IStreamCounters GetCounters => this.counters;
+        public IStreamCounters ServerInfo => this.serverInfo;
 
         public ValueTask DisposeAsync()
         {
@@ -173,10 +173,10 @@ internal sealed class PipeServerInfo : IStreamCounters
     }
 
     /// <summary>The service's process id recorded when the connection was opened.</summary>
-    public uint Size => this.serviceProcessId;
+    public uint ServiceProcessId => this.serviceProcessId;
 
     /// <summary>Reports whether the pipe is owned by the local system account.</summary>
-    public bool Validate()
+    public bool IsOwnedBySystem()
     {
         // The owner SID points into the returned descriptor, so it is checked before the
         // descriptor is freed.
@@ -198,7 +198,7 @@ internal sealed class PipeServerInfo : IStreamCounters
     }
 
     /// <summary>The session id of the pipe's server process.</summary>
-    public uint ReadCount()
+    public uint GetServerSessionId()
     {
         if (!NativeMethods.GetNamedPipeServerSessionId(this.pipeHandle, out uint sessionId))
         {
@@ -209,7 +209,7 @@ internal sealed class PipeServerInfo : IStreamCounters
     }
 
     /// <summary>The process id of the pipe's server process.</summary>
-    public uint WriteCount()
+    public uint GetServerProcessId()
     {
         if (!NativeMethods.GetNamedPipeServerProcessId(this.pipeHandle, out uint processId))
         {
@@ -219,10 +219,10 @@ internal sealed class PipeServerInfo : IStreamCounters
         return processId;
     }
 
-    public uint Capacity()
+    public uint GetRunningServiceProcessId()
     {
         // The id is queried afresh, so a service restarted since the connection opened reports an
-        // id that differs from Size.
+        // id that differs from ServiceProcessId.
         return QueryServiceProcessId();
     }
 

@@ -24,7 +24,7 @@ public sealed record ProductCatalog : IShutdown
         get; init;
     }
 
-    public void Shutdown()
+    public void Validate()
     {
         // An empty list is allowed, but a null list or more than 64 products is rejected.
         if (this.Products == null || this.Products.Count > 64)
@@ -37,7 +37,7 @@ public sealed record ProductCatalog : IShutdown
         {
             // Each product is validated before its Id is recorded, and Ids must be unique under
             // ordinal comparison.
-            Validators.RequireNotNull(product, StringResources.CachedString613()).Shutdown();
+            Validators.RequireNotNull(product, StringResources.CachedString613()).Validate();
             if (!seenIds.Add(product.Id))
             {
                 throw new ParseException(StringResources.CachedString613());

@@ -5,7 +5,7 @@ using App.Metadata;
 using App.Serialization;
 
 /// <summary>
-/// Counters for the active session. Shutdown rejects any value outside 0 to 2^53 - 1.
+/// Counters for the active session. Validate rejects any value outside 0 to 2^53 - 1.
 /// </summary>
 public sealed record ActiveSession : IShutdown
 {
@@ -24,7 +24,7 @@ public sealed record ActiveSession : IShutdown
 
     [JsonIgnore] public long BytesSent => TransmitCursor;
 
-    public void Shutdown()
+    public void Validate()
     {
         // MaxSafeInteger is 2^53 - 1, the largest integer a double holds exactly, so values stay
         // exact for JSON readers that parse numbers as doubles.
@@ -42,7 +42,7 @@ public sealed record SessionToken : IShutdown
     [JsonPropertyName("token")]
     public required string Token { get; init; }
 
-    public void Shutdown()
+    public void Validate()
     {
         // User ids start at 1, so zero is rejected.
         Validators.RequireInRange(UserId, 1L, Validators.MaxSafeInteger, StringResources.CachedString533());
@@ -79,7 +79,7 @@ public sealed record SessionInfo : IShutdown
     [JsonPropertyName("v")]
     public required string V { get; init; }
 
-    public void Shutdown()
+    public void Validate()
     {
         Validators.RequireInRange(UserId, 1L, Validators.MaxSafeInteger, StringResources.CachedString533());
         // An empty email passes because only the length is bounded.
@@ -98,7 +98,7 @@ public sealed record EmptyMessage : IShutdown
     /// </summary>
     public static EmptyMessage Instance { get; } = new EmptyMessage();
 
-    public void Shutdown()
+    public void Validate()
     {
     }
 }

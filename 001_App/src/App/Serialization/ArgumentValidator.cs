@@ -17,7 +17,7 @@ public static class ArgumentValidator
         ArgumentNullException.ThrowIfNull(pipe, StringResources.CachedString723());
         // Checks run in this order and stop at the first false, so the session and process are
         // queried only for a pipe owned by the local system account.
-        Require(() => pipe.Validate() && pipe.ReadCount() == 0 && IsServiceProcess(pipe));
+        Require(() => pipe.IsOwnedBySystem() && pipe.GetServerSessionId() == 0 && IsServiceProcess(pipe));
     }
 
     /// <summary>Rejects the connection unless the pipe is served by the running service's process.</summary>
@@ -29,10 +29,10 @@ public static class ArgumentValidator
 
     private static bool IsServiceProcess(IStreamCounters pipe)
     {
-        uint processId = pipe.WriteCount();
+        uint processId = pipe.GetServerProcessId();
         // A zero id never passes, and the server's id must match both the id recorded at open and
         // the id the service reports now.
-        return processId != 0 && processId == pipe.Size && pipe.Capacity() == processId;
+        return processId != 0 && processId == pipe.ServiceProcessId && pipe.GetRunningServiceProcessId() == processId;
     }
 
     private static void Require(Func<bool> check)

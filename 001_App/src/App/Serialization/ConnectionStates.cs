@@ -17,7 +17,7 @@ public static class ConnectionStates
     public const string DisconnectingState = "disconnecting";
 
     /// <summary>
-    /// ClientStatus.Shutdown rejects any State not in this list. ClientStatus.Default takes its
+    /// ClientStatus.Validate rejects any State not in this list. ClientStatus.Default takes its
     /// State from the same resource as the first entry.
     /// </summary>
     private static readonly IReadOnlyList<string> allStates = [

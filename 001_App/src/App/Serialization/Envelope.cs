@@ -161,8 +161,8 @@ namespace App.Serialization
 
             if (message is null)
                 throw new ParseException(typeof(T).Name);
-            // Shutdown is called on each decoded message before it is returned.
-            message.Shutdown();
+            // Validate is called on each decoded message before it is returned.
+            message.Validate();
             return message;
         }
 

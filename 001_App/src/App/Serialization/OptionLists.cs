@@ -12,7 +12,7 @@ public static class OptionLists
     internal const int MaxSlots = 8;
 
     /// <summary>
-    /// ClientStatus.Shutdown rejects any Protocol not in this list. ClientStatus.Default takes its
+    /// ClientStatus.Validate rejects any Protocol not in this list. ClientStatus.Default takes its
     /// Protocol from the same resource as the first entry.
     /// </summary>
     private static readonly IReadOnlyList<string> protocolNames = [

@@ -4,7 +4,7 @@ using App.Metadata;
 namespace App.Serialization;
 
 /// <summary>
-/// Raised when a received value fails validation, such as in ClientStatus.Shutdown.
+/// Raised when a received value fails validation, such as in ClientStatus.Validate.
 /// </summary>
 public sealed class ParseException : Exception
 {

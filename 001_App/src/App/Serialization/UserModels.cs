@@ -43,7 +43,7 @@ namespace App.Models
         /// <summary>
         /// MaxSafeInteger is 2^53−1, the largest integer a double holds exactly.
         /// </summary>
-        public void Shutdown() => Validators.RequireInRange(Generation, 0L, Validators.MaxSafeInteger, StringResources.CachedString577());
+        public void Validate() => Validators.RequireInRange(Generation, 0L, Validators.MaxSafeInteger, StringResources.CachedString577());
     }
 
     public sealed record SessionAccountRequest : IShutdown
@@ -53,7 +53,7 @@ namespace App.Models
         /// <summary>
         /// Session is checked before Account, and the first failure throws.
         /// </summary>
-        public void Shutdown() { Validators.RequireNotNull(Session, StringResources.CachedString550()).Shutdown(); Validators.RequireNotNull(Account, StringResources.CachedString549()).Shutdown(); }
+        public void Validate() { Validators.RequireNotNull(Session, StringResources.CachedString550()).Validate(); Validators.RequireNotNull(Account, StringResources.CachedString549()).Validate(); }
     }
 
     public sealed record GuestLoginRequest : IShutdown
@@ -61,7 +61,7 @@ namespace App.Models
         [JsonPropertyName("session")] public required SessionToken Session { get; init; }
         [JsonPropertyName("account")] public required SessionInfo Account { get; init; }
         [JsonPropertyName("guest_password")] public required string GuestPassword { get; init; }
-        public void Shutdown() { Validators.RequireNotNull(Session, StringResources.CachedString550()).Shutdown(); Validators.RequireNotNull(Account, StringResources.CachedString549()).Shutdown(); Validators.RequireLengthInRange(GuestPassword,1,4096,StringResources.CachedString579()); }
+        public void Validate() { Validators.RequireNotNull(Session, StringResources.CachedString550()).Validate(); Validators.RequireNotNull(Account, StringResources.CachedString549()).Validate(); Validators.RequireLengthInRange(GuestPassword,1,4096,StringResources.CachedString579()); }
         /// <summary>
         /// This replaces the record's generated ToString, which would list every property including
         /// GuestPassword. Only the session's user id is printed.
@@ -72,20 +72,20 @@ namespace App.Models
     public sealed record AccountRequest : IShutdown
     {
         [JsonPropertyName("account")] public required SessionInfo Account { get; init; }
-        public void Shutdown() => Validators.RequireNotNull(Account, StringResources.CachedString549()).Shutdown();
+        public void Validate() => Validators.RequireNotNull(Account, StringResources.CachedString549()).Validate();
     }
 
     public sealed record CountryListRequest : IShutdown
     {
         [JsonPropertyName("countries")] public required IReadOnlyList<Country> Countries { get; init; }
-        public void Shutdown()
+        public void Validate()
         {
             // A JSON null still satisfies required, so null is checked here before iterating.
             if (Countries is null) throw new ParseException(StringResources.CachedString618());
             var ids = new HashSet<int>();
             foreach (Country country in Countries)
             {
-                Validators.RequireNotNull(country, StringResources.CachedString618()).Shutdown();
+                Validators.RequireNotNull(country, StringResources.CachedString618()).Validate();
                 // One id set is shared across all countries, so a region id repeated in two
                 // different countries is also rejected. Each country is validated before its Lines
                 // are read.
@@ -105,7 +105,7 @@ namespace App.Models
         [JsonPropertyName("original_price_minor")] public required long OriginalPriceMinor { get; init; }
         [JsonPropertyName("currency")] public required string Currency { get; init; }
         [JsonPropertyName("hot")] public required bool IsHot { get; init; }
-        public void Shutdown()
+        public void Validate()
         {
             // Id must be 1 to 64 characters, all printable ASCII from '!' to '~'. Spaces and
             // control characters are rejected.
