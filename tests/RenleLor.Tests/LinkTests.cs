@@ -15,7 +15,7 @@ public class LinkTests
         await using var link = new LinkHarness();
         var client = await link.ReadyAsync();
 
-        Assert.Equal(link.Service.OfferedModes, client.Messages);
+        Assert.Equal(link.Service.OfferedModes, client.SupportedModes);
         Assert.Equal(link.Service.Status, client.CurrentSnapshot);
         long account = link.Service.AddAccount("ann@example.com", "secret");
         var login = await client.SignInAsync("ann@example.com", "secret");
@@ -38,7 +38,7 @@ public class LinkTests
         await using var link = new LinkHarness(service => service.SupportsModes = false);
         var client = await link.ReadyAsync();
 
-        Assert.Empty(client.Messages);
+        Assert.Empty(client.SupportedModes);
         Assert.Empty(link.Delay.Delays);
     }
 

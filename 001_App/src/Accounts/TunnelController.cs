@@ -41,7 +41,7 @@ public sealed class TunnelController : ObservableObject
         _session = session;
         _shell = shell;
         _endpoints = endpoints ?? new DefaultAccountService(null);
-        _knownClientGeneration = session.Generation;
+        _knownClientGeneration = session.Version;
         session.PropertyChanged += this.OnSessionPropertyChanged;
     }
 
@@ -62,9 +62,9 @@ public sealed class TunnelController : ObservableObject
     /// newer than both the session status and the last disconnect reply. For example, with connect
     /// ticks 50, status 40 and disconnect ticks 30, this is true.
     /// </summary>
-    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _session.ConnectionState == ClientState.Ready && _lastConnectedStateTicks > _session.Status.UpdatedAtTicks && _lastConnectedStateTicks > _lastDisconnectedStateTicks);
+    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _session.State == ClientState.Ready && _lastConnectedStateTicks > _session.CurrentSnapshot.UpdatedAtTicks && _lastConnectedStateTicks > _lastDisconnectedStateTicks);
 
-    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _session.ConnectionState == ClientState.Ready && _lastDisconnectedStateTicks > _session.Status.UpdatedAtTicks && _lastDisconnectedStateTicks > _lastConnectedStateTicks);
+    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _session.State == ClientState.Ready && _lastDisconnectedStateTicks > _session.CurrentSnapshot.UpdatedAtTicks && _lastDisconnectedStateTicks > _lastConnectedStateTicks);
 
     public bool CanConnectOrDisconnect => this.CanConnect || this.CanDisconnect;
 
@@ -74,7 +74,7 @@ public sealed class TunnelController : ObservableObject
         set => _connectTimeout = value;
     }
 
-    public bool IsActive => _session.ConnectionState == ClientState.Ready && (_activeAction == TunnelCommand.Connect || IsSystemTunnelName(_session.Status.Status) || _session.Status.Status == StringResources.CachedString8());
+    public bool IsActive => _session.State == ClientState.Ready && (_activeAction == TunnelCommand.Connect || IsSystemTunnelName(_session.CurrentSnapshot.Status) || _session.CurrentSnapshot.Status == StringResources.CachedString8());
 
     public string? StatusText => _progressText;
 
@@ -104,7 +104,7 @@ public sealed class TunnelController : ObservableObject
 
     public async Task ConnectAsync(int serverId)
     {
-        if (_session.ConnectionState != ClientState.Ready || _shell.Profile is null || serverId < 1)
+        if (_session.State != ClientState.Ready || _shell.Profile is null || serverId < 1)
         {
             return;
         }
@@ -113,7 +113,7 @@ public sealed class TunnelController : ObservableObject
         // FetchAsync when a disconnect came in is abandoned by the check after the await.
         var version = _commandVersion;
         var credentials = await this.Endpoints.FetchAsync();
-        if (_session.ConnectionState != ClientState.Ready || _shell.Profile is null || _commandVersion != version)
+        if (_session.State != ClientState.Ready || _shell.Profile is null || _commandVersion != version)
         {
             return;
         }
@@ -153,10 +153,10 @@ public sealed class TunnelController : ObservableObject
 
     public Task SyncTunnelAsync()
     {
-        var status = _session.Status;
+        var status = _session.CurrentSnapshot;
         // No resync while any disconnect is queued, running or pending, or when the newest reply
         // is a disconnect that is newer than the status.
-        if (_session.ConnectionState != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _shell.State.IsDisconnectPending || (_lastDisconnectedStateTicks > status.UpdatedAtTicks && _lastDisconnectedStateTicks >= _lastConnectedStateTicks))
+        if (_session.State != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _shell.State.IsDisconnectPending || (_lastDisconnectedStateTicks > status.UpdatedAtTicks && _lastDisconnectedStateTicks >= _lastConnectedStateTicks))
         {
             return Task.CompletedTask;
         }
@@ -184,7 +184,7 @@ public sealed class TunnelController : ObservableObject
 
     public async Task DisconnectAsync()
     {
-        if (_session.ConnectionState != ClientState.Ready)
+        if (_session.State != ClientState.Ready)
         {
             return;
         }
@@ -244,7 +244,7 @@ public sealed class TunnelController : ObservableObject
     /// </summary>
     public Task FetchPendingStatusAsync()
     {
-        if (!_shell.State.IsDisconnectPending || _session.ConnectionState != ClientState.Ready)
+        if (!_shell.State.IsDisconnectPending || _session.State != ClientState.Ready)
         {
             return Task.CompletedTask;
         }
@@ -268,12 +268,12 @@ public sealed class TunnelController : ObservableObject
     public async Task DisconnectWithTimeoutAsync(TimeSpan timeout)
     {
         this.ActiveCommand = TunnelCommand.Disconnect;
-        if (_session.ConnectionState != ClientState.Ready)
+        if (_session.State != ClientState.Ready)
         {
             return;
         }
 
-        var status = _session.Status;
+        var status = _session.CurrentSnapshot;
         // Skipped when the status already shows this value, no connect is in flight and no connect
         // reply is newer than the status.
         if (status.Status == StringResources.CachedString17() && _activeAction != TunnelCommand.Connect && _lastConnectedStateTicks <= status.UpdatedAtTicks)
@@ -458,7 +458,7 @@ public sealed class TunnelController : ObservableObject
             return;
         }
 
-        _session.CancelPendingOperation();
+        _session.CancelConnection();
         if (!silent)
         {
             this.SetStatusText(StringResources.CachedString13(), direction, targetServerId);
@@ -471,7 +471,7 @@ public sealed class TunnelController : ObservableObject
         _queuedServerId = null;
         // Failures from a stale generation, a client that is not Ready, or codes in ClientErrorCodes
         // show no message.
-        if (generation != _activeGeneration || _session.ConnectionState != ClientState.Ready || AccountErrorChecker.ClientErrorCodes.Contains(message))
+        if (generation != _activeGeneration || _session.State != ClientState.Ready || AccountErrorChecker.ClientErrorCodes.Contains(message))
         {
             return;
         }
@@ -511,9 +511,9 @@ public sealed class TunnelController : ObservableObject
     {
         // A new client generation invalidates all tick bookkeeping and any disconnect sync task,
         // so everything is reset before the event is handled.
-        if (_session.Generation != _knownClientGeneration)
+        if (_session.Version != _knownClientGeneration)
         {
-            _knownClientGeneration = _session.Generation;
+            _knownClientGeneration = _session.Version;
             _pendingDisconnectTicks = -1;
             _syncTask = null;
             this.ResetState();
@@ -524,7 +524,7 @@ public sealed class TunnelController : ObservableObject
             return;
         }
 
-        if (e.PropertyName == StringResources.CachedString15() && _session.ConnectionState == ClientState.Ready)
+        if (e.PropertyName == StringResources.CachedString15() && _session.State == ClientState.Ready)
         {
             // Fire-and-forget. Failures are handled inside RunDisconnectAsync with silent set, so
             // no status text is shown.
@@ -541,12 +541,12 @@ public sealed class TunnelController : ObservableObject
     /// </summary>
     private void ApplyStatus()
     {
-        if (_session.ConnectionState != ClientState.Ready)
+        if (_session.State != ClientState.Ready)
         {
             return;
         }
 
-        var status = _session.Status;
+        var status = _session.CurrentSnapshot;
         if (_pendingDisconnectTicks >= 0 && status.UpdatedAtTicks >= _pendingDisconnectTicks && status.Status == StringResources.CachedString17())
         {
             // A status at or after the recorded disconnect reply, with this status value, confirms

@@ -10,7 +10,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     public const int ProtocolVersion = 1;
     private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(10);
 
-    private readonly IStreamOpener store;
+    private readonly IStreamOpener connector;
     private readonly string pipeName;
     private readonly IDelayer retryDelay;
     private readonly SynchronizationContext? syncContext;
@@ -26,7 +26,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     private volatile ClientState state;
     private volatile ClientStatus snapshot = ClientStatus.Default;
     private ActiveSession? status;
-    private volatile IReadOnlyList<string> pageNames = [];
+    private volatile IReadOnlyList<string> supportedModes = [];
     private long appliedVersion;
     private PropertyChangedEventHandler? propertyChanged;
     /// <summary>
@@ -37,7 +37,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
 
     public IpcClient(IStreamOpener connector, string pipeName, IDelayer? delay = null)
     {
-        store = connector ?? throw new ArgumentNullException(StringResources.CachedString564());
+        this.connector = connector ?? throw new ArgumentNullException(StringResources.CachedString564());
         this.pipeName = pipeName ?? throw new ArgumentNullException(StringResources.CachedString840());
         retryDelay = delay ?? SystemDelay.Instance;
         syncContext = SynchronizationContext.Current;
@@ -93,9 +93,9 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
 
     public ActiveSession? ActiveSession { get => status; }
 
-    public IReadOnlyList<string> GetPageNames()
+    public IReadOnlyList<string> GetSupportedModes()
     {
-        return pageNames;
+        return supportedModes;
     }
 
     internal TimeSpan GetReconnectDelay()
@@ -116,57 +116,57 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         }
     }
 
-    public Task<TunnelStartResult> StartTunnelAsync(
-        string configurationXml,
-        string userName,
+    public Task<LoginResult> SignInAsync(
+        string account,
+        string password,
         CancellationToken cancellationToken = default)
     {
-        return RequestAsync<TunnelStartResult>(
+        return RequestAsync<LoginResult>(
             StringResources.CachedString683(),
-            new ConnectPayload { Account = configurationXml, Password = userName },
+            new ConnectPayload { Account = account, Password = password },
             cancellationToken);
     }
 
-    public Task<StatusResult> GetInfoAsync(CancellationToken cancellationToken = default)
+    public Task<AuthResult> SignInAsGuestAsync(CancellationToken cancellationToken = default)
     {
-        return RequestAsync<StatusResult>(StringResources.CachedString684(), EmptyPayload.Instance, cancellationToken);
+        return RequestAsync<AuthResult>(StringResources.CachedString684(), EmptyPayload.Instance, cancellationToken);
     }
 
-    public async Task<RemoteException> ExecuteAsync(IFileBackedCache cache, CancellationToken cancellationToken = default)
+    public async Task<SessionInfo> RefreshSessionAsync(SessionToken session, CancellationToken cancellationToken = default)
     {
         var response = await RequestAsync<ExecuteResponse>(
                 StringResources.CachedString685(),
-                new CachePayload { Session = cache },
+                new CachePayload { Session = session },
                 cancellationToken)
             .ConfigureAwait(false);
         return response.Account;
     }
 
-    public async Task SendAsync(IFileBackedCache cache, CancellationToken cancellationToken = default)
+    public async Task EndSessionAsync(SessionToken session, CancellationToken cancellationToken = default)
     {
         await RequestAsync<EmptyPayload>(
                 StringResources.CachedString686(),
-                new CachePayload { Session = cache },
+                new CachePayload { Session = session },
                 cancellationToken)
             .ConfigureAwait(false);
     }
 
-    public Task SetPageAsync(IFileBackedCache cache, string name, CancellationToken cancellationToken = default)
+    public Task SyncAccountAsync(SessionToken session, string language, CancellationToken cancellationToken = default)
     {
         return RequestAsync<PageListResponse>(
             StringResources.CachedString687(),
-            new PagePayload { Session = cache, Language = name },
+            new PagePayload { Session = session, Language = language },
             cancellationToken);
     }
 
-    public async Task<IReadOnlyList<Country>> GetItemsAsync(
-        IFileBackedCache cache,
-        string name,
+    public async Task<IReadOnlyList<Country>> GetCountriesAsync(
+        SessionToken session,
+        string language,
         CancellationToken cancellationToken = default)
     {
         // A strict request is tried first. If the service rejects it with that code, the request
         // is resent non-strict and every returned item is marked Selected.
-        var payload = new PagePayload { Session = cache, Language = name, Strict = true };
+        var payload = new PagePayload { Session = session, Language = language, Strict = true };
         try
         {
             var response = await RequestAsync<PageListResponse>(StringResources.CachedString687(), payload, cancellationToken)
@@ -184,32 +184,32 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         }
     }
 
-    public Task<QueryResponse> GetCatalogAsync(IFileBackedCache cache, string name, CancellationToken cancellationToken = default)
+    public Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default)
     {
-        return RequestAsync<QueryResponse>(
+        return RequestAsync<ProductCatalog>(
             StringResources.CachedString688(),
-            new QueryPayload { Session = cache, Language = name },
+            new QueryPayload { Session = session, Language = language },
             cancellationToken);
     }
 
-    public Task<ClientStatus> GetStatusAsync(CancellationToken cancellationToken = default)
+    public Task<ClientStatus> GetSnapshotAsync(CancellationToken cancellationToken = default)
     {
         return RequestAsync<ClientStatus>(StringResources.CachedString689(), EmptyPayload.Instance, cancellationToken);
     }
 
-    public Task<OperationResult> ReadAsync(IFileBackedCache cache, int operation, CancellationToken cancellationToken = default)
+    public Task<ConnectResponse> ConnectAsync(SessionToken session, int serverId, CancellationToken cancellationToken = default)
     {
-        return ReadAsync(new AckPayload { AccountId = cache.UserId, ServerId = operation }, cancellationToken);
+        return ConnectAsync(new ConnectRequest { AccountId = session.UserId, ServerId = serverId }, cancellationToken);
     }
 
-    public async Task<OperationResult> ReadAsync(AckPayload payload, CancellationToken cancellationToken = default)
+    public async Task<ConnectResponse> ConnectAsync(ConnectRequest payload, CancellationToken cancellationToken = default)
     {
         try
         {
             var (accepted, version) = await RequestVersionedAsync<AckAccepted>(
                     StringResources.CachedString690(), payload, cancellationToken)
                 .ConfigureAwait(false);
-            return new OperationResult(accepted.Generation, version);
+            return new ConnectResponse(accepted.Generation, version);
         }
         catch (IpcException exception) when (exception.Code == StringResources.CachedString653() && payload.RequiresMatch)
         {
@@ -217,12 +217,12 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         }
     }
 
-    public async Task<OperationResult> ReadNextAsync(CancellationToken cancellationToken = default)
+    public async Task<ConnectResponse> DisconnectAsync(CancellationToken cancellationToken = default)
     {
         var (accepted, version) = await RequestVersionedAsync<AckAccepted>(
                 StringResources.CachedString691(), EmptyPayload.Instance, cancellationToken)
             .ConfigureAwait(false);
-        return new OperationResult(accepted.Generation, version);
+        return new ConnectResponse(accepted.Generation, version);
     }
 
     public void CancelConnection()
@@ -301,7 +301,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
                     connection = connected;
                 }
 
-                SetPageNames(connected.GetKnownPages());
+                SetSupportedModes(connected.GetKnownModes());
                 SetState(ClientState.Ready);
                 // This waits until the reader ends, whether from EOF, an error, a protocol
                 // violation or a cancel. The close reason then decides whether the next state is
@@ -362,7 +362,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
 
     /// <summary>
     /// The first try passes true to OpenConnectionAsync. If that fails with the same code
-    /// GetItemsAsync treats as unsupported, it is retried once with false.
+    /// GetCountriesAsync treats as unsupported, it is retried once with false.
     /// </summary>
     private async Task<IpcConnection> ConnectAsync(CancellationToken cancellationToken)
     {
@@ -613,15 +613,15 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         });
     }
 
-    private void SetPageNames(IReadOnlyList<string> pages)
+    private void SetSupportedModes(IReadOnlyList<string> modes)
     {
         Dispatch(() =>
         {
-            // A copy is stored so later changes to the caller's list cannot alter pageNames. The
-            // event is raised only when the sequence actually differs.
-            if (!pageNames.SequenceEqual(pages))
+            // A copy is stored so later changes to the caller's list cannot alter supportedModes.
+            // The event is raised only when the sequence actually differs.
+            if (!supportedModes.SequenceEqual(modes))
             {
-                pageNames = pages.ToArray();
+                supportedModes = modes.ToArray();
                 RaisePropertyChanged(StringResources.CachedString588());
             }
         });
@@ -673,7 +673,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         private Task readerTask;
         private long receivedSequence;
         private int lastRequestId;
-        private IReadOnlyList<string> knownPages;
+        private IReadOnlyList<string> knownModes;
 
         public IpcConnection(IStreamHandle transport)
         {
@@ -683,7 +683,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
             closeReason = StringResources.CachedString13();
             sendGate = new SemaphoreSlim(1, 1);
             readerTask = Task.CompletedTask;
-            knownPages = [];
+            knownModes = [];
             this.transport = transport;
         }
 
@@ -732,14 +732,14 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
             lastRequestId = value;
         }
 
-        public IReadOnlyList<string> GetKnownPages()
+        public IReadOnlyList<string> GetKnownModes()
         {
-            return knownPages;
+            return knownModes;
         }
 
-        public void SetKnownPages(IReadOnlyList<string> pages)
+        public void SetKnownModes(IReadOnlyList<string> modes)
         {
-            knownPages = pages;
+            knownModes = modes;
         }
 
         public long GetLastReceived()

@@ -10,47 +10,35 @@ namespace App.Serialization;
 
 /// <summary>
 /// The client-side surface of the service connection. Implementers raise PropertyChanged when
-/// snapshot, version or messages change.
+/// snapshot, version or supported modes change.
 /// </summary>
 public interface FeatureAccess : INotifyPropertyChanged
 {
     ClientStatus CurrentSnapshot { get; }
     long Version { get; }
-    IReadOnlyList<string> Messages { get; }
+    IReadOnlyList<string> SupportedModes { get; }
 
-    Task ConnectAsync(SessionToken session, CancellationToken cancellationToken = default);
+    Task EndSessionAsync(SessionToken session, CancellationToken cancellationToken = default);
     /// <summary>
     /// The default implementation does nothing and completes at once.
     /// </summary>
-    Task SendAsync(SessionToken session, string value, CancellationToken cancellationToken = default) => Task.CompletedTask;
-    Task<IReadOnlyList<Country>> QueryAsync(SessionToken session, string value, CancellationToken cancellationToken = default);
+    Task SyncAccountAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => Task.CompletedTask;
+    Task<IReadOnlyList<Country>> GetCountriesAsync(SessionToken session, string language, CancellationToken cancellationToken = default);
     /// <summary>
     /// The default returns a faulted task instead of throwing, so the IpcException surfaces when
     /// the caller awaits.
     /// </summary>
-    Task<ProductCatalog> RequestAsync(SessionToken session, string value, CancellationToken cancellationToken = default) => Task.FromException<ProductCatalog>(new IpcException(StringResources.CachedString654()));
+    Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => Task.FromException<ProductCatalog>(new IpcException(StringResources.CachedString654()));
     Task<ClientStatus> GetSnapshotAsync(CancellationToken cancellationToken = default);
     Task<TrafficStats> GetTrafficAsync(CancellationToken cancellationToken = default);
-    void Reset();
+    void CancelConnection();
 
     ClientState State { get; }
-    ClientState ConnectionState => State;
-    ClientStatus Status => CurrentSnapshot;
-    long Generation => Version;
     ActiveSession? ActiveSession { get; }
-    IReadOnlyList<string> SupportedModes => Messages;
-    IReadOnlyList<string> AvailableModes => Messages;
 
     Task<LoginResult> SignInAsync(string account, string password, CancellationToken cancellationToken = default);
     Task<AuthResult> SignInAsGuestAsync(CancellationToken cancellationToken = default);
     Task<SessionInfo> RefreshSessionAsync(SessionToken session, CancellationToken cancellationToken = default);
-    Task<ProductCatalog> GetCatalogAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => RequestAsync(session, language, cancellationToken);
-    Task<IReadOnlyList<Country>> LoadLocationsAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
-    Task<IReadOnlyList<Country>> GetCountriesAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => QueryAsync(session, language, cancellationToken);
-    Task SyncAccountAsync(SessionToken session, string language, CancellationToken cancellationToken = default) => SendAsync(session, language, cancellationToken);
-    Task EndSessionAsync(SessionToken session, CancellationToken cancellationToken = default) => ConnectAsync(session, cancellationToken);
     Task<ConnectResponse> ConnectAsync(ConnectRequest request, CancellationToken cancellationToken = default);
     Task<ConnectResponse> DisconnectAsync(CancellationToken cancellationToken = default);
-    void CancelPendingOperation() => Reset();
-    void AbortEndSession() => Reset();
 }

@@ -485,7 +485,7 @@ public sealed class LocationsViewModel : ObservableObject
 			IReadOnlyList<Country>? countries = null;
 			try
 			{
-				countries = await _catalog.LoadLocationsAsync(profile.Credentials, locale, default);
+				countries = await _catalog.GetCountriesAsync(profile.Credentials, locale, default);
 			}
 			catch (Exception)
 			{
@@ -531,7 +531,7 @@ public sealed class LocationsViewModel : ObservableObject
 				throw new IpcException(StringResources.CachedString241());
 			}
 			string locale = CultureCatalog.NormalizeChineseVariant(_loc.Label);
-			IReadOnlyList<Country> countries = await _catalog.LoadLocationsAsync(profile.Credentials, locale, default);
+			IReadOnlyList<Country> countries = await _catalog.GetCountriesAsync(profile.Credentials, locale, default);
 			if (requestId != _requestId)
 			{
 				return;

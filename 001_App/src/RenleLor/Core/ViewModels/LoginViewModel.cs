@@ -29,7 +29,7 @@ public sealed class LoginViewModel : ObservableObject
 	private static readonly IReadOnlyList<string> supportedTags = CultureCatalog.SupportedTags;
 
 	private readonly FeatureAccess featureAccess;
-	private readonly Q store;
+	private readonly ProfileStore store;
 	private readonly SessionViewModel session;
 	private readonly ILocalizer localizer;
 	private readonly ISettingsView settingsView;
@@ -52,7 +52,7 @@ public sealed class LoginViewModel : ObservableObject
 	private readonly IRelayCommand selectPlanFourCommand;
 	private readonly IRelayCommand selectPlanFiveCommand;
 
-	public LoginViewModel( FeatureAccess featureAccess, Q store, SessionViewModel session, ILocalizer localizer, INavigator navigator, ISettingsView settingsView, TunnelController tunnelController )
+	public LoginViewModel( FeatureAccess featureAccess, ProfileStore store, SessionViewModel session, ILocalizer localizer, INavigator navigator, ISettingsView settingsView, TunnelController tunnelController )
 	{
 		this.featureAccess = featureAccess;
 		this.store = store;

@@ -127,8 +127,8 @@ public sealed class MainViewModel : ObservableObject
 
         // Seeding these from the current client lets the first TrackConnectionState call compare
         // against the real state instead of treating startup as a generation change.
-        this.observedGeneration = client.Generation;
-        this.lastState = client.State == ClientState.Ready ? client.Status.State : null;
+        this.observedGeneration = client.Version;
+        this.lastState = client.State == ClientState.Ready ? client.CurrentSnapshot.State : null;
         this.RefreshStatus();
         // Not awaited; if the endpoints are still loading, the status is refreshed again once they
         // finish.
@@ -399,7 +399,7 @@ public sealed class MainViewModel : ObservableObject
     public void RefreshStatus()
     {
         bool ready = this.client.State == ClientState.Ready;
-        ClientStatus status = this.client.Status;
+        ClientStatus status = this.client.CurrentSnapshot;
         string state = ready ? status.State : StringResources.CachedString17();
         // The state is tested against several fixed values; all later flags derive from this one
         // string, and when the client is not Ready it is taken as the idle value.
@@ -569,7 +569,7 @@ public sealed class MainViewModel : ObservableObject
     /// </summary>
     private void RefreshTraffic()
     {
-        ClientStatus status = this.client.Status;
+        ClientStatus status = this.client.CurrentSnapshot;
         if (this.client.State != ClientState.Ready || status.State != StringResources.CachedString8())
         {
             this.GetSessionText = StringResources.CachedString23();
@@ -595,7 +595,7 @@ public sealed class MainViewModel : ObservableObject
     /// </summary>
     public void UpdateExpiryLabel()
     {
-        ClientStatus status = this.client.Status;
+        ClientStatus status = this.client.CurrentSnapshot;
         if (this.client.State == ClientState.Ready && status.State == StringResources.CachedString8())
         {
             this.GetUploadText = FormatDuration(this.lease.Expiry.ToUnixTimeSeconds() - status.ConnectedAt);
@@ -779,7 +779,7 @@ public sealed class MainViewModel : ObservableObject
         AccountInfo? profile = this.session.Profile;
         if (profile is null ||
             (this.session.State.SelectedEntry is null && this.session.State.RecentConnections.Count == 0) ||
-            this.syncedGeneration == this.client.Generation)
+            this.syncedGeneration == this.client.Version)
         {
             return;
         }
@@ -787,7 +787,7 @@ public sealed class MainViewModel : ObservableObject
         // On the first sync, if server data is already loaded, the generation is only marked as
         // synced without calling the client again.
         bool alreadyCached = this.syncedGeneration < 0 && this.session.Alerts != null && this.session.IsLoading;
-        long generation = this.client.Generation;
+        long generation = this.client.Version;
         // Marked before the await so concurrent calls for the same generation return early.
         this.syncedGeneration = generation;
         DateTimeOffset startedAt = this.lease.Expiry;
@@ -806,7 +806,7 @@ public sealed class MainViewModel : ObservableObject
             // The failure is rolled back only if neither the generation nor the profile changed,
             // so a stale failure cannot undo a newer sync; lastSyncAt is cleared only if no newer
             // attempt replaced it.
-            if (this.client.Generation == generation && ReferenceEquals(this.session.Profile, profile))
+            if (this.client.Version == generation && ReferenceEquals(this.session.Profile, profile))
             {
                 this.syncedGeneration = -1;
                 if (this.lastSyncAt == startedAt)
@@ -819,7 +819,7 @@ public sealed class MainViewModel : ObservableObject
 
     public void TryScheduleExpiry()
     {
-        if (this.syncedGeneration != this.client.Generation || !this.CanRefreshSession())
+        if (this.syncedGeneration != this.client.Version || !this.CanRefreshSession())
         {
             return;
         }
@@ -836,9 +836,9 @@ public sealed class MainViewModel : ObservableObject
     {
         // A new client generation drops all tracked refresh state and skips this round, so a state
         // from the old generation cannot trigger a refresh.
-        if (this.client.Generation != this.observedGeneration)
+        if (this.client.Version != this.observedGeneration)
         {
-            this.observedGeneration = this.client.Generation;
+            this.observedGeneration = this.client.Version;
             this.lastState = null;
             this.pendingRefresh = false;
             this.refreshScheduled = false;
@@ -846,7 +846,7 @@ public sealed class MainViewModel : ObservableObject
             return;
         }
 
-        string? state = this.client.State == ClientState.Ready ? this.client.Status.State : null;
+        string? state = this.client.State == ClientState.Ready ? this.client.CurrentSnapshot.State : null;
         // A refresh is wanted only on a transition from a non-idle state to idle, such as after a
         // disconnect.
         if (this.lastState != null && this.lastState != StringResources.CachedString17() && state == StringResources.CachedString17())
@@ -926,7 +926,7 @@ public sealed class MainViewModel : ObservableObject
     private bool CanRefreshSession()
     {
         return this.client.State == ClientState.Ready &&
-            this.client.Status.State == StringResources.CachedString17() &&
+            this.client.CurrentSnapshot.State == StringResources.CachedString17() &&
             !this.tunnel.HasRequestedCommand &&
             this.session.Username == null &&
             this.session.Profile is not null &&
@@ -962,14 +962,14 @@ public sealed class MainViewModel : ObservableObject
     {
         try
         {
-            long generation = this.client.Generation;
+            long generation = this.client.Version;
             IReadOnlyList<Country> previous = this.session.Alerts;
             string language = CultureCatalog.NormalizeChineseVariant(this.localizer.Label);
             IReadOnlyList<Country> countries = await this.client.GetCountriesAsync(profile.Credentials, language, CancellationToken.None);
             // The countries are applied only if nothing changed during the await: same client
             // generation and profile, the alerts list untouched, and the same language.
             if (this.client.State == ClientState.Ready &&
-                this.client.Generation == generation &&
+                this.client.Version == generation &&
                 ReferenceEquals(this.session.Profile, profile) &&
                 ReferenceEquals(this.session.Alerts, previous) &&
                 CultureCatalog.NormalizeChineseVariant(this.localizer.Label) == language)
@@ -1117,7 +1117,7 @@ public sealed class MainViewModel : ObservableObject
             return;
         }
 
-        string state = this.client.Status.State;
+        string state = this.client.CurrentSnapshot.State;
         // A press while a connect is pending cancels it by disconnecting.
         if (state == StringResources.CachedString8() || this.connectPending)
         {
@@ -1221,7 +1221,7 @@ public sealed class MainViewModel : ObservableObject
                 }
                 catch (OperationCanceledException)
                 {
-                    this.client.AbortEndSession();
+                    this.client.CancelConnection();
                 }
                 catch (Exception)
                 {

@@ -255,7 +255,7 @@ public sealed class SettingsViewModel : ObservableObject
 
     private bool IsModeAvailable(string mode)
         => mode == StringResources.CachedString172()
-            || _features.AvailableModes.Contains(mode);
+            || _features.SupportedModes.Contains(mode);
 
     private bool IsModeUnavailable(string mode) => !IsModeAvailable(mode);
 

@@ -153,7 +153,7 @@ public sealed class TrayViewModel : ObservableObject
 
     private void Refresh()
     {
-        string state = this.client.State == ClientState.Ready ? this.client.Status.State : StringResources.CachedString17();
+        string state = this.client.State == ClientState.Ready ? this.client.CurrentSnapshot.State : StringResources.CachedString17();
         TrayIconState next = state == StringResources.CachedString8() ? TrayIconState.Connected
             : TunnelController.IsSystemTunnelName(state) || state == StringResources.CachedString112() || state == StringResources.CachedString12() || this.shell.Tunnel.IsConnectRequested
                 ? TrayIconState.Connecting
