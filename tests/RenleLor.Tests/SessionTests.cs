@@ -34,9 +34,9 @@ public class SessionTests
         await using var app = await ShellHarness.StartAsync(before: SavedProfile("ann"));
 
         Assert.Equal(PageKind.Main, app.Shell.CurrentPage);
-        Assert.NotNull(app.Shell.Session.Token);
-        Assert.Equal(app.Shell.Session.Profile!.Id, app.Shell.Session.Token!.UserId);
-        Assert.Null(app.Shell.Session.Username);
+        Assert.NotNull(app.Shell.Session.SessionInfo);
+        Assert.Equal(app.Shell.Session.Profile!.Id, app.Shell.Session.SessionInfo!.UserId);
+        Assert.Null(app.Shell.Session.AccountError);
     }
 
     [Fact]
@@ -51,7 +51,7 @@ public class SessionTests
         var saved = new ProfileStore(app.Directory).Load()!;
         Assert.Equal(PageKind.Main, app.Shell.CurrentPage);
         Assert.Equal(saved, app.Shell.Session.Profile);
-        Assert.NotNull(app.Shell.Session.Token);
+        Assert.NotNull(app.Shell.Session.SessionInfo);
         // The new key works at the service.
         await app.Client.RefreshSessionAsync(saved.Credentials);
     }
@@ -83,7 +83,7 @@ public class SessionTests
             });
 
         Assert.Equal(PageKind.Main, app.Shell.CurrentPage);
-        Assert.Equal(StringResources.CachedString142(), app.Shell.Session.Username);
+        Assert.Equal(StringResources.CachedString142(), app.Shell.Session.AccountError);
         Assert.NotNull(app.Shell.Session.Profile);
         Assert.NotNull(new ProfileStore(app.Directory).Load());
     }

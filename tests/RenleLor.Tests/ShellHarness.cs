@@ -71,7 +71,7 @@ internal sealed class ShellHarness : IAsyncDisposable
         }
 
         await SignInAsync(name, "pw");
-        Shell.Session.Alerts = await Client.GetCountriesAsync(Shell.Session.Profile!.Credentials, "en");
+        Shell.Session.Countries = await Client.GetCountriesAsync(Shell.Session.Profile!.Credentials, "en");
         return id;
     }
 

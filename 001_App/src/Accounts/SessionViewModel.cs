@@ -6,7 +6,7 @@ using App.Models;
 namespace Accounts
 {
 /// <summary>
-/// The signed-in session and saved settings. Profile, Token and State are announced under the
+/// The signed-in session and saved settings. Profile, SessionInfo and State are announced under the
 /// names their listeners compare with.
 /// </summary>
 public sealed class SessionViewModel : ObservableObject
@@ -14,10 +14,10 @@ public sealed class SessionViewModel : ObservableObject
 private readonly IValueHolder _store;
 private AccountState _settings;
 private AccountInfo? _selectedProfile;
-private SessionInfo? _connectConfig;
-private IReadOnlyList<Country>? _servers;
-private bool _connecting;
-private string? _error;
+private SessionInfo? _sessionInfo;
+private IReadOnlyList<Country>? _countries;
+private bool _countriesLoaded;
+private string? _accountError;
 public SessionViewModel(IValueHolder store)
 {
 _store = store ?? throw new ArgumentNullException(nameof(store));
@@ -29,26 +29,26 @@ public AccountInfo? Profile
 get => _selectedProfile;
 set => SetProperty(ref _selectedProfile, value, StringResources.CachedString1());
 }
-public SessionInfo? Token
+public SessionInfo? SessionInfo
 {
-get => _connectConfig;
-set => SetProperty(ref _connectConfig, value, StringResources.CachedString2());
+get => _sessionInfo;
+set => SetProperty(ref _sessionInfo, value, StringResources.CachedString2());
 }
-public IReadOnlyList<Country>? Alerts
+public IReadOnlyList<Country>? Countries
 {
-get => _servers;
-set => SetProperty(ref _servers, value);
+get => _countries;
+set => SetProperty(ref _countries, value);
 }
-internal bool IsLoading
+internal bool CountriesLoaded
 {
-get => _connecting;
+get => _countriesLoaded;
 // Unlike the other properties, setting this raises no change notification.
-set => _connecting = value;
+set => _countriesLoaded = value;
 }
-public string? Username
+public string? AccountError
 {
-get => _error;
-set => SetProperty(ref _error, value);
+get => _accountError;
+set => SetProperty(ref _accountError, value);
 }
 public void Update(Func<AccountState, AccountState> mutator)
 {
@@ -72,10 +72,10 @@ public void Reset()
 {
 // Clears the account data only; State and the stored settings are kept.
 Profile = null;
-Token = null;
-Alerts = null;
-IsLoading = false;
-Username = null;
+SessionInfo = null;
+Countries = null;
+CountriesLoaded = false;
+AccountError = null;
 }
 }
 }

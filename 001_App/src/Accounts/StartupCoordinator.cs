@@ -47,10 +47,10 @@ public sealed class StartupCoordinator
             // refresh and any fault it raises is not observed here.
             prepareCatalog?.Invoke();
             SessionInfo token = await api.RefreshSessionAsync(profile.Credentials, default);
-            auth.Token = token;
-            // Username doubles as the slot for the error code; clearing it after a successful
+            auth.SessionInfo = token;
+            // AccountError holds the error code; clearing it after a successful
             // refresh removes a stale error.
-            auth.Username = null;
+            auth.AccountError = null;
             settingsView.Refresh();
             return;
         }
@@ -67,7 +67,7 @@ public sealed class StartupCoordinator
         // a transient failure never signs the user out.
         if (error != StringResources.CachedString241())
         {
-            auth.Username = error;
+            auth.AccountError = error;
             settingsView.Refresh();
             return;
         }
@@ -132,13 +132,13 @@ public sealed class StartupCoordinator
         }
         catch (IpcException ex)
         {
-            auth.Username = ex.Code;
+            auth.AccountError = ex.Code;
             settingsView.Refresh();
             return;
         }
         catch (Exception)
         {
-            auth.Username = StringResources.CachedString637();
+            auth.AccountError = StringResources.CachedString637();
             settingsView.Refresh();
             return;
         }
@@ -148,8 +148,8 @@ public sealed class StartupCoordinator
         AccountInfo updated = account with { Id = result.Session.UserId, Key = result.Session.Token };
         TrySaveProfile(profiles, updated);
         auth.Profile = updated;
-        auth.Token = result.Account;
-        auth.Username = null;
+        auth.SessionInfo = result.Account;
+        auth.AccountError = null;
         settingsView.Refresh();
     }
 }

@@ -14,8 +14,8 @@ namespace Accounts;
 
 public sealed class TunnelController : ObservableObject
 {
-    private readonly FeatureAccess _session;
-    private readonly SessionViewModel _shell;
+    private readonly FeatureAccess _client;
+    private readonly SessionViewModel _session;
     private long _knownClientGeneration;
     private int _activeGeneration;
     private TunnelCommand _activeAction = TunnelCommand.None;
@@ -36,13 +36,13 @@ public sealed class TunnelController : ObservableObject
     private long _pendingDisconnectTicks = -1;
     private TimeSpan _connectTimeout = TimeSpan.FromSeconds(10);
 
-    public TunnelController(FeatureAccess session, SessionViewModel shell, IDataSource? endpoints = null)
+    public TunnelController(FeatureAccess client, SessionViewModel session, IDataSource? endpoints = null)
     {
+        _client = client;
         _session = session;
-        _shell = shell;
         _endpoints = endpoints ?? new DefaultAccountService(null);
-        _knownClientGeneration = session.Version;
-        session.PropertyChanged += this.OnSessionPropertyChanged;
+        _knownClientGeneration = client.Version;
+        client.PropertyChanged += this.OnClientPropertyChanged;
     }
 
     public event EventHandler? StateChanged;
@@ -62,9 +62,9 @@ public sealed class TunnelController : ObservableObject
     /// newer than both the session status and the last disconnect reply. For example, with connect
     /// ticks 50, status 40 and disconnect ticks 30, this is true.
     /// </summary>
-    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _session.State == ClientState.Ready && _lastConnectedStateTicks > _session.CurrentSnapshot.UpdatedAtTicks && _lastConnectedStateTicks > _lastDisconnectedStateTicks);
+    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _client.State == ClientState.Ready && _lastConnectedStateTicks > _client.CurrentSnapshot.UpdatedAtTicks && _lastConnectedStateTicks > _lastDisconnectedStateTicks);
 
-    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _session.State == ClientState.Ready && _lastDisconnectedStateTicks > _session.CurrentSnapshot.UpdatedAtTicks && _lastDisconnectedStateTicks > _lastConnectedStateTicks);
+    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _client.State == ClientState.Ready && _lastDisconnectedStateTicks > _client.CurrentSnapshot.UpdatedAtTicks && _lastDisconnectedStateTicks > _lastConnectedStateTicks);
 
     public bool CanConnectOrDisconnect => this.CanConnect || this.CanDisconnect;
 
@@ -74,7 +74,7 @@ public sealed class TunnelController : ObservableObject
         set => _connectTimeout = value;
     }
 
-    public bool IsActive => _session.State == ClientState.Ready && (_activeAction == TunnelCommand.Connect || IsSystemTunnelName(_session.CurrentSnapshot.Status) || _session.CurrentSnapshot.Status == StringResources.CachedString8());
+    public bool IsActive => _client.State == ClientState.Ready && (_activeAction == TunnelCommand.Connect || IsSystemTunnelName(_client.CurrentSnapshot.Status) || _client.CurrentSnapshot.Status == StringResources.CachedString8());
 
     public string? StatusText => _progressText;
 
@@ -82,7 +82,7 @@ public sealed class TunnelController : ObservableObject
 
     /// <summary>
     /// Order of preference: the target of a connect that has a status message, then the last server
-    /// connected, then the shell's current connection, and finally 0.
+    /// connected, then the session's current connection, and finally 0.
     /// </summary>
     public int ResolveTargetId()
     {
@@ -96,7 +96,7 @@ public sealed class TunnelController : ObservableObject
             return _activeServerId;
         }
 
-        return _shell.State.SelectedEntry?.Id ?? 0;
+        return _session.State.SelectedEntry?.Id ?? 0;
     }
 
     public static bool IsSystemTunnelName(string status) =>
@@ -104,7 +104,7 @@ public sealed class TunnelController : ObservableObject
 
     public async Task ConnectAsync(int serverId)
     {
-        if (_session.State != ClientState.Ready || _shell.Profile is null || serverId < 1)
+        if (_client.State != ClientState.Ready || _session.Profile is null || serverId < 1)
         {
             return;
         }
@@ -113,12 +113,12 @@ public sealed class TunnelController : ObservableObject
         // FetchAsync when a disconnect came in is abandoned by the check after the await.
         var version = _commandVersion;
         var credentials = await this.Endpoints.FetchAsync();
-        if (_session.State != ClientState.Ready || _shell.Profile is null || _commandVersion != version)
+        if (_client.State != ClientState.Ready || _session.Profile is null || _commandVersion != version)
         {
             return;
         }
 
-        var target = (Id: serverId, Settings: ProtocolSettings.Create(_shell.State, credentials));
+        var target = (Id: serverId, Settings: ProtocolSettings.Create(_session.State, credentials));
         this.ActiveCommand = TunnelCommand.Connect;
         this.SetStatusText(null, TunnelCommand.None, 0);
         if (_activeAction != TunnelCommand.None)
@@ -153,10 +153,10 @@ public sealed class TunnelController : ObservableObject
 
     public Task SyncTunnelAsync()
     {
-        var status = _session.CurrentSnapshot;
+        var status = _client.CurrentSnapshot;
         // No resync while any disconnect is queued, running or pending, or when the newest reply
         // is a disconnect that is newer than the status.
-        if (_session.State != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _shell.State.IsDisconnectPending || (_lastDisconnectedStateTicks > status.UpdatedAtTicks && _lastDisconnectedStateTicks >= _lastConnectedStateTicks))
+        if (_client.State != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _session.State.IsDisconnectPending || (_lastDisconnectedStateTicks > status.UpdatedAtTicks && _lastDisconnectedStateTicks >= _lastConnectedStateTicks))
         {
             return Task.CompletedTask;
         }
@@ -184,7 +184,7 @@ public sealed class TunnelController : ObservableObject
 
     public async Task DisconnectAsync()
     {
-        if (_session.State != ClientState.Ready)
+        if (_client.State != ClientState.Ready)
         {
             return;
         }
@@ -229,9 +229,9 @@ public sealed class TunnelController : ObservableObject
         this.ActiveCommand = TunnelCommand.Disconnect;
         _pendingDisconnectTicks = -1;
         _syncTask = null;
-        if (!_shell.State.IsDisconnectPending)
+        if (!_session.State.IsDisconnectPending)
         {
-            _shell.Update(static state => state with { IsDisconnectPending = true });
+            _session.Update(static state => state with { IsDisconnectPending = true });
         }
     }
 
@@ -244,7 +244,7 @@ public sealed class TunnelController : ObservableObject
     /// </summary>
     public Task FetchPendingStatusAsync()
     {
-        if (!_shell.State.IsDisconnectPending || _session.State != ClientState.Ready)
+        if (!_session.State.IsDisconnectPending || _client.State != ClientState.Ready)
         {
             return Task.CompletedTask;
         }
@@ -268,12 +268,12 @@ public sealed class TunnelController : ObservableObject
     public async Task DisconnectWithTimeoutAsync(TimeSpan timeout)
     {
         this.ActiveCommand = TunnelCommand.Disconnect;
-        if (_session.State != ClientState.Ready)
+        if (_client.State != ClientState.Ready)
         {
             return;
         }
 
-        var status = _session.CurrentSnapshot;
+        var status = _client.CurrentSnapshot;
         // Skipped when the status already shows this value, no connect is in flight and no connect
         // reply is newer than the status.
         if (status.Status == StringResources.CachedString17() && _activeAction != TunnelCommand.Connect && _lastConnectedStateTicks <= status.UpdatedAtTicks)
@@ -285,7 +285,7 @@ public sealed class TunnelController : ObservableObject
         using var cancellationSource = new CancellationTokenSource(timeout);
         try
         {
-            await _session.DisconnectAsync(cancellationSource.Token);
+            await _client.DisconnectAsync(cancellationSource.Token);
         }
         catch (Exception)
         {
@@ -293,12 +293,12 @@ public sealed class TunnelController : ObservableObject
     }
 
     /// <summary>
-    /// Looks in _shell.Alerts first, then the current connection, then the recent list. Returns
+    /// Looks in _session.Countries first, then the current connection, then the recent list. Returns
     /// null when the id is found in none of them.
     /// </summary>
     public ProfileEntry? FindConnectionById(int id)
     {
-        var countries = _shell.Alerts;
+        var countries = _session.Countries;
         if (countries != null)
         {
             foreach (var country in countries)
@@ -313,7 +313,7 @@ public sealed class TunnelController : ObservableObject
             }
         }
 
-        var state = _shell.State;
+        var state = _session.State;
         var current = state.SelectedEntry;
         if (current is not null && current.Id == id)
         {
@@ -325,7 +325,7 @@ public sealed class TunnelController : ObservableObject
 
     private async Task RunConnectAsync(int serverId, ProtocolSettings settings, int generation)
     {
-        var profile = _shell.Profile;
+        var profile = _session.Profile;
         if (profile is null)
         {
             return;
@@ -356,7 +356,7 @@ public sealed class TunnelController : ObservableObject
                 {
                     // WaitAsync bounds the wait even if ConnectAsync does not observe the token,
                     // so the timeout always ends the await.
-                    response = await _session.ConnectAsync(request, cancellationSource.Token).WaitAsync(cancellationSource.Token);
+                    response = await _client.ConnectAsync(request, cancellationSource.Token).WaitAsync(cancellationSource.Token);
                 }
                 catch (OperationCanceledException) when (cancellationSource.IsCancellationRequested)
                 {
@@ -403,7 +403,7 @@ public sealed class TunnelController : ObservableObject
             {
                 try
                 {
-                    response = await _session.DisconnectAsync(cancellationSource.Token).WaitAsync(cancellationSource.Token);
+                    response = await _client.DisconnectAsync(cancellationSource.Token).WaitAsync(cancellationSource.Token);
                 }
                 catch (OperationCanceledException) when (cancellationSource.IsCancellationRequested)
                 {
@@ -415,7 +415,7 @@ public sealed class TunnelController : ObservableObject
             if (generation == _activeGeneration && response.OperationGeneration == _knownClientGeneration)
             {
                 _lastDisconnectedStateTicks = response.UpdatedAtTicks;
-                if (_shell.State.IsDisconnectPending)
+                if (_session.State.IsDisconnectPending)
                 {
                     _pendingDisconnectTicks = response.UpdatedAtTicks;
                     this.ApplyStatus();
@@ -458,7 +458,7 @@ public sealed class TunnelController : ObservableObject
             return;
         }
 
-        _session.CancelConnection();
+        _client.CancelConnection();
         if (!silent)
         {
             this.SetStatusText(StringResources.CachedString13(), direction, targetServerId);
@@ -471,7 +471,7 @@ public sealed class TunnelController : ObservableObject
         _queuedServerId = null;
         // Failures from a stale generation, a client that is not Ready, or codes in ClientErrorCodes
         // show no message.
-        if (generation != _activeGeneration || _session.State != ClientState.Ready || AccountErrorChecker.ClientErrorCodes.Contains(message))
+        if (generation != _activeGeneration || _client.State != ClientState.Ready || AccountErrorChecker.ClientErrorCodes.Contains(message))
         {
             return;
         }
@@ -507,13 +507,13 @@ public sealed class TunnelController : ObservableObject
         }
     }
 
-    private void OnSessionPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    private void OnClientPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         // A new client generation invalidates all tick bookkeeping and any disconnect sync task,
         // so everything is reset before the event is handled.
-        if (_session.Version != _knownClientGeneration)
+        if (_client.Version != _knownClientGeneration)
         {
-            _knownClientGeneration = _session.Version;
+            _knownClientGeneration = _client.Version;
             _pendingDisconnectTicks = -1;
             _syncTask = null;
             this.ResetState();
@@ -524,7 +524,7 @@ public sealed class TunnelController : ObservableObject
             return;
         }
 
-        if (e.PropertyName == StringResources.CachedString15() && _session.State == ClientState.Ready)
+        if (e.PropertyName == StringResources.CachedString15() && _client.State == ClientState.Ready)
         {
             // Fire-and-forget. Failures are handled inside RunDisconnectAsync with silent set, so
             // no status text is shown.
@@ -541,12 +541,12 @@ public sealed class TunnelController : ObservableObject
     /// </summary>
     private void ApplyStatus()
     {
-        if (_session.State != ClientState.Ready)
+        if (_client.State != ClientState.Ready)
         {
             return;
         }
 
-        var status = _session.CurrentSnapshot;
+        var status = _client.CurrentSnapshot;
         if (_pendingDisconnectTicks >= 0 && status.UpdatedAtTicks >= _pendingDisconnectTicks && status.Status == StringResources.CachedString17())
         {
             // A status at or after the recorded disconnect reply, with this status value, confirms
@@ -585,7 +585,7 @@ public sealed class TunnelController : ObservableObject
             return;
         }
 
-        _shell.Update(state => state with
+        _session.Update(state => state with
         {
             RecentConnections = new[] { connection }
                 .Concat(state.RecentConnections.Where(other => other.Id != connection.Id))
@@ -597,9 +597,9 @@ public sealed class TunnelController : ObservableObject
     private void ClearDisconnectPending()
     {
         _pendingDisconnectTicks = -1;
-        if (_shell.State.IsDisconnectPending)
+        if (_session.State.IsDisconnectPending)
         {
-            _shell.Update(static state => state with { IsDisconnectPending = false });
+            _session.Update(static state => state with { IsDisconnectPending = false });
         }
     }
 

@@ -601,10 +601,10 @@ public sealed class LocationsViewModel : ObservableObject
 		{
 			_expanded.Add(_currentLocation.Id);
 		}
-		_session.Alerts = cached.Countries;
+		_session.Countries = cached.Countries;
 		if (notifySession)
 		{
-			_session.IsLoading = true;
+			_session.CountriesLoaded = true;
 		}
 		ErrorMessage = null;
 		// The cache timestamp is converted to the display time zone before formatting, so the
@@ -774,7 +774,7 @@ public sealed class LocationsViewModel : ObservableObject
 		List<ServerGroup> list = new List<ServerGroup>();
 		Dictionary<int, ServerLocation> recentServers = new Dictionary<int, ServerLocation>();
 		HashSet<int> recentIds = _session.State.RecentConnections.Select((ProfileEntry entry) => entry.GetServerId()).ToHashSet();
-		bool tokenValid = TokenValidator.IsValid(_session.Token, _lease.Expiry);
+		bool tokenValid = TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
 		string statusText = LocalizerExtensions.Localize(_loc, StringResources.CachedString53());
 		string dynamicText = LocalizerExtensions.Localize(_loc, StringResources.CachedString54());
 		string selectedText = LocalizerExtensions.Localize(_loc, StringResources.CachedString55());

@@ -267,8 +267,8 @@ public sealed class LoginViewModel : ObservableObject
 				return state with { RememberAccount = keepSignedIn, RememberedAccount = keepSignedIn ? accountName : StringResources.CachedString23() };
 			} );
 			session.Profile = profile;
-			session.Token = result.Account;
-			session.Username = null;
+			session.SessionInfo = result.Account;
+			session.AccountError = null;
 			SetPassword( StringResources.CachedString23() );
 			settingsView.Refresh();
 		}
@@ -314,8 +314,8 @@ public sealed class LoginViewModel : ObservableObject
 			};
 			StartupCoordinator.TrySaveProfile( store, profile );
 			session.Profile = profile;
-			session.Token = result.Account;
-			session.Username = null;
+			session.SessionInfo = result.Account;
+			session.AccountError = null;
 			settingsView.Refresh();
 		}
 		catch (IpcException ex)

@@ -474,7 +474,7 @@ public sealed class MainViewModel : ObservableObject
             this.HasCustomEndpoint ? StringResources.CachedString124() : StringResources.CachedString123());
 
         AccountInfo? profile = this.session.Profile;
-        SessionInfo? token = profile is not null ? this.session.Token : null;
+        SessionInfo? token = profile is not null ? this.session.SessionInfo : null;
         // True only when a token exists and TokenValidator rejects it against lease.Expiry.
         this.GetIsOnline = token is not null && !TokenValidator.IsValid(token, this.lease.Expiry);
 
@@ -490,7 +490,7 @@ public sealed class MainViewModel : ObservableObject
                 ? LocalizerExtensions.Localize(this.localizer, StringResources.CachedString125())
                 : profile.DisplayName;
             string accountNumber = profile.Id.ToString(CultureInfo.InvariantCulture);
-            SessionInfo? current = this.session.Token;
+            SessionInfo? current = this.session.SessionInfo;
             this.GetHintText = current is null
                 ? this.localizer.Format(StringResources.CachedString129(), new object[] { accountNumber })
                 : this.localizer.Format(
@@ -769,9 +769,9 @@ public sealed class MainViewModel : ObservableObject
 
     internal async Task StartRefresh()
     {
-        // A non-null Username is treated as an account error, and no sync is attempted while it is
+        // A non-null AccountError stops the sync, and none is attempted while it is
         // set.
-        if (this.client.State != ClientState.Ready || this.session.Username != null)
+        if (this.client.State != ClientState.Ready || this.session.AccountError != null)
         {
             return;
         }
@@ -786,7 +786,7 @@ public sealed class MainViewModel : ObservableObject
 
         // On the first sync, if server data is already loaded, the generation is only marked as
         // synced without calling the client again.
-        bool alreadyCached = this.syncedGeneration < 0 && this.session.Alerts != null && this.session.IsLoading;
+        bool alreadyCached = this.syncedGeneration < 0 && this.session.Countries != null && this.session.CountriesLoaded;
         long generation = this.client.Version;
         // Marked before the await so concurrent calls for the same generation return early.
         this.syncedGeneration = generation;
@@ -928,7 +928,7 @@ public sealed class MainViewModel : ObservableObject
         return this.client.State == ClientState.Ready &&
             this.client.CurrentSnapshot.State == StringResources.CachedString17() &&
             !this.tunnel.HasRequestedCommand &&
-            this.session.Username == null &&
+            this.session.AccountError == null &&
             this.session.Profile is not null &&
             (this.session.State.SelectedEntry is not null || this.session.State.RecentConnections.Count > 0);
     }
@@ -963,7 +963,7 @@ public sealed class MainViewModel : ObservableObject
         try
         {
             long generation = this.client.Version;
-            IReadOnlyList<Country> previous = this.session.Alerts;
+            IReadOnlyList<Country> previous = this.session.Countries;
             string language = CultureCatalog.NormalizeChineseVariant(this.localizer.Label);
             IReadOnlyList<Country> countries = await this.client.GetCountriesAsync(profile.Credentials, language, CancellationToken.None);
             // The countries are applied only if nothing changed during the await: same client
@@ -971,13 +971,13 @@ public sealed class MainViewModel : ObservableObject
             if (this.client.State == ClientState.Ready &&
                 this.client.Version == generation &&
                 ReferenceEquals(this.session.Profile, profile) &&
-                ReferenceEquals(this.session.Alerts, previous) &&
+                ReferenceEquals(this.session.Countries, previous) &&
                 CultureCatalog.NormalizeChineseVariant(this.localizer.Label) == language)
             {
-                this.session.Alerts = countries;
-                // Setting IsLoading here is what StartRefresh's alreadyCached check reads on a
+                this.session.Countries = countries;
+                // Setting CountriesLoaded here is what StartRefresh's alreadyCached check reads on a
                 // first sync.
-                this.session.IsLoading = true;
+                this.session.CountriesLoaded = true;
             }
         }
         catch (Exception)
@@ -994,7 +994,7 @@ public sealed class MainViewModel : ObservableObject
         bool disconnecting = state == StringResources.CachedString12();
 
         // Client errors are shown only when idle or disconnecting. Otherwise a tunnel error from
-        // the controller comes next, and then an account error from Username.
+        // the controller comes next, and then the session's AccountError.
         if (ready && status.Error.Length > 0 && (state == StringResources.CachedString17() || disconnecting))
         {
             title = LocalizerExtensions.Localize(this.localizer, disconnecting ? StringResources.CachedString167() : StringResources.CachedString166());
@@ -1029,7 +1029,7 @@ public sealed class MainViewModel : ObservableObject
             }
             else
             {
-                string? accountError = this.session.Username;
+                string? accountError = this.session.AccountError;
                 if (accountError != null)
                 {
                     message = LocalizerExtensions.LocalizeKey(this.localizer, accountError);

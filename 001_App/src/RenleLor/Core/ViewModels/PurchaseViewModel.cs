@@ -93,19 +93,19 @@ public sealed class PurchaseViewModel : ObservableObject
 
     public string ActionLabel => LocalizerExtensions.Localize(localizer, IsSubscriptionActive ? StringResources.CachedString213() : StringResources.CachedString212());
 
-    public bool IsSubscriptionActive => TokenValidator.IsValid(auth.Token, lease.Expiry);
+    public bool IsSubscriptionActive => TokenValidator.IsValid(auth.SessionInfo, lease.Expiry);
 
     public string SubscriptionStatusText
     {
         get
         {
-            if (auth.Token is not null)
+            if (auth.SessionInfo is not null)
                 return LocalizerExtensions.Localize(localizer, IsSubscriptionActive ? StringResources.CachedString128() : StringResources.CachedString127());
             return StringResources.CachedString23();
         }
     }
 
-    public bool HasSubscription => auth.Token is not null;
+    public bool HasSubscription => auth.SessionInfo is not null;
 
     public string ExpiryDateText
     {
@@ -114,8 +114,8 @@ public sealed class PurchaseViewModel : ObservableObject
             // The limit is the Unix time for 9999-12-31 23:59:59 UTC, the largest value
             // DateTimeOffset.FromUnixTimeSeconds accepts; anything beyond it is shown as no date
             // instead of throwing.
-            if (!IsSubscriptionActive || auth.Token.ExpiresAt > 253402300799L) return StringResources.CachedString23();
-            DateTimeOffset expiry = DateTimeOffset.FromUnixTimeSeconds(auth.Token.ExpiresAt).ToLocalTime();
+            if (!IsSubscriptionActive || auth.SessionInfo.ExpiresAt > 253402300799L) return StringResources.CachedString23();
+            DateTimeOffset expiry = DateTimeOffset.FromUnixTimeSeconds(auth.SessionInfo.ExpiresAt).ToLocalTime();
             return localizer.Format(StringResources.CachedString214(), new object[]
             {
                 expiry.ToString(StringResources.CachedString215(), MainViewModel.GetCultureOrInvariant(localizer.Label))
@@ -255,7 +255,7 @@ public sealed class PurchaseViewModel : ObservableObject
             // The renewed token is applied only if the same profile object is still signed in, so
             // a late reply cannot overwrite another account's token.
             if (ReferenceEquals(auth.Profile, profile))
-                auth.Token = renewed;
+                auth.SessionInfo = renewed;
         }
         catch (IpcException ex)
         {

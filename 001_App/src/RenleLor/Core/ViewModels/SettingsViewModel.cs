@@ -683,25 +683,25 @@ public sealed class SettingsViewModel : ObservableObject
                 return StringResources.CachedString23();
             }
 
-            return _session.Token?.Email ?? StringResources.CachedString23();
+            return _session.SessionInfo?.Email ?? StringResources.CachedString23();
         }
     }
 
     public bool HasSessionDisplayName => SessionDisplayName.Length > 0;
 
-    public string SessionPlanLabel => _session.Token is not null
-        ? _localizer.Localize(TokenValidator.IsValid(_session.Token, _lease.Expiry)
+    public string SessionPlanLabel => _session.SessionInfo is not null
+        ? _localizer.Localize(TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry)
             ? StringResources.CachedString128()
             : StringResources.CachedString127())
         : StringResources.CachedString23();
 
-    public bool HasSession => _session.Token is not null;
+    public bool HasSession => _session.SessionInfo is not null;
 
     public string SessionExpiryText
     {
         get
         {
-            long? unix = _session.Token?.ExpiresAt;
+            long? unix = _session.SessionInfo?.ExpiresAt;
             // Rejects missing or non-positive expiries and values past 253402300799, the last
             // second that DateTimeOffset.FromUnixTimeSeconds accepts, which would otherwise throw.
             if (!unix.HasValue || unix.Value <= 0 || unix.Value > 253_402_300_799L)
@@ -711,7 +711,7 @@ public sealed class SettingsViewModel : ObservableObject
 
             return _localizer.Format(StringResources.CachedString214(), new object[]
             {
-                DateTimeOffset.FromUnixTimeSeconds(_session.Token!.ExpiresAt)
+                DateTimeOffset.FromUnixTimeSeconds(_session.SessionInfo!.ExpiresAt)
                     .ToLocalTime()
                     .ToString(StringResources.CachedString215(), MainViewModel.GetCultureOrInvariant(_localizer.Label)),
             });
@@ -724,11 +724,11 @@ public sealed class SettingsViewModel : ObservableObject
     /// A profile with a token that is no longer valid for the lease expiry.
     /// </summary>
     public bool IsOtherSession => _session.Profile is not null
-        && _session.Token is not null
-        && !TokenValidator.IsValid(_session.Token, _lease.Expiry);
+        && _session.SessionInfo is not null
+        && !TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
 
     public bool IsCurrentSessionActive => _session.Profile is not null
-        && TokenValidator.IsValid(_session.Token, _lease.Expiry);
+        && TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
 
     public IRelayCommand NavigateCommand => _navigateCommand;
 
