@@ -15,7 +15,7 @@ using RenleLor.Core.Storage;
 
 namespace RenleLor.Core.ViewModels;
 
-/// <summary>The sign-in view-model — account fields, inline errors, language picker, guest sign-in and the plan links.</summary>
+/// <summary>The sign-in view-model — account fields, inline errors, language picker, guest sign-in and the service links.</summary>
 public sealed class LoginViewModel : ObservableObject
 {
 	private const int MaxEmailBytes = 320;
@@ -36,21 +36,21 @@ public sealed class LoginViewModel : ObservableObject
 	private readonly TunnelController tunnelController;
 	private string email = StringResources.CachedString23();
 	private string password = StringResources.CachedString23();
-	private bool ready = true;
+	private bool rememberAccount = true;
 	private bool busy;
 	private string? emailError;
 	private string? passwordError;
 	private string? serverError;
 	private int selectedIndex;
 	private IVisitor status = NoOpCommandHandler.Instance;
-	private readonly IReadOnlyList<string> serverDisplayNames;
+	private readonly IReadOnlyList<string> languageDisplayNames;
 	private readonly IAsyncRelayCommand loginCommand;
 	private readonly IAsyncRelayCommand guestLoginCommand;
-	private readonly IRelayCommand selectPlanOneCommand;
-	private readonly IRelayCommand selectPlanTwoCommand;
-	private readonly IRelayCommand selectPlanThreeCommand;
-	private readonly IRelayCommand selectPlanFourCommand;
-	private readonly IRelayCommand selectPlanFiveCommand;
+	private readonly IRelayCommand openSupportCommand;
+	private readonly IRelayCommand openUpdateCommand;
+	private readonly IRelayCommand openStatusCommand;
+	private readonly IRelayCommand openAccountCommand;
+	private readonly IRelayCommand openReportCommand;
 
 	public LoginViewModel( FeatureAccess featureAccess, ProfileStore store, SessionViewModel session, ILocalizer localizer, INavigator navigator, ISettingsView settingsView, TunnelController tunnelController )
 	{
@@ -64,12 +64,12 @@ public sealed class LoginViewModel : ObservableObject
 		// the view re-queries this.
 		loginCommand = new AsyncRelayCommand( LoginAsync, () => !IsBusy() );
 		guestLoginCommand = new AsyncRelayCommand( GuestLoginAsync, () => !IsBusy() );
-		selectPlanOneCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.SupportEndpoint ) );
-		selectPlanTwoCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.UpdateEndpoint ) );
-		selectPlanThreeCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.StatusEndpoint ) );
-		selectPlanFourCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.AccountEndpoint ) );
-		selectPlanFiveCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.ReportEndpoint ) );
-		serverDisplayNames = CultureCatalog.DisplayNames;
+		openSupportCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.SupportEndpoint ) );
+		openUpdateCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.UpdateEndpoint ) );
+		openStatusCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.StatusEndpoint ) );
+		openAccountCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.AccountEndpoint ) );
+		openReportCommand = new RelayCommand( () => navigator.Navigate( ServiceEndpoints.ReportEndpoint ) );
+		languageDisplayNames = CultureCatalog.DisplayNames;
 		// ResetForm runs last because it reads the session and localizer and raises change notices
 		// for the fields set above.
 		ResetForm( false );
@@ -92,21 +92,21 @@ public sealed class LoginViewModel : ObservableObject
 	}
 
 	/// <summary>Whether the account name is remembered after sign-in.</summary>
-	public bool IsReady() => ready;
+	public bool GetRememberAccount() => rememberAccount;
 
-	public void SetReady( bool value )
+	public void SetRememberAccount( bool value )
 	{
-		// Changing ready also raises a second notice, for a property that depends on it.
-		if (SetProperty( ref ready, value, StringResources.CachedString71() ))
+		// Changing rememberAccount also raises a second notice, for a property that depends on it.
+		if (SetProperty( ref rememberAccount, value, StringResources.CachedString71() ))
 			OnPropertyChanged( StringResources.CachedString72() );
 	}
 
-	public bool? GetReadyNullable() => ready;
+	public bool? GetRememberAccountNullable() => rememberAccount;
 
 	/// <summary>
 	/// A null value from the view is treated as false.
 	/// </summary>
-	public void SetReadyNullable( bool? value ) => SetReady( value.GetValueOrDefault() );
+	public void SetRememberAccountNullable( bool? value ) => SetRememberAccount( value.GetValueOrDefault() );
 
 	public bool IsBusy() => busy;
 
@@ -161,7 +161,7 @@ public sealed class LoginViewModel : ObservableObject
 
 	public void SetStatus( IVisitor value ) => status = value;
 
-	public IReadOnlyList<string> GetServerDisplayNames() => serverDisplayNames;
+	public IReadOnlyList<string> GetLanguageDisplayNames() => languageDisplayNames;
 
 	public int GetSelectedIndex() => selectedIndex;
 
@@ -188,16 +188,16 @@ public sealed class LoginViewModel : ObservableObject
 	/// <summary>The sign-in page's two-way fields.</summary>
 	public string Account { get => GetEmail(); set => SetEmail( value ); }
 	public string Password { get => GetPassword(); set => SetPassword( value ); }
-	public bool? RememberMe { get => GetReadyNullable(); set => SetReadyNullable( value ); }
+	public bool? RememberMe { get => GetRememberAccountNullable(); set => SetRememberAccountNullable( value ); }
 	public int SelectedLanguageIndex { get => GetSelectedIndex(); set => SetSelectedIndex( value ); }
 
 	public IAsyncRelayCommand LoginCommand() => loginCommand;
 	public IAsyncRelayCommand GuestLoginCommand() => guestLoginCommand;
-	public IRelayCommand SelectPlanOneCommand() => selectPlanOneCommand;
-	public IRelayCommand SelectPlanTwoCommand() => selectPlanTwoCommand;
-	public IRelayCommand SelectPlanThreeCommand() => selectPlanThreeCommand;
-	public IRelayCommand SelectPlanFourCommand() => selectPlanFourCommand;
-	public IRelayCommand SelectPlanFiveCommand() => selectPlanFiveCommand;
+	public IRelayCommand OpenSupportCommand() => openSupportCommand;
+	public IRelayCommand OpenUpdateCommand() => openUpdateCommand;
+	public IRelayCommand OpenStatusCommand() => openStatusCommand;
+	public IRelayCommand OpenAccountCommand() => openAccountCommand;
+	public IRelayCommand OpenReportCommand() => openReportCommand;
 
 	/// <summary>Restores the form from the stored session; keeps the typed account name when <paramref name="keepEmail"/> is set.</summary>
 	public void ResetForm( bool keepEmail )
@@ -205,7 +205,7 @@ public sealed class LoginViewModel : ObservableObject
 		AccountState state = session.State;
 		if (!keepEmail)
 			SetEmail( state.RememberAccount ? state.RememberedAccount : StringResources.CachedString23() );
-		SetReady( state.RememberAccount );
+		SetRememberAccount( state.RememberAccount );
 		SetPassword( StringResources.CachedString23() );
 		EmailError = null;
 		PasswordError = null;
@@ -261,7 +261,7 @@ public sealed class LoginViewModel : ObservableObject
 			StartupCoordinator.TrySaveProfile( store, profile );
 			// The remember choice is read once before the session update, so the lambda uses a
 			// fixed value; when off, the stored name is emptied.
-			bool keepSignedIn = IsReady();
+			bool keepSignedIn = GetRememberAccount();
 			session.Update( state =>
 			{
 				return state with { RememberAccount = keepSignedIn, RememberedAccount = keepSignedIn ? accountName : StringResources.CachedString23() };

@@ -44,8 +44,8 @@ public sealed class PurchaseViewModel : ObservableObject
         LoadCommand = new AsyncRelayCommand(LoadAsync);
         PurchaseCommand = new RelayCommand(Purchase, () => CanPurchase);
         RestoreCommand = new RelayCommand(Restore);
-        PreviousPageCommand = new RelayCommand(() => navigator.Navigate(ServiceEndpoints.StatusEndpoint));
-        NextPageCommand = new RelayCommand(() => navigator.Navigate(ServiceEndpoints.AccountEndpoint));
+        OpenStatusCommand = new RelayCommand(() => navigator.Navigate(ServiceEndpoints.StatusEndpoint));
+        OpenAccountCommand = new RelayCommand(() => navigator.Navigate(ServiceEndpoints.AccountEndpoint));
         auth.PropertyChanged += OnAuthPropertyChanged;
     }
 
@@ -136,8 +136,8 @@ public sealed class PurchaseViewModel : ObservableObject
     public IAsyncRelayCommand LoadCommand { get; }
     public IRelayCommand PurchaseCommand { get; }
     public IRelayCommand RestoreCommand { get; }
-    public IRelayCommand PreviousPageCommand { get; }
-    public IRelayCommand NextPageCommand { get; }
+    public IRelayCommand OpenStatusCommand { get; }
+    public IRelayCommand OpenAccountCommand { get; }
     public IVisitor DisplayMode { get; set; } = NoOpCommandHandler.Instance;
 
     public async Task LoadAsync()

@@ -27,12 +27,12 @@ namespace RenleLor.App.Pages
 
         private void OnPrimaryLinkClick(global::Microsoft.UI.Xaml.Documents.Hyperlink sender, global::Microsoft.UI.Xaml.Documents.HyperlinkClickEventArgs args)
         {
-            ((global::System.Windows.Input.ICommand)this.ViewModel.SelectPlanOneCommand()).Execute(null);
+            this.ViewModel.OpenSupportCommand().Execute(null);
         }
 
         private void OnSecondaryLinkClick(global::Microsoft.UI.Xaml.Documents.Hyperlink sender, global::Microsoft.UI.Xaml.Documents.HyperlinkClickEventArgs args)
         {
-            ((global::System.Windows.Input.ICommand)this.ViewModel.SelectPlanFiveCommand()).Execute(null);
+            this.ViewModel.OpenReportCommand().Execute(null);
         }
     }
 }
