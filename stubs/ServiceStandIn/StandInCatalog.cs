@@ -21,8 +21,8 @@ public sealed record StandInCatalog(IReadOnlyList<Country> Countries, IReadOnlyL
             Code = country.GetProperty("code").GetString()!,
             Lines = country.GetProperty("lines").EnumerateArray().Select(line => new Region
             {
-                ChannelId = line.GetProperty("id").GetInt32(),
-                ChannelName = line.GetProperty("name").GetString()!,
+                Id = line.GetProperty("id").GetInt32(),
+                Name = line.GetProperty("name").GetString()!,
                 Level = Map(line.GetProperty("level").GetString(), [PlanTiers.FreeTier, PlanTiers.PremiumTier], PlanTiers.AllTiers),
             }).ToArray(),
         }).ToArray();
@@ -41,7 +41,7 @@ public sealed record StandInCatalog(IReadOnlyList<Country> Countries, IReadOnlyL
         return new StandInCatalog(countries, products, root.GetProperty("purchase_url").GetString()!);
     }
 
-    public Region? FindLine(int id) => Countries.SelectMany(country => country.Lines).FirstOrDefault(line => line.ChannelId == id);
+    public Region? FindLine(int id) => Countries.SelectMany(country => country.Lines).FirstOrDefault(line => line.Id == id);
 
     private static string Map(string? name, string[] constants, IReadOnlyList<string> values)
     {

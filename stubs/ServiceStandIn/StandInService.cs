@@ -158,7 +158,7 @@ public sealed class StandInService
 
             tunnel.Received += 4096;
             tunnel.Sent += 1024;
-            Broadcast(StringResources.CachedString647(), new ActiveSession { Generation = tunnel.Generation, ReceiveCursor = tunnel.Received, TransmitCursor = tunnel.Sent });
+            Broadcast(StringResources.CachedString647(), new ActiveSession { Generation = tunnel.Generation, BytesReceived = tunnel.Received, BytesSent = tunnel.Sent });
         }
     }
 
@@ -377,7 +377,7 @@ public sealed class StandInService
             throw new IpcException(StringResources.CachedString144());
         }
 
-        tunnel = new Tunnel(++generation, account.Id, line.ChannelId, request);
+        tunnel = new Tunnel(++generation, account.Id, line.Id, request);
         return new GenerationRequest { Generation = tunnel.Generation };
     }
 

@@ -29,7 +29,7 @@ public class LinkTests
 
         link.Service.PushCounters();
         link.Service.PushCounters();
-        await LinkHarness.WaitUntil(() => client.ActiveSession?.ReceiveCursor == 8192);
+        await LinkHarness.WaitUntil(() => client.ActiveSession?.BytesReceived == 8192);
     }
 
     [Fact]

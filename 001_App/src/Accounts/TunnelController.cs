@@ -307,7 +307,7 @@ public sealed class TunnelController : ObservableObject
                 {
                     if (region.Id == id)
                     {
-                        return new ProfileEntry(region.Id, country.Name, region.Name);
+                        return new ProfileEntry(region.Id, country.Code, region.Name);
                     }
                 }
             }

@@ -8,24 +8,20 @@ using App.Serialization;
 public sealed record Region : IShutdown
 {
     [JsonPropertyName("id")]
-    public required int ChannelId { get; init; }
+    public required int Id { get; init; }
 
     [JsonPropertyName("name")]
-    public required string ChannelName { get; init; }
+    public required string Name { get; init; }
 
     [JsonPropertyName("level")]
     public required string Level { get; init; }
-
-    [JsonIgnore] public int Id => ChannelId;
-
-    [JsonIgnore] public string Name => ChannelName;
 
     [JsonIgnore] public string Type => Level;
 
     public void Validate()
     {
-        Validators.RequireInRange(ChannelId, 1L, int.MaxValue, StringResources.CachedString379());
-        Validators.RequireLengthInRange(ChannelName, 1, 128, StringResources.CachedString592());
+        Validators.RequireInRange(Id, 1L, int.MaxValue, StringResources.CachedString379());
+        Validators.RequireLengthInRange(Name, 1, 128, StringResources.CachedString592());
         Validators.RequireOneOf(Level, PlanTiers.AllTiers, StringResources.CachedString594());
     }
 }
@@ -46,8 +42,6 @@ public sealed record Country : IShutdown
     public bool IsPartial { get; init; }
 
     [JsonIgnore] public string Id => Code;
-
-    [JsonIgnore] public string Name => Code;
 
     [JsonIgnore] public IReadOnlyList<Region> Regions => Lines;
 

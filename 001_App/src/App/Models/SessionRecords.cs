@@ -13,24 +13,20 @@ public sealed record ActiveSession : IShutdown
     public required long Generation { get; init; }
 
     [JsonPropertyName("rx")]
-    public required long ReceiveCursor { get; init; }
+    public required long BytesReceived { get; init; }
 
     [JsonPropertyName("tx")]
-    public required long TransmitCursor { get; init; }
+    public required long BytesSent { get; init; }
 
     [JsonIgnore] public long Id => Generation;
-
-    [JsonIgnore] public long BytesReceived => ReceiveCursor;
-
-    [JsonIgnore] public long BytesSent => TransmitCursor;
 
     public void Validate()
     {
         // MaxSafeInteger is 2^53 - 1, the largest integer a double holds exactly, so values stay
         // exact for JSON readers that parse numbers as doubles.
         Validators.RequireInRange(Generation, 0L, Validators.MaxSafeInteger, StringResources.CachedString577());
-        Validators.RequireInRange(ReceiveCursor, 0L, Validators.MaxSafeInteger, StringResources.CachedString622());
-        Validators.RequireInRange(TransmitCursor, 0L, Validators.MaxSafeInteger, StringResources.CachedString624());
+        Validators.RequireInRange(BytesReceived, 0L, Validators.MaxSafeInteger, StringResources.CachedString622());
+        Validators.RequireInRange(BytesSent, 0L, Validators.MaxSafeInteger, StringResources.CachedString624());
     }
 }
 

@@ -89,7 +89,7 @@ namespace App.Models
                 // One id set is shared across all countries, so a region id repeated in two
                 // different countries is also rejected. Each country is validated before its Lines
                 // are read.
-                foreach (Region region in country.Lines) if (!ids.Add(region.ChannelId)) throw new ParseException(StringResources.CachedString379());
+                foreach (Region region in country.Lines) if (!ids.Add(region.Id)) throw new ParseException(StringResources.CachedString379());
             }
         }
     }
