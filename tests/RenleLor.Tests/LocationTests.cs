@@ -26,8 +26,8 @@ public class LocationTests
         var locations = app.Shell.Locations;
 
         Assert.True(locations.IsShowingList);
-        Assert.Equal(new[] { "de", "jp", "br", "us" }, locations.GetVisibleCountries().Select(group => group.GetName()));
-        var us = locations.GetVisibleCountries().Single(group => group.GetName() == "us");
+        Assert.Equal(new[] { "de", "jp", "br", "us" }, locations.GetVisibleCountries().Select(group => group.GetCountryCode()));
+        var us = locations.GetVisibleCountries().Single(group => group.GetCountryCode() == "us");
         Assert.Equal(new[] { 301, 302, 303 }, us.GetLocations().Select(line => line.GetServerId()));
         var cached = await new LocationCache(app.Directory).LoadAsync(app.Shell.Session.Profile!.Id, Locale);
         Assert.Equal(4, cached!.Countries.Count);
@@ -58,7 +58,7 @@ public class LocationTests
         app.Shell.Locations.SetSearchText(text);
 
         var group = Assert.Single(app.Shell.Locations.GetVisibleCountries());
-        Assert.Equal(country, group.GetName());
+        Assert.Equal(country, group.GetCountryCode());
         Assert.Equal(lines, group.GetLocations().Select(line => line.GetServerId()));
     }
 
@@ -126,13 +126,13 @@ public class LocationTests
     {
         await using var app = await WithListAsync("gi");
         var locations = app.Shell.Locations;
-        var us = locations.GetVisibleCountries().Single(group => group.GetName() == "us");
+        var us = locations.GetVisibleCountries().Single(group => group.GetCountryCode() == "us");
         us.GetLocations()[0].GetConnectCommand().Execute(null);
         Assert.Equal(301, app.Shell.Session.State.SelectedEntry!.Id);
         await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(StringResources.CachedString8());
 
-        locations.GetVisibleCountries().Single(group => group.GetName() == "us").GetLocations()[1].GetConnectCommand().Execute(null);
+        locations.GetVisibleCountries().Single(group => group.GetCountryCode() == "us").GetLocations()[1].GetConnectCommand().Execute(null);
 
         Assert.Equal(302, app.Shell.Session.State.SelectedEntry!.Id);
         await LinkHarness.WaitUntil(() => app.Service.TunnelRequest?.ServerId == 302 && app.Client.CurrentSnapshot.Line == 302);

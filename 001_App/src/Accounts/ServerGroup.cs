@@ -17,29 +17,29 @@ public sealed class ServerGroup : ObservableObject
 
 	private bool isSelected;
 	private bool wasSelected;
-	private readonly string name;
+	private readonly string countryCode;
 	private readonly bool pinned;
 	private readonly bool recommended;
-	private readonly string subtitle;
-	private readonly string country;
-	private readonly string city;
+	private readonly string countryName;
+	private readonly string countText;
+	private readonly string statusText;
 	private readonly string? badgeText;
 	private readonly IReadOnlyList<ServerLocation> locations;
 	private readonly ServerLocation? firstLocation;
 
-	public ServerGroup( string name, string subtitle, string country, string city, string? badgeText, IReadOnlyList<ServerLocation> locations, bool selected, Action<ServerGroup>? toggled = null, bool pinned = false, bool recommended = false )
+	public ServerGroup( string countryCode, string countryName, string countText, string statusText, string? badgeText, IReadOnlyList<ServerLocation> locations, bool selected, Action<ServerGroup>? toggled = null, bool pinned = false, bool recommended = false )
 	{
-		this.name = name;
+		this.countryCode = countryCode;
 		this.pinned = pinned;
 		this.recommended = recommended;
-		this.subtitle = subtitle;
-		this.country = country;
-		this.city = city;
+		this.countryName = countryName;
+		this.countText = countText;
+		this.statusText = statusText;
 		this.badgeText = badgeText;
 		this.locations = locations;
-		// Only a location with a non-empty search key can become the first location; with none,
+		// Only a location with a non-empty selected mark can become the first location; with none,
 		// FirstLocation stays null.
-		firstLocation = locations.FirstOrDefault( l => l.HasSearchKey() );
+		firstLocation = locations.FirstOrDefault( l => l.HasSelectedMark() );
 		isSelected = selected;
 		// wasSelected starts equal to the initial selection, so a group created selected counts as
 		// already selected once.
@@ -47,12 +47,12 @@ public sealed class ServerGroup : ObservableObject
 		this.toggled = toggled;
 	}
 
-	public string GetName() => name;
+	public string GetCountryCode() => countryCode;
 	public bool IsPinned() => pinned;
 	public bool IsRecommended() => recommended;
-	public string GetSubtitle() => subtitle;
-	public string GetCountry() => country;
-	public string GetCity() => city;
+	public string GetCountryName() => countryName;
+	public string GetCountText() => countText;
+	public string GetStatusText() => statusText;
 
 	/// <summary>Short badge shown beside the group name — null for plain groups.</summary>
 	public string? BadgeText => badgeText;
@@ -65,7 +65,7 @@ public sealed class ServerGroup : ObservableObject
 	/// <summary>True when this group has at least one location.</summary>
 	public bool HasLocations() => GetLocations().Count > 0;
 
-	/// <summary>The first location that carries a search key — null when there is none.</summary>
+	/// <summary>The first location that carries a selected mark — null when there is none.</summary>
 	public ServerLocation? FirstLocation => firstLocation;
 
 	public bool HasFirstLocation() => FirstLocation != null;

@@ -11,8 +11,8 @@ public sealed class ServerLocation
 {
 	private readonly int serverId;
 	private readonly string countryCode;
-	private readonly string slug;
-	private readonly string searchKey;
+	private readonly string countryName;
+	private readonly string selectedMark;
 	private readonly bool hasRecentTitle;
 	private readonly bool isRecent;
 	private readonly string regionName;
@@ -22,24 +22,24 @@ public sealed class ServerLocation
 	private readonly string tierLabel;
 	private readonly IRelayCommand connectCommand;
 
-	public ServerLocation( Region region, string countryCode, string slug, string? recentTitle, string? badgeText, string tierLabel, string searchKey, Action<ServerLocation> onConnect, string? displayName = null )
+	public ServerLocation( Region region, string countryCode, string countryName, string? recentTitle, string? badgeText, string tierLabel, string selectedMark, Action<ServerLocation> onConnect, string? displayName = null )
 	{
 		serverId = region.Id;
 		this.countryCode = countryCode;
-		this.slug = slug;
+		this.countryName = countryName;
 		regionName = region.Name;
 		// Without an explicit display name the region name is used, and the recent display falls
 		// back to it too.
 		this.displayName = displayName ?? GetRegionName();
 		hasRecentTitle = recentTitle != null;
-		// A recent title alone is not enough: when the slug equals the region name, ignoring case
-		// and surrounding spaces, the location is not recent.
-		isRecent = HasRecentTitle() && !string.Equals( slug.Trim(), GetRegionName().Trim(), StringComparison.OrdinalIgnoreCase );
+		// A recent title alone is not enough: when the country name equals the region name,
+		// ignoring case and surrounding spaces, the location is not recent.
+		isRecent = HasRecentTitle() && !string.Equals( countryName.Trim(), GetRegionName().Trim(), StringComparison.OrdinalIgnoreCase );
 		// The null-forgiving operator holds because IsRecent implies a recent title was given.
 		recentDisplay = IsRecent() ? recentTitle! : GetDisplayName();
 		badgeLabel = badgeText;
 		this.tierLabel = tierLabel;
-		this.searchKey = searchKey;
+		this.selectedMark = selectedMark;
 		// The command captures this instance, so the connect callback always receives the location
 		// that owns the command.
 		connectCommand = new RelayCommand( () => onConnect( this ) );
@@ -47,15 +47,15 @@ public sealed class ServerLocation
 
 	public int GetServerId() => serverId;
 	public string GetCountryCode() => countryCode;
-	public string GetSlug() => slug;
-	public string GetSearchKey() => searchKey;
+	public string GetCountryName() => countryName;
+	public string GetSelectedMark() => selectedMark;
 
-	/// <summary>True when the location has a non-empty search key.</summary>
-	public bool HasSearchKey() => GetSearchKey().Length > 0;
+	/// <summary>True when the location has a non-empty selected mark.</summary>
+	public bool HasSelectedMark() => GetSelectedMark().Length > 0;
 
 	public bool HasRecentTitle() => hasRecentTitle;
 
-	/// <summary>True when a recent title is set and the slug differs from the region name.</summary>
+	/// <summary>True when a recent title is set and the country name differs from the region name.</summary>
 	public bool IsRecent() => isRecent;
 
 	public string GetRegionName() => regionName;

@@ -656,7 +656,7 @@ public sealed class LocationsViewModel : ObservableObject
 		_activeSessionId = sessionId;
 		// Remembers whether the current request was still loading before the increment below makes
 		// that request stale, so its work can be restarted for the new account.
-		bool flag = _listState == ListState.Loading && _listenerGeneration == _requestId;
+		bool wasLoading = _listState == ListState.Loading && _listenerGeneration == _requestId;
 		// Invalidates every in-flight load and refresh, because their results belong to the
 		// previous account.
 		_requestId++;
@@ -671,7 +671,7 @@ public sealed class LocationsViewModel : ObservableObject
 		}
 		// Only a load that was actually interrupted is restarted; the task is kept so callers can
 		// await it through GetLastLoadTask.
-		if (flag && sessionId.HasValue)
+		if (wasLoading && sessionId.HasValue)
 		{
 			_sessionReacquireTask = ResolveSessionAsync();
 		}
@@ -743,7 +743,7 @@ public sealed class LocationsViewModel : ObservableObject
 
 	public ServerGroup? SelectCountry(string? countryId)
 	{
-		ServerGroup? group = _cachedCountryRows.FirstOrDefault((ServerGroup g) => g.GetName() == countryId);
+		ServerGroup? group = _cachedCountryRows.FirstOrDefault((ServerGroup g) => g.GetCountryCode() == countryId);
 		if (group == null)
 		{
 			return null;
@@ -771,7 +771,7 @@ public sealed class LocationsViewModel : ObservableObject
 
 	private void RebuildFromCache()
 	{
-		List<ServerGroup> list = new List<ServerGroup>();
+		List<ServerGroup> groups = new List<ServerGroup>();
 		Dictionary<int, ServerLocation> recentServers = new Dictionary<int, ServerLocation>();
 		HashSet<int> recentIds = _session.State.RecentConnections.Select((ProfileEntry entry) => entry.GetServerId()).ToHashSet();
 		bool tokenValid = TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
@@ -802,9 +802,9 @@ public sealed class LocationsViewModel : ObservableObject
 				}
 			}
 			bool allDynamic = servers.Count > 0 && !tokenValid && country.Regions.All((Region region) => region.Type == StringResources.CachedString56());
-			list.Add(new ServerGroup(country.Id, countryName, country.IsRecommended ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : FormatLocationCount(servers.Count), statusText, allDynamic ? dynamicText : null, servers, _expanded.Contains(country.Id), SetExpanded, false, country.IsRecommended));
+			groups.Add(new ServerGroup(country.Id, countryName, country.IsRecommended ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : FormatLocationCount(servers.Count), statusText, allDynamic ? dynamicText : null, servers, _expanded.Contains(country.Id), SetExpanded, false, country.IsRecommended));
 		}
-		_cachedCountryRows = list;
+		_cachedCountryRows = groups;
 		// Recent rows follow the order of RecentConnections, and entries no longer in the catalog are
 		// dropped by OfType.
 		_cachedCityRows = _session.State.RecentConnections.Select((ProfileEntry entry) => recentServers.GetValueOrDefault(entry.GetServerId())).OfType<ServerLocation>().ToArray();
@@ -813,19 +813,19 @@ public sealed class LocationsViewModel : ObservableObject
 
 	private Dictionary<int, string> ResolveTitles(IReadOnlyList<Region> regions)
 	{
-		Dictionary<int, string> dictionary = new Dictionary<int, string>();
+		Dictionary<int, string> titles = new Dictionary<int, string>();
 		foreach (IGrouping<string, Region> group in regions.GroupBy((Region r) => r.Name.Trim(), StringComparer.OrdinalIgnoreCase))
 		{
 			if (group.Count() > 1)
 			{
-				int num = 1;
+				int number = 1;
 				foreach (Region item in group.OrderBy((Region r) => r.Id))
 				{
-					dictionary[item.Id] = _loc.Format(StringResources.CachedString59(), new object[] { item.Name, num++ });
+					titles[item.Id] = _loc.Format(StringResources.CachedString59(), new object[] { item.Name, number++ });
 				}
 			}
 		}
-		return dictionary;
+		return titles;
 	}
 
 	private string FormatLocationCount(int count)
@@ -846,28 +846,28 @@ public sealed class LocationsViewModel : ObservableObject
 		}
 		else
 		{
-			List<ServerGroup> list = new List<ServerGroup>();
-			HashSet<int> hashSet = new HashSet<int>();
+			List<ServerGroup> groups = new List<ServerGroup>();
+			HashSet<int> matchedServerIds = new HashSet<int>();
 			foreach (ServerGroup group in _cachedCountryRows)
 			{
 				// Tokens already matched by the country's name or id do not also need to match a
 				// server name. If every token matches the country, all of its servers are kept.
-				string[] tokens = _searchTokens.Where((string token) => !ContainsAll(group.GetSubtitle(), token) && !ContainsAll(group.GetName(), token)).ToArray();
+				string[] tokens = _searchTokens.Where((string token) => !ContainsAll(group.GetCountryName(), token) && !ContainsAll(group.GetCountryCode(), token)).ToArray();
 				IReadOnlyList<ServerLocation> servers = ((tokens.Length != 0) ? group.GetLocations().Where((ServerLocation server) => tokens.All((string t) => ContainsAll(server.GetDisplayName(), t))).ToArray() : group.GetLocations());
 				// A recommended group stays visible with zero servers only when the country itself
 				// matched every token.
 				if (servers.Count > 0 || (group.IsRecommended() && tokens.Length == 0))
 				{
-					hashSet.UnionWith(servers.Select((ServerLocation server) => server.GetServerId()));
-					bool flag = servers.Count < group.GetLocations().Count;
-					string subtitle = (group.IsRecommended() ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : (flag ? _loc.Format(StringResources.CachedString60(), new object[] { servers.Count, group.GetLocations().Count }) : group.GetCountry()));
-					list.Add(new ServerGroup(group.GetName(), group.GetSubtitle(), subtitle, group.GetCity(), group.BadgeText, servers, servers.Count > 0, null, flag, group.IsRecommended()));
+					matchedServerIds.UnionWith(servers.Select((ServerLocation server) => server.GetServerId()));
+					bool isFiltered = servers.Count < group.GetLocations().Count;
+					string countText = (group.IsRecommended() ? _loc.Format(StringResources.CachedString58(), new object[] { servers.Count }) : (isFiltered ? _loc.Format(StringResources.CachedString60(), new object[] { servers.Count, group.GetLocations().Count }) : group.GetCountText()));
+					groups.Add(new ServerGroup(group.GetCountryCode(), group.GetCountryName(), countText, group.GetStatusText(), group.BadgeText, servers, servers.Count > 0, null, isFiltered, group.IsRecommended()));
 				}
 			}
-			SetVisibleCountries(list);
+			SetVisibleCountries(groups);
 			// The recent tab shows only servers that also passed the country filter above, so both
 			// tabs stay consistent.
-			SetVisibleServers(_cachedCityRows.Where((ServerLocation server) => hashSet.Contains(server.GetServerId())).ToArray());
+			SetVisibleServers(_cachedCityRows.Where((ServerLocation server) => matchedServerIds.Contains(server.GetServerId())).ToArray());
 		}
 		UpdateMetaResult();
 	}
@@ -897,10 +897,10 @@ public sealed class LocationsViewModel : ObservableObject
 	{
 		if (group.IsSelected())
 		{
-			_expanded.Add(group.GetName());
+			_expanded.Add(group.GetCountryCode());
 			return;
 		}
-		_expanded.Remove(group.GetName());
+		_expanded.Remove(group.GetCountryCode());
 	}
 
 	private static bool ContainsAll(string text, string value)

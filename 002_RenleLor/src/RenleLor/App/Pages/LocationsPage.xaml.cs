@@ -202,7 +202,7 @@ namespace RenleLor.App.Pages
         /// <summary>The group of the chosen location is brought into view when it appears.</summary>
         private void GroupExpander_Loaded(object sender, RoutedEventArgs e)
         {
-            if (sender is Expander { DataContext: Accounts.ServerGroup group } expander && group.GetName() == App.GetShellViewModel().Session.State.SelectedEntry?.Name)
+            if (sender is Expander { DataContext: Accounts.ServerGroup group } expander && group.GetCountryCode() == App.GetShellViewModel().Session.State.SelectedEntry?.Name)
                 expander.StartBringIntoView();
         }
 
