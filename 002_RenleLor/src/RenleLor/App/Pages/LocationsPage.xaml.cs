@@ -47,9 +47,9 @@ namespace RenleLor.App.Pages
 
         public UIElement EmptyState => EmptyStateHost;
 
-        public void ResizeSideColumn(double width, bool animate)
+        public void ResizeSideColumn(double width, bool isCollapsed)
         {
-            GridLayout.SetColumnWidth(RootGrid, ListAreaColumn, width, animate);
+            GridLayout.SetColumnWidth(RootGrid, ListAreaColumn, width, isCollapsed);
         }
 
         void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => ResizeSideColumn(width, isCollapsed);

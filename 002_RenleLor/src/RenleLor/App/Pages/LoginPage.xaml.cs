@@ -20,9 +20,9 @@ namespace RenleLor.App.Pages
 
         public global::Microsoft.UI.Xaml.UIElement ContentBorder => ContentHost;
 
-        public void ApplyColumnWidth(double width, bool animate)
+        public void ApplyColumnWidth(double width, bool isCollapsed)
         {
-            global::AppHelpers.GridLayout.SetColumnWidth(LayoutGrid, ContentColumn, width, animate);
+            global::AppHelpers.GridLayout.SetColumnWidth(LayoutGrid, ContentColumn, width, isCollapsed);
         }
 
         private void OnPrimaryLinkClick(global::Microsoft.UI.Xaml.Documents.Hyperlink sender, global::Microsoft.UI.Xaml.Documents.HyperlinkClickEventArgs args)

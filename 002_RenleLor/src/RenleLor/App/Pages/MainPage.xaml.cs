@@ -40,9 +40,9 @@ public sealed partial class MainPage : Page, IAnimatedPage
     /// <summary>
     /// Animation runs only when connecting and the system animation setting is on.
     /// </summary>
-    private bool ShouldAnimate(bool e)
+    private bool ShouldAnimate(bool isConnecting)
     {
-        return e && new UISettings().AnimationsEnabled;
+        return isConnecting && new UISettings().AnimationsEnabled;
     }
 
     public UIElement ContentBorder
@@ -53,38 +53,38 @@ public sealed partial class MainPage : Page, IAnimatedPage
         }
     }
 
-    public void AnimateColumn(double width, bool animate)
+    public void AnimateColumn(double width, bool isCollapsed)
     {
-        GridLayout.SetColumnWidth(VpnControlsGrid, LocationSelectorColumn, width, animate);
+        GridLayout.SetColumnWidth(VpnControlsGrid, LocationSelectorColumn, width, isCollapsed);
     }
 
     void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => AnimateColumn(width, isCollapsed);
 
-    private void OnSecondaryActionClick(object e, RoutedEventArgs f)
+    private void OnSecondaryActionClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
         ViewModel.GetRetryCommand.Execute(null);
     }
 
-    private void OnSplitTunnelingClick(object e, RoutedEventArgs f)
+    private void OnSplitTunnelingClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
         App.GetShellViewModel().OpenSettings(SettingsSection.Split_Tunneling);
     }
 
-    private void OnPrimaryActionClick(object e, RoutedEventArgs f)
+    private void OnPrimaryActionClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
         ViewModel.GetNavigateCommand.Execute(null);
     }
 
-    private void OnHelpCenterClick(object e, RoutedEventArgs f)
+    private void OnHelpCenterClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
         App.GetShellViewModel().OpenSettings(SettingsSection.Help_Center);
     }
 
-    private void OnLoaded(object e, RoutedEventArgs f)
+    private void OnLoaded(object sender, RoutedEventArgs e)
     {
         // The root is kept so the Changed handler can be detached on unload, when XamlRoot may no
         // longer be reachable.
@@ -94,7 +94,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
         UpdateRefreshTimer();
     }
 
-    private void OnUnloaded(object e, RoutedEventArgs f)
+    private void OnUnloaded(object sender, RoutedEventArgs e)
     {
         refreshTimer.Stop();
         if (hostRoot is not null)
@@ -104,7 +104,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
         }
     }
 
-    private void OnXamlRootChanged(XamlRoot e, XamlRootChangedEventArgs f)
+    private void OnXamlRootChanged(XamlRoot sender, XamlRootChangedEventArgs args)
     {
         UpdateRefreshTimer();
     }
@@ -133,7 +133,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     /// Tracked only while enabled, because losing focus on disable would otherwise clear the flag
     /// needed to restore it.
     /// </summary>
-    private void OnConnectButtonFocusChanged(object e, RoutedEventArgs f)
+    private void OnConnectButtonFocusChanged(object sender, RoutedEventArgs e)
     {
         if (ConnectButton.IsEnabled)
             connectButtonHadFocus = ConnectButton.FocusState != FocusState.Unfocused;
@@ -144,7 +144,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     /// keep a usable target; when it re-enables, focus returns only if it is still parked on the
     /// headline, and otherwise the flag is cleared.
     /// </summary>
-    private void OnConnectButtonIsEnabledChanged(object e, DependencyPropertyChangedEventArgs f)
+    private void OnConnectButtonIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
         if (ConnectButton.IsEnabled)
         {
@@ -163,7 +163,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
         }
     }
 
-    private void OnStatusHeadlineLostFocus(object e, RoutedEventArgs f)
+    private void OnStatusHeadlineLostFocus(object sender, RoutedEventArgs e)
     {
         // Drops the temporary tab stop so the headline leaves the tab order once focus moves on.
         StatusHeadlineText.IsTabStop = false;

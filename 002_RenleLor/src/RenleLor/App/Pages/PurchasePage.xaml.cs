@@ -34,8 +34,8 @@ public sealed partial class PurchasePage : Page, IAnimatedPage
     /// </summary>
     public new UIElement Content => ContentBorder;
 
-    public void SetColumnLayout(double width, bool isCompact)
-        => GridLayout.SetColumnWidth(LayoutRoot, ContentColumn, width, isCompact);
+    public void SetColumnLayout(double width, bool isCollapsed)
+        => GridLayout.SetColumnWidth(LayoutRoot, ContentColumn, width, isCollapsed);
 
     void IAnimatedPage.ApplyColumnWidth(double width, bool isCollapsed) => SetColumnLayout(width, isCollapsed);
 }
