@@ -118,7 +118,7 @@ public class FrameTests
             [StringResources.CachedString646()] = 2,
             [StringResources.CachedString463()] = new JsonObject { ["generation"] = 7, ["rx"] = 10, ["tx"] = 20 },
         })));
-        Assert.Equal(10, counters.Status.BytesReceived);
+        Assert.Equal(10, counters.Session.BytesReceived);
     }
 
     [Theory]

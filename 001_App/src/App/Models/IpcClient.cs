@@ -25,7 +25,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     private ClientState pendingState;
     private volatile ClientState state;
     private volatile ClientStatus snapshot = ClientStatus.Default;
-    private ActiveSession? status;
+    private ActiveSession? activeSession;
     private volatile IReadOnlyList<string> supportedModes = [];
     private long appliedVersion;
     private PropertyChangedEventHandler? propertyChanged;
@@ -91,7 +91,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         return Volatile.Read(ref appliedVersion);
     }
 
-    public ActiveSession? ActiveSession { get => status; }
+    public ActiveSession? ActiveSession { get => activeSession; }
 
     public IReadOnlyList<string> GetSupportedModes()
     {
@@ -435,7 +435,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
                     }
 
                     connection.SetReceivedSequence(statusPush.Sequence);
-                    ApplyStatusIfCurrent(connection.GetLastReceived(), statusPush.Status);
+                    ApplyActiveSessionIfCurrent(connection.GetLastReceived(), statusPush.Session);
                     continue;
                 }
 
@@ -558,7 +558,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
     /// <summary>
     /// The version is taken under connectionLock so that each connection gets a unique, rising
     /// stamp. Example: two handshakes in turn get 1 and 2, and pushes still queued with 1 are then
-    /// ignored. Status is reset because a new snapshot starts a new session view.
+    /// ignored. The active session is reset because a new snapshot starts a new session view.
     /// </summary>
     private void ApplySnapshot(IpcConnection connection, ClientStatus newSnapshot)
     {
@@ -572,7 +572,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         Dispatch(() =>
         {
             Volatile.Write(ref appliedVersion, version);
-            status = null;
+            activeSession = null;
             snapshot = newSnapshot;
             RaisePropertyChanged(StringResources.CachedString842());
             RaisePropertyChanged(StringResources.CachedString193());
@@ -599,16 +599,16 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         });
     }
 
-    private void ApplyStatusIfCurrent(long expectedVersion, ActiveSession newStatus)
+    private void ApplyActiveSessionIfCurrent(long expectedVersion, ActiveSession newSession)
     {
         Dispatch(() =>
         {
-            if (expectedVersion != Volatile.Read(ref appliedVersion) || newStatus.Equals(status))
+            if (expectedVersion != Volatile.Read(ref appliedVersion) || newSession.Equals(activeSession))
             {
                 return;
             }
 
-            status = newStatus;
+            activeSession = newSession;
             RaisePropertyChanged(StringResources.CachedString14());
         });
     }

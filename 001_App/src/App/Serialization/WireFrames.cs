@@ -28,60 +28,60 @@ namespace App.Models
 {
     public sealed class SettingsRecord : global::App.Serialization.Envelope
     {
-        private int _number;
-        private bool _enabled;
-        private global::System.Text.Json.JsonElement _payload;
-        private string _label;
+        private int _id;
+        private bool _isSuccess;
+        private global::System.Text.Json.JsonElement _result;
+        private string _error;
 
         /// <summary>Creates a new <see cref="SettingsRecord" /> instance.</summary>
-        public SettingsRecord(int number, bool enabled, global::System.Text.Json.JsonElement payload, string label) : base()
+        public SettingsRecord(int id, bool isSuccess, global::System.Text.Json.JsonElement result, string error) : base()
         {
-            _number = number;
-            _enabled = enabled;
-            _payload = payload;
-            _label = label;
+            _id = id;
+            _isSuccess = isSuccess;
+            _result = result;
+            _error = error;
         }
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(SettingsRecord);
-        public int Id => _number;
-        public bool IsSuccess => _enabled;
-        public global::System.Text.Json.JsonElement Result => _payload;
-        public string Error => _label;
-        public int GetNumber()
+        public int Id => _id;
+        public bool IsSuccess => _isSuccess;
+        public global::System.Text.Json.JsonElement Result => _result;
+        public string Error => _error;
+        public int GetId()
         {
-            return _number;
+            return _id;
         }
-        public void SetNumber(int number)
+        public void SetId(int id)
         {
-            _number = number;
-        }
-
-        public bool GetEnabled()
-        {
-            return _enabled;
-        }
-        public void SetEnabled(bool enabled)
-        {
-            _enabled = enabled;
+            _id = id;
         }
 
-        public global::System.Text.Json.JsonElement GetPayload()
+        public bool GetIsSuccess()
         {
-            return _payload;
+            return _isSuccess;
         }
-        public void SetPayload(global::System.Text.Json.JsonElement payload)
+        public void SetIsSuccess(bool isSuccess)
         {
-            _payload = payload;
+            _isSuccess = isSuccess;
         }
 
-        public string GetLabel()
+        public global::System.Text.Json.JsonElement GetResult()
         {
-            return _label;
+            return _result;
         }
-        public void SetLabel(string label)
+        public void SetResult(global::System.Text.Json.JsonElement result)
         {
-            _label = label;
+            _result = result;
+        }
+
+        public string GetError()
+        {
+            return _error;
+        }
+        public void SetError(string error)
+        {
+            _error = error;
         }
 
         /// <summary>Returns a string representation of this instance.</summary>
@@ -109,13 +109,13 @@ namespace App.Models
             }
 
             builder.Append(global::App.Metadata.StringResources.CachedString493());
-            builder.Append(GetNumber().ToString());
+            builder.Append(GetId().ToString());
             builder.Append(global::App.Metadata.StringResources.CachedString784());
-            builder.Append(GetEnabled().ToString());
+            builder.Append(GetIsSuccess().ToString());
             builder.Append(global::App.Metadata.StringResources.CachedString785());
-            builder.Append(GetPayload().ToString());
+            builder.Append(GetResult().ToString());
             builder.Append(global::App.Metadata.StringResources.CachedString786());
-            builder.Append(GetLabel());
+            builder.Append(GetError());
             return true;
         }
         public static bool operator!=(SettingsRecord left, SettingsRecord right) => !(left == right);
@@ -125,10 +125,10 @@ namespace App.Models
         {
             int hashCode = base.GetHashCode();
 
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<int>.Default.GetHashCode(_number);
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<bool>.Default.GetHashCode(_enabled);
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<global::System.Text.Json.JsonElement>.Default.GetHashCode(_payload);
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(_label);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<int>.Default.GetHashCode(_id);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<bool>.Default.GetHashCode(_isSuccess);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<global::System.Text.Json.JsonElement>.Default.GetHashCode(_result);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<string>.Default.GetHashCode(_error);
 
             return hashCode;
         }
@@ -141,10 +141,10 @@ namespace App.Models
         {
             return (object)this == other ||
                 (base.Equals(other) &&
-                    global::System.Collections.Generic.EqualityComparer<int>.Default.Equals(_number, other._number) &&
-                    global::System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_enabled, other._enabled) &&
-                    global::System.Collections.Generic.EqualityComparer<global::System.Text.Json.JsonElement>.Default.Equals(_payload, other._payload) &&
-                    global::System.Collections.Generic.EqualityComparer<string>.Default.Equals(_label, other._label));
+                    global::System.Collections.Generic.EqualityComparer<int>.Default.Equals(_id, other._id) &&
+                    global::System.Collections.Generic.EqualityComparer<bool>.Default.Equals(_isSuccess, other._isSuccess) &&
+                    global::System.Collections.Generic.EqualityComparer<global::System.Text.Json.JsonElement>.Default.Equals(_result, other._result) &&
+                    global::System.Collections.Generic.EqualityComparer<string>.Default.Equals(_error, other._error));
         }
 
         /// <summary>Creates a new instance with the members of the given instance.</summary>
@@ -155,18 +155,18 @@ namespace App.Models
 
         private SettingsRecord(SettingsRecord original) : base((global::App.Serialization.Envelope)original)
         {
-            _number = original._number;
-            _enabled = original._enabled;
-            _payload = original._payload;
-            _label = original._label;
+            _id = original._id;
+            _isSuccess = original._isSuccess;
+            _result = original._result;
+            _error = original._error;
         }
 
-        public void Deconstruct(out int number, out bool enabled, out global::System.Text.Json.JsonElement payload, out string label)
+        public void Deconstruct(out int id, out bool isSuccess, out global::System.Text.Json.JsonElement result, out string error)
         {
-            number = GetNumber();
-            enabled = GetEnabled();
-            payload = GetPayload();
-            label = GetLabel();
+            id = GetId();
+            isSuccess = GetIsSuccess();
+            result = GetResult();
+            error = GetError();
         }
     }
 }
@@ -174,36 +174,36 @@ namespace App.Models
 {
     public sealed class NumberedEntry : global::App.Serialization.Envelope
     {
-        private long _serial;
-        private ClientStatus _child;
+        private long _sequence;
+        private ClientStatus _snapshot;
 
         /// <summary>Creates a new <see cref="NumberedEntry" /> instance.</summary>
-        public NumberedEntry(long serial, ClientStatus child) : base()
+        public NumberedEntry(long sequence, ClientStatus snapshot) : base()
         {
-            _serial = serial;
-            _child = child;
+            _sequence = sequence;
+            _snapshot = snapshot;
         }
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(NumberedEntry);
-        public long Sequence => _serial;
-        public ClientStatus Snapshot => _child;
-        public long GetSerial()
+        public long Sequence => _sequence;
+        public ClientStatus Snapshot => _snapshot;
+        public long GetSequence()
         {
-            return _serial;
+            return _sequence;
         }
-        public void SetSerial(long serial)
+        public void SetSequence(long sequence)
         {
-            _serial = serial;
+            _sequence = sequence;
         }
 
-        public ClientStatus GetChild()
+        public ClientStatus GetSnapshot()
         {
-            return _child;
+            return _snapshot;
         }
-        public void SetChild(ClientStatus child)
+        public void SetSnapshot(ClientStatus snapshot)
         {
-            _child = child;
+            _snapshot = snapshot;
         }
 
         /// <summary>Returns a string representation of this instance.</summary>
@@ -231,9 +231,9 @@ namespace App.Models
             }
 
             builder.Append(global::App.Metadata.StringResources.CachedString788());
-            builder.Append(GetSerial().ToString());
+            builder.Append(GetSequence().ToString());
             builder.Append(global::App.Metadata.StringResources.CachedString789());
-            builder.Append(GetChild());
+            builder.Append(GetSnapshot());
             return true;
         }
         public static bool operator!=(NumberedEntry left, NumberedEntry right) => !(left == right);
@@ -243,8 +243,8 @@ namespace App.Models
         {
             int hashCode = base.GetHashCode();
 
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<long>.Default.GetHashCode(_serial);
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<ClientStatus>.Default.GetHashCode(_child);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<long>.Default.GetHashCode(_sequence);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<ClientStatus>.Default.GetHashCode(_snapshot);
 
             return hashCode;
         }
@@ -257,8 +257,8 @@ namespace App.Models
         {
             return (object)this == other ||
                 (base.Equals(other) &&
-                    global::System.Collections.Generic.EqualityComparer<long>.Default.Equals(_serial, other._serial) &&
-                    global::System.Collections.Generic.EqualityComparer<ClientStatus>.Default.Equals(_child, other._child));
+                    global::System.Collections.Generic.EqualityComparer<long>.Default.Equals(_sequence, other._sequence) &&
+                    global::System.Collections.Generic.EqualityComparer<ClientStatus>.Default.Equals(_snapshot, other._snapshot));
         }
 
         /// <summary>Creates a new instance with the members of the given instance.</summary>
@@ -269,14 +269,14 @@ namespace App.Models
 
         private NumberedEntry(NumberedEntry original) : base((global::App.Serialization.Envelope)original)
         {
-            _serial = original._serial;
-            _child = original._child;
+            _sequence = original._sequence;
+            _snapshot = original._snapshot;
         }
 
-        public void Deconstruct(out long from, out ClientStatus to)
+        public void Deconstruct(out long sequence, out ClientStatus snapshot)
         {
-            from = this.GetSerial();
-            to = GetChild();
+            sequence = this.GetSequence();
+            snapshot = GetSnapshot();
         }
     }
 }
@@ -284,36 +284,36 @@ namespace App.Models
 {
     public sealed class KeyedEntry : global::App.Serialization.Envelope
     {
-        private long _identifier;
-        private ActiveSession _link;
+        private long _sequence;
+        private ActiveSession _session;
 
         /// <summary>Creates a new <see cref="KeyedEntry" /> instance.</summary>
-        public KeyedEntry(long identifier, ActiveSession link) : base()
+        public KeyedEntry(long sequence, ActiveSession session) : base()
         {
-            _identifier = identifier;
-            _link = link;
+            _sequence = sequence;
+            _session = session;
         }
 
         /// <summary>Gets the type info for the current instance.</summary>
         protected override global::System.Type PayloadType { get; } = typeof(KeyedEntry);
-        public long Sequence => _identifier;
-        public ActiveSession Status => _link;
-        public long GetIdentifier()
+        public long Sequence => _sequence;
+        public ActiveSession Session => _session;
+        public long GetSequence()
         {
-            return _identifier;
+            return _sequence;
         }
-        public void SetIdentifier(long identifier)
+        public void SetSequence(long sequence)
         {
-            _identifier = identifier;
+            _sequence = sequence;
         }
 
-        public ActiveSession GetLink()
+        public ActiveSession GetSession()
         {
-            return _link;
+            return _session;
         }
-        public void SetLink(ActiveSession link)
+        public void SetSession(ActiveSession session)
         {
-            _link = link;
+            _session = session;
         }
 
         /// <summary>Returns a string representation of this instance.</summary>
@@ -341,9 +341,9 @@ namespace App.Models
             }
 
             builder.Append(global::App.Metadata.StringResources.CachedString788());
-            builder.Append(GetIdentifier().ToString());
+            builder.Append(GetSequence().ToString());
             builder.Append(global::App.Metadata.StringResources.CachedString789());
-            builder.Append(GetLink());
+            builder.Append(GetSession());
             return true;
         }
         public static bool operator!=(KeyedEntry left, KeyedEntry right) => !(left == right);
@@ -353,8 +353,8 @@ namespace App.Models
         {
             int hashCode = base.GetHashCode();
 
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<long>.Default.GetHashCode(_identifier);
-            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<ActiveSession>.Default.GetHashCode(_link);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<long>.Default.GetHashCode(_sequence);
+            hashCode = (hashCode * -1521134295) + global::System.Collections.Generic.EqualityComparer<ActiveSession>.Default.GetHashCode(_session);
 
             return hashCode;
         }
@@ -367,8 +367,8 @@ namespace App.Models
         {
             return (object)this == other ||
                 (base.Equals(other) &&
-                    global::System.Collections.Generic.EqualityComparer<long>.Default.Equals(_identifier, other._identifier) &&
-                    global::System.Collections.Generic.EqualityComparer<ActiveSession>.Default.Equals(_link, other._link));
+                    global::System.Collections.Generic.EqualityComparer<long>.Default.Equals(_sequence, other._sequence) &&
+                    global::System.Collections.Generic.EqualityComparer<ActiveSession>.Default.Equals(_session, other._session));
         }
 
         /// <summary>Creates a new instance with the members of the given instance.</summary>
@@ -379,14 +379,14 @@ namespace App.Models
 
         private KeyedEntry(KeyedEntry original) : base((global::App.Serialization.Envelope)original)
         {
-            _identifier = original._identifier;
-            _link = original._link;
+            _sequence = original._sequence;
+            _session = original._session;
         }
 
-        public void Deconstruct(out long id, out ActiveSession contact)
+        public void Deconstruct(out long sequence, out ActiveSession session)
         {
-            id = this.GetIdentifier();
-            contact = GetLink();
+            sequence = this.GetSequence();
+            session = GetSession();
         }
     }
 }
