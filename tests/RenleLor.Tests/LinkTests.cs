@@ -22,10 +22,10 @@ public class LinkTests
         Assert.Equal(account, login.Session.UserId);
 
         var reply = await client.ConnectAsync(new ConfigRecord { AccountId = account, ServerId = 101 });
-        Assert.Equal(client.Version, reply.OperationGeneration);
+        Assert.Equal(client.Version, reply.SnapshotVersion);
         await LinkHarness.WaitUntil(() => client.CurrentSnapshot.State == StringResources.CachedString8());
         Assert.Equal(101, client.CurrentSnapshot.Line);
-        Assert.Equal(reply.UpdatedAtTicks, client.CurrentSnapshot.Generation);
+        Assert.Equal(reply.Generation, client.CurrentSnapshot.Generation);
 
         link.Service.PushCounters();
         link.Service.PushCounters();

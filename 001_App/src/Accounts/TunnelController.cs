@@ -16,7 +16,7 @@ public sealed class TunnelController : ObservableObject
 {
     private readonly FeatureAccess _client;
     private readonly SessionViewModel _session;
-    private long _knownClientGeneration;
+    private long _knownClientVersion;
     private int _activeGeneration;
     private TunnelCommand _activeAction = TunnelCommand.None;
     private (int Id, ProtocolSettings? Settings) _activeLaunchConfiguration;
@@ -29,11 +29,11 @@ public sealed class TunnelController : ObservableObject
     private int _progressTargetServerId;
     private int _commandVersion;
     private readonly IDataSource _endpoints;
-    private long _lastConnectedStateTicks = -1;
-    private long _lastDisconnectedStateTicks = -1;
-    private long _lastHandledConnectedStateTicks = -1;
-    private long _lastHandledFailureTicks = -1;
-    private long _pendingDisconnectTicks = -1;
+    private long _lastConnectedStateGeneration = -1;
+    private long _lastDisconnectedStateGeneration = -1;
+    private long _lastHandledConnectedStateGeneration = -1;
+    private long _lastHandledFailureGeneration = -1;
+    private long _pendingDisconnectGeneration = -1;
     private TimeSpan _connectTimeout = TimeSpan.FromSeconds(10);
 
     public TunnelController(FeatureAccess client, SessionViewModel session, IDataSource? endpoints = null)
@@ -41,7 +41,7 @@ public sealed class TunnelController : ObservableObject
         _client = client;
         _session = session;
         _endpoints = endpoints ?? new DefaultAccountService(null);
-        _knownClientGeneration = client.Version;
+        _knownClientVersion = client.Version;
         client.PropertyChanged += this.OnClientPropertyChanged;
     }
 
@@ -60,11 +60,11 @@ public sealed class TunnelController : ObservableObject
     /// <summary>
     /// Outside an in-flight command, connecting is allowed only when the last connect reply is
     /// newer than both the session status and the last disconnect reply. For example, with connect
-    /// ticks 50, status 40 and disconnect ticks 30, this is true.
+    /// generation 50, status 40 and disconnect generation 30, this is true.
     /// </summary>
-    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _client.State == ClientState.Ready && _lastConnectedStateTicks > _client.CurrentSnapshot.UpdatedAtTicks && _lastConnectedStateTicks > _lastDisconnectedStateTicks);
+    public bool CanConnect => _activeAction == TunnelCommand.Connect || (_activeAction != TunnelCommand.Disconnect && _client.State == ClientState.Ready && _lastConnectedStateGeneration > _client.CurrentSnapshot.Generation && _lastConnectedStateGeneration > _lastDisconnectedStateGeneration);
 
-    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _client.State == ClientState.Ready && _lastDisconnectedStateTicks > _client.CurrentSnapshot.UpdatedAtTicks && _lastDisconnectedStateTicks > _lastConnectedStateTicks);
+    public bool CanDisconnect => _activeAction == TunnelCommand.Disconnect || (_activeAction != TunnelCommand.Connect && _client.State == ClientState.Ready && _lastDisconnectedStateGeneration > _client.CurrentSnapshot.Generation && _lastDisconnectedStateGeneration > _lastConnectedStateGeneration);
 
     public bool CanConnectOrDisconnect => this.CanConnect || this.CanDisconnect;
 
@@ -156,7 +156,7 @@ public sealed class TunnelController : ObservableObject
         var status = _client.CurrentSnapshot;
         // No resync while any disconnect is queued, running or pending, or when the newest reply
         // is a disconnect that is newer than the status.
-        if (_client.State != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _session.State.IsDisconnectPending || (_lastDisconnectedStateTicks > status.UpdatedAtTicks && _lastDisconnectedStateTicks >= _lastConnectedStateTicks))
+        if (_client.State != ClientState.Ready || _disconnectQueued || _activeAction == TunnelCommand.Disconnect || _session.State.IsDisconnectPending || (_lastDisconnectedStateGeneration > status.Generation && _lastDisconnectedStateGeneration >= _lastConnectedStateGeneration))
         {
             return Task.CompletedTask;
         }
@@ -169,7 +169,7 @@ public sealed class TunnelController : ObservableObject
 
         // The last connect reply is newer than the status, or matches it with that status and an
         // empty reason, so the server connected last is reconnected.
-        if (_lastConnectedStateTicks > status.UpdatedAtTicks || (_lastConnectedStateTicks == status.UpdatedAtTicks && status.Status == StringResources.CachedString12() && status.Reason.Length == 0))
+        if (_lastConnectedStateGeneration > status.Generation || (_lastConnectedStateGeneration == status.Generation && status.Status == StringResources.CachedString12() && status.Reason.Length == 0))
         {
             return this.ConnectAsync(_activeServerId);
         }
@@ -227,7 +227,7 @@ public sealed class TunnelController : ObservableObject
     public void ResetConnection()
     {
         this.ActiveCommand = TunnelCommand.Disconnect;
-        _pendingDisconnectTicks = -1;
+        _pendingDisconnectGeneration = -1;
         _syncTask = null;
         if (!_session.State.IsDisconnectPending)
         {
@@ -239,7 +239,7 @@ public sealed class TunnelController : ObservableObject
 
     /// <summary>
     /// Sends at most one background disconnect while IsDisconnectPending is set. A running
-    /// _syncTask is shared, and _pendingDisconnectTicks &gt;= 0 means one has already been
+    /// _syncTask is shared, and _pendingDisconnectGeneration &gt;= 0 means one has already been
     /// answered.
     /// </summary>
     public Task FetchPendingStatusAsync()
@@ -255,7 +255,7 @@ public sealed class TunnelController : ObservableObject
             return currentTask;
         }
 
-        if (_pendingDisconnectTicks >= 0)
+        if (_pendingDisconnectGeneration >= 0)
         {
             return Task.CompletedTask;
         }
@@ -276,7 +276,7 @@ public sealed class TunnelController : ObservableObject
         var status = _client.CurrentSnapshot;
         // Skipped when the status already shows this value, no connect is in flight and no connect
         // reply is newer than the status.
-        if (status.Status == StringResources.CachedString17() && _activeAction != TunnelCommand.Connect && _lastConnectedStateTicks <= status.UpdatedAtTicks)
+        if (status.Status == StringResources.CachedString17() && _activeAction != TunnelCommand.Connect && _lastConnectedStateGeneration <= status.Generation)
         {
             return;
         }
@@ -368,16 +368,16 @@ public sealed class TunnelController : ObservableObject
             // Results are dropped when ResetState ran during the await (generation moved) or when
             // the reply belongs to an earlier client generation, so a stale reply never overwrites
             // state built after it.
-            if (generation != _activeGeneration || response.OperationGeneration != _knownClientGeneration)
+            if (generation != _activeGeneration || response.SnapshotVersion != _knownClientVersion)
             {
                 return;
             }
 
-            _lastConnectedStateTicks = response.UpdatedAtTicks;
+            _lastConnectedStateGeneration = response.Generation;
             _activeServerId = serverId;
             // A connect reply newer than the recorded disconnect means that disconnect is
             // finished, so the pending flag is cleared.
-            if (_pendingDisconnectTicks >= 0 && response.UpdatedAtTicks > _pendingDisconnectTicks)
+            if (_pendingDisconnectGeneration >= 0 && response.Generation > _pendingDisconnectGeneration)
             {
                 this.ClearDisconnectPending();
             }
@@ -412,12 +412,12 @@ public sealed class TunnelController : ObservableObject
                 }
             }
 
-            if (generation == _activeGeneration && response.OperationGeneration == _knownClientGeneration)
+            if (generation == _activeGeneration && response.SnapshotVersion == _knownClientVersion)
             {
-                _lastDisconnectedStateTicks = response.UpdatedAtTicks;
+                _lastDisconnectedStateGeneration = response.Generation;
                 if (_session.State.IsDisconnectPending)
                 {
-                    _pendingDisconnectTicks = response.UpdatedAtTicks;
+                    _pendingDisconnectGeneration = response.Generation;
                     this.ApplyStatus();
                 }
             }
@@ -509,12 +509,12 @@ public sealed class TunnelController : ObservableObject
 
     private void OnClientPropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        // A new client generation invalidates all tick bookkeeping and any disconnect sync task,
+        // A new client version invalidates all generation bookkeeping and any disconnect sync task,
         // so everything is reset before the event is handled.
-        if (_client.Version != _knownClientGeneration)
+        if (_client.Version != _knownClientVersion)
         {
-            _knownClientGeneration = _client.Version;
-            _pendingDisconnectTicks = -1;
+            _knownClientVersion = _client.Version;
+            _pendingDisconnectGeneration = -1;
             _syncTask = null;
             this.ResetState();
         }
@@ -536,8 +536,8 @@ public sealed class TunnelController : ObservableObject
     }
 
     /// <summary>
-    /// Only a status stamped with exactly the last connect reply's ticks is acted on. The
-    /// handled-ticks fields make each outcome fire once per connect.
+    /// Only a status stamped with exactly the last connect reply's generation is acted on. The
+    /// handled-generation fields make each outcome fire once per connect.
     /// </summary>
     private void ApplyStatus()
     {
@@ -547,28 +547,28 @@ public sealed class TunnelController : ObservableObject
         }
 
         var status = _client.CurrentSnapshot;
-        if (_pendingDisconnectTicks >= 0 && status.UpdatedAtTicks >= _pendingDisconnectTicks && status.Status == StringResources.CachedString17())
+        if (_pendingDisconnectGeneration >= 0 && status.Generation >= _pendingDisconnectGeneration && status.Status == StringResources.CachedString17())
         {
             // A status at or after the recorded disconnect reply, with this status value, confirms
             // the disconnect, so the pending flag is cleared.
             this.ClearDisconnectPending();
         }
 
-        if (_lastConnectedStateTicks < 0 || status.UpdatedAtTicks != _lastConnectedStateTicks)
+        if (_lastConnectedStateGeneration < 0 || status.Generation != _lastConnectedStateGeneration)
         {
             return;
         }
 
-        if (status.Status == StringResources.CachedString8() && _lastHandledConnectedStateTicks != _lastConnectedStateTicks)
+        if (status.Status == StringResources.CachedString8() && _lastHandledConnectedStateGeneration != _lastConnectedStateGeneration)
         {
-            _lastHandledConnectedStateTicks = _lastConnectedStateTicks;
+            _lastHandledConnectedStateGeneration = _lastConnectedStateGeneration;
             this.UpdateRecentConnection(status.SelectedServerId);
             return;
         }
 
-        if (status.Status == StringResources.CachedString17() && status.Reason == StringResources.CachedString18() && _lastHandledFailureTicks != _lastConnectedStateTicks)
+        if (status.Status == StringResources.CachedString17() && status.Reason == StringResources.CachedString18() && _lastHandledFailureGeneration != _lastConnectedStateGeneration)
         {
-            _lastHandledFailureTicks = _lastConnectedStateTicks;
+            _lastHandledFailureGeneration = _lastConnectedStateGeneration;
             this.StateChanged?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -596,7 +596,7 @@ public sealed class TunnelController : ObservableObject
 
     private void ClearDisconnectPending()
     {
-        _pendingDisconnectTicks = -1;
+        _pendingDisconnectGeneration = -1;
         if (_session.State.IsDisconnectPending)
         {
             _session.Update(static state => state with { IsDisconnectPending = false });
@@ -610,11 +610,11 @@ public sealed class TunnelController : ObservableObject
     private void ResetState()
     {
         _activeGeneration++;
-        _lastConnectedStateTicks = -1;
-        _lastDisconnectedStateTicks = -1;
+        _lastConnectedStateGeneration = -1;
+        _lastDisconnectedStateGeneration = -1;
         _activeServerId = 0;
-        _lastHandledConnectedStateTicks = -1;
-        _lastHandledFailureTicks = -1;
+        _lastHandledConnectedStateGeneration = -1;
+        _lastHandledFailureGeneration = -1;
         _queuedServerId = null;
         _disconnectQueued = false;
         this.SetStatusText(null, TunnelCommand.None, 0);

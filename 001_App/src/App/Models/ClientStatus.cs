@@ -55,8 +55,6 @@ public sealed record ClientStatus : IShutdown
 
     [JsonIgnore] public long SessionId => Generation;
 
-    [JsonIgnore] public long UpdatedAtTicks => Generation;
-
     [JsonIgnore] public long ConnectedAt => Since;
 
     [JsonIgnore] public string Reason => Error;

@@ -21,7 +21,7 @@ namespace App.Serialization
     /// The tunnel operation's reply: the service's generation stamp for the operation and the
     /// client's snapshot version at the time it was sent.
     /// </summary>
-    public sealed record ConnectResponse(long UpdatedAtTicks, long OperationGeneration);
+    public sealed record ConnectResponse(long Generation, long SnapshotVersion);
 }
 
 /// <summary>
