@@ -105,7 +105,7 @@ public class LocationTests
         await using var app = await WithListAsync("fe");
         long id = app.Shell.Session.Profile!.Id;
 
-        await app.Shell.MainViewModel.GetRetryCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.RetryCommand.ExecuteAsync(null);
 
         Assert.Null(await new LocationCache(app.Directory).LoadAsync(id, Locale));
     }
@@ -129,7 +129,7 @@ public class LocationTests
         var us = locations.GetVisibleCountries().Single(group => group.GetCountryCode() == "us");
         us.GetLocations()[0].GetConnectCommand().Execute(null);
         Assert.Equal(301, app.Shell.Session.State.SelectedEntry!.Id);
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(StringResources.CachedString8());
 
         locations.GetVisibleCountries().Single(group => group.GetCountryCode() == "us").GetLocations()[1].GetConnectCommand().Execute(null);

@@ -16,7 +16,7 @@ public class PurchaseTests
         await app.SignedInAsync("pia");
         var purchase = app.Shell.Purchase;
 
-        app.Shell.MainViewModel.GetNavigateCommand.Execute(null);
+        app.Shell.MainViewModel.NavigateCommand.Execute(null);
         await LinkHarness.WaitUntil(() => purchase.IsListShown);
 
         Assert.Equal(RenleLor.Core.Services.PageKind.Purchase, app.Shell.CurrentPage);

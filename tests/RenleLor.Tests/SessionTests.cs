@@ -180,7 +180,7 @@ public class SessionTests
         await app.SignInAsync("gil", "pw");
         var profile = app.Shell.Session.Profile!;
 
-        await app.Shell.MainViewModel.GetRetryCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.RetryCommand.ExecuteAsync(null);
 
         Assert.Equal(PageKind.Login, app.Shell.CurrentPage);
         Assert.Null(app.Shell.Session.Profile);
@@ -197,7 +197,7 @@ public class SessionTests
         await app.SignInAsync("hal", "pw");
         app.Expiry.CanRenew = false;
 
-        await app.Shell.MainViewModel.GetRetryCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.RetryCommand.ExecuteAsync(null);
 
         Assert.Equal(PageKind.Main, app.Shell.CurrentPage);
         Assert.NotNull(new ProfileStore(app.Directory).Load());

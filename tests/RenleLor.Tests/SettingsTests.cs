@@ -25,7 +25,7 @@ public class SettingsTests
         settings.ActivationCode = "KEY-2026";
         settings.ActivateCommand.Execute(null);
         app.Choose(301, "us", "New York");
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await LinkHarness.WaitUntil(() => app.Service.TunnelRequest is not null);
 
         var state = new AccountStateStore(app.Directory).GetValue();
@@ -45,7 +45,7 @@ public class SettingsTests
         await using var app = await ShellHarness.StartAsync();
         await app.SignedInAsync("ben");
         app.Choose(301, "us", "New York");
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(StringResources.CachedString8());
 
         app.Shell.Settings.ProxyIndex = 2;

@@ -21,7 +21,7 @@ public class TunnelTests
         app.Shell.Settings.Port = "8443";
         app.Shell.Settings.LoginCommand.Execute(null);
         app.Choose(301, "us", "New York");
-        var toggle = app.Shell.MainViewModel.GetConnectCommand;
+        var toggle = app.Shell.MainViewModel.ConnectCommand;
 
         await toggle.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
@@ -47,7 +47,7 @@ public class TunnelTests
         await using var app = await ShellHarness.StartAsync();
         await app.SignedInAsync("ari");
         app.Choose(301, "us", "New York");
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
 
         await app.Shell.ShutdownAsync();
@@ -61,7 +61,7 @@ public class TunnelTests
         await using var app = await ShellHarness.StartAsync(service => service.ConnectDuration = TimeSpan.FromSeconds(30));
         await app.SignedInAsync("bea");
         app.Choose(101, "de", "Frankfurt");
-        var toggle = app.Shell.MainViewModel.GetConnectCommand;
+        var toggle = app.Shell.MainViewModel.ConnectCommand;
 
         await toggle.ExecuteAsync(null);
         await LinkHarness.WaitUntil(() => TunnelController.IsSystemTunnelName(app.Client.CurrentSnapshot.State));
@@ -78,7 +78,7 @@ public class TunnelTests
         await using var app = await ShellHarness.StartAsync();
         await app.SignedInAsync("cal");
 
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
 
         Assert.Equal(PageKind.Locations, app.Shell.CurrentPage);
         Assert.Null(app.Service.TunnelRequest);
@@ -93,7 +93,7 @@ public class TunnelTests
         app.Shell.Tunnel.ConnectTimeout = TimeSpan.FromMilliseconds(200);
         long version = app.Client.Version;
 
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
 
         Assert.Equal(StringResources.CachedString13(), app.Shell.Tunnel.StatusText);
         // Cancelling drops the link, which then comes back.
@@ -123,7 +123,7 @@ public class TunnelTests
         await app.SignedInAsync("fox", paid: true);
         app.Choose(102, "de", "Berlin");
         var main = app.Shell.MainViewModel;
-        await main.GetConnectCommand.ExecuteAsync(null);
+        await main.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
 
         app.Service.PushCounters();
@@ -150,7 +150,7 @@ public class TunnelTests
         await using var app = await ShellHarness.StartAsync();
         await app.SignedInAsync("gus");
         app.Choose(301, "us", "New York");
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
 
         app.Service.DropTunnel(error);
@@ -159,8 +159,8 @@ public class TunnelTests
         main.RefreshStatus();
 
         Assert.Equal(LocalizerExtensions.LocalizeKey(Core.Localizer.Instance, error), main.ErrorMessage);
-        Assert.Equal(action, main.GetPendingAction);
-        await main.GetRenewCommand.ExecuteAsync(null);
+        Assert.Equal(action, main.PendingAction);
+        await main.RenewCommand.ExecuteAsync(null);
         if (action == ErrorAction.RetryConnect)
         {
             await app.WaitForStateAsync(Connected);
@@ -181,13 +181,13 @@ public class TunnelTests
         app.Shell.Session.Update(state => state with { Mode = StringResources.CachedString164() });
         app.Service.OfferedModes = [StringResources.CachedString163()];
 
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await LinkHarness.WaitUntil(() => app.Client.CurrentSnapshot.Error == StringResources.CachedString168());
         var main = app.Shell.MainViewModel;
         main.RefreshStatus();
 
-        Assert.Equal(ErrorAction.OpenConnectionSettings, main.GetPendingAction);
-        await main.GetRenewCommand.ExecuteAsync(null);
+        Assert.Equal(ErrorAction.OpenConnectionSettings, main.PendingAction);
+        await main.RenewCommand.ExecuteAsync(null);
         Assert.Equal(PageKind.Settings, app.Shell.CurrentPage);
         Assert.Equal(SettingsSection.Connection, app.Shell.Section);
     }
@@ -198,7 +198,7 @@ public class TunnelTests
         await using var app = await ShellHarness.StartAsync();
         await app.SignedInAsync("ida");
         app.Choose(301, "us", "New York");
-        var toggle = app.Shell.MainViewModel.GetConnectCommand;
+        var toggle = app.Shell.MainViewModel.ConnectCommand;
 
         await toggle.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
@@ -221,7 +221,7 @@ public class TunnelTests
         app.Shell.Settings.OptionTwo = false;
         app.Choose(301, "us", "New York");
 
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
         app.Service.DropTunnel(StringResources.CachedString142());
         await app.WaitForStateAsync(Idle);
@@ -237,7 +237,7 @@ public class TunnelTests
         long id = await app.SignedInAsync("kim", paid: true);
         app.Choose(102, "de", "Berlin");
         app.Expiry.Expired = true;
-        await app.Shell.MainViewModel.GetConnectCommand.ExecuteAsync(null);
+        await app.Shell.MainViewModel.ConnectCommand.ExecuteAsync(null);
         await app.WaitForStateAsync(Connected);
 
         app.Service.ExpireAccount(id);

@@ -277,7 +277,7 @@ public sealed class MainViewModel : ObservableObject
                 // IsConnectPromptVisible also depends on canToggle, and the connect command's
                 // CanExecute reads CanToggle, so both are refreshed.
                 this.OnPropertyChanged(StringResources.CachedString95());
-                this.GetConnectCommand.NotifyCanExecuteChanged();
+                this.ConnectCommand.NotifyCanExecuteChanged();
             }
         }
     }
@@ -336,7 +336,7 @@ public sealed class MainViewModel : ObservableObject
         private set => this.SetProperty(ref this.isOnline, value, StringResources.CachedString107());
     }
 
-    public IRelayCommand GetNavigateCommand => this.navigateCommand;
+    public IRelayCommand NavigateCommand => this.navigateCommand;
 
     public string? ErrorTitle
     {
@@ -380,17 +380,17 @@ public sealed class MainViewModel : ObservableObject
 
     public bool HasErrorButtonText => this.errorButtonText != null;
 
-    public ErrorAction GetPendingAction => this.pendingAction;
+    public ErrorAction PendingAction => this.pendingAction;
 
-    public IAsyncRelayCommand GetConnectCommand => this.connectCommand;
+    public IAsyncRelayCommand ConnectCommand => this.connectCommand;
 
-    public IAsyncRelayCommand GetResetCommand => this.resetCommand;
+    public IAsyncRelayCommand ResetCommand => this.resetCommand;
 
-    public IAsyncRelayCommand GetRenewCommand => this.renewCommand;
+    public IAsyncRelayCommand RenewCommand => this.renewCommand;
 
-    public IRelayCommand GetChooseLocationCommand => this.chooseLocationCommand;
+    public IRelayCommand ChooseLocationCommand => this.chooseLocationCommand;
 
-    public IAsyncRelayCommand GetRetryCommand => this.retryCommand;
+    public IAsyncRelayCommand RetryCommand => this.retryCommand;
 
     internal TimeSpan GetConnectTimeout() => this.connectTimeout;
 

@@ -63,7 +63,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     private void OnSecondaryActionClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
-        ViewModel.GetRetryCommand.Execute(null);
+        ViewModel.RetryCommand.Execute(null);
     }
 
     private void OnSplitTunnelingClick(object sender, RoutedEventArgs e)
@@ -75,7 +75,7 @@ public sealed partial class MainPage : Page, IAnimatedPage
     private void OnPrimaryActionClick(object sender, RoutedEventArgs e)
     {
         MoreActionsFlyout.Hide();
-        ViewModel.GetNavigateCommand.Execute(null);
+        ViewModel.NavigateCommand.Execute(null);
     }
 
     private void OnHelpCenterClick(object sender, RoutedEventArgs e)
