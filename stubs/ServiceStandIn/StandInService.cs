@@ -487,7 +487,7 @@ public sealed class StandInService
         UserStatus = account.PaidUntil > Now ? AccountStatuses.AllStatuses[0] : account.PaidUntil == 0 ? AccountStatuses.AllStatuses[2] : AccountStatuses.AllStatuses[1],
         ExpiresAt = Math.Max(0, account.PaidUntil),
         GiftMinutes = 0,
-        V = "2.0",
+        FormatVersion = "2.0",
     };
 
     private static T Read<T>(JsonElement payload) => JsonSerializer.Deserialize<T>(payload, JsonCodec.Options) ?? throw new JsonException();

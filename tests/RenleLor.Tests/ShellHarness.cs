@@ -148,15 +148,15 @@ internal sealed class MemoryStore : ISecureStore
 
     public bool Approved { get; set; } = true;
 
-    public string ReadToken() => Token;
+    public string? GetLauncherPath() => Token;
 
-    public void WriteToken(string token) => Token = token;
+    public void SetLauncherPath(string command) => Token = command;
 
-    public void Clear() => Token = string.Empty;
+    public void RemoveLauncherPath() => Token = string.Empty;
 
-    public byte[] Snapshot() => Token.Length == 0 ? [] : [(byte)(Approved ? 0 : 1)];
+    public byte[]? GetApprovalState() => Token.Length == 0 ? [] : [(byte)(Approved ? 0 : 1)];
 
-    public void Flush()
+    public void ClearApprovalState()
     {
     }
 }

@@ -3,7 +3,7 @@ using App.Metadata;
 namespace Accounts;
 
 /// <summary>A localizable command: a resource key with its arguments.</summary>
-public sealed record ExecutableCommand(string Executable, IReadOnlyList<string> Arguments, bool ExpandArguments)
+public sealed record ExecutableCommand(string Key, IReadOnlyList<string> Arguments, bool ExpandArguments)
 {
     public static ExecutableCommand Literal(string key, params string[] values)
     {
@@ -37,8 +37,8 @@ public sealed record ExecutableCommand(string Executable, IReadOnlyList<string> 
         // text are not treated as placeholders.
         if (Arguments.Count != 0)
         {
-            return localizer.Format(Executable, Arguments.Cast<object>().ToArray());
+            return localizer.Format(Key, Arguments.Cast<object>().ToArray());
         }
-        return LocalizerExtensions.Localize(localizer, Executable);
+        return LocalizerExtensions.Localize(localizer, Key);
     }
 }

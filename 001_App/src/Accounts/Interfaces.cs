@@ -46,15 +46,15 @@ namespace Accounts
     }
 
     /// <summary>
-    /// Snapshot returns raw bytes; callers holding the array hold a copy of stored secret material.
+    /// The stored start-up entry: its launch command and the approval value that goes with it.
     /// </summary>
     public interface ISecureStore
     {
-        string ReadToken();
-        void WriteToken(string token);
-        void Clear();
-        byte[] Snapshot();
-        void Flush();
+        string? GetLauncherPath();
+        void SetLauncherPath(string command);
+        void RemoveLauncherPath();
+        byte[]? GetApprovalState();
+        void ClearApprovalState();
     }
 
     public interface IRunnable

@@ -132,7 +132,7 @@ public sealed class StartupRegistration : IToggleable
         {
             // Enabled only when a command is stored and the approval bit is clear; expected I/O or
             // permission errors read as disabled.
-            return ExtractExecutable(store.ReadToken()) != null && !HasApprovalFlag(store.Snapshot());
+            return ExtractExecutable(store.GetLauncherPath()) != null && !HasApprovalFlag(store.GetApprovalState());
         }
         catch (Exception ex) when (IsExpected(ex))
         {
@@ -150,13 +150,13 @@ public sealed class StartupRegistration : IToggleable
         {
             if (enabled)
             {
-                // Flush follows the write so the value is persisted before Probe reads it back.
-                store.WriteToken(Quote(executable));
-                store.Flush();
+                // ClearApprovalState follows the write, so Probe reads the new entry back as enabled.
+                store.SetLauncherPath(Quote(executable));
+                store.ClearApprovalState();
             }
             else
             {
-                store.Clear();
+                store.RemoveLauncherPath();
             }
         }
         catch (Exception ex) when (IsExpected(ex))
@@ -176,12 +176,12 @@ public sealed class StartupRegistration : IToggleable
         }
         try
         {
-            string? current = store.ReadToken();
+            string? current = store.GetLauncherPath();
             // Only rewrites an existing entry whose path differs, ignoring case; a missing entry
             // is left absent.
             if (current != null && !string.Equals(current, Quote(executable), StringComparison.OrdinalIgnoreCase))
             {
-                store.WriteToken(Quote(executable));
+                store.SetLauncherPath(Quote(executable));
             }
         }
         catch (Exception ex) when (IsExpected(ex))

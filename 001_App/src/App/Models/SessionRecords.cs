@@ -73,7 +73,7 @@ public sealed record SessionInfo : IShutdown
 
     /// <summary>The session format version the service writes; TokenValidator accepts "2.0" only.</summary>
     [JsonPropertyName("v")]
-    public required string V { get; init; }
+    public required string FormatVersion { get; init; }
 
     public void Validate()
     {

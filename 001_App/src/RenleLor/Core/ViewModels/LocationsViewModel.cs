@@ -717,7 +717,7 @@ public sealed class LocationsViewModel : ObservableObject
 		}
 		// The command is flattened into a key so the same result is announced only once while the
 		// user keeps typing.
-		string status = command.Executable + StringResources.CachedString50() + string.Join(StringResources.CachedString50(), command.Arguments);
+		string status = command.Key + StringResources.CachedString50() + string.Join(StringResources.CachedString50(), command.Arguments);
 		if (status != _lastSearchStatus)
 		{
 			_lastSearchStatus = status;

@@ -524,7 +524,7 @@ public sealed class MainViewModel : ObservableObject
         ExecutableCommand? command = this.errorCommand;
         string separator = StringResources.CachedString50();
         string? commandText = command is not null
-            ? command.Executable + separator + string.Join(separator, command.Arguments)
+            ? command.Key + separator + string.Join(separator, command.Arguments)
             : null;
 
         if (this.announcedState != null)
