@@ -114,7 +114,7 @@ public class SettingsTests
 
         settings.Host = "10.2.3.4";
         settings.Port = port;
-        settings.LoginCommand.Execute(null);
+        settings.SaveEndpointCommand.Execute(null);
 
         Assert.True(settings.HasPortError);
         Assert.False(settings.HasHostError);
@@ -143,11 +143,11 @@ public class SettingsTests
 
         settings.Host = " 10.2.3.4 ";
         settings.Port = "8443";
-        settings.LoginCommand.Execute(null);
+        settings.SaveEndpointCommand.Execute(null);
 
         Assert.Equal(new Credentials("10.2.3.4", 8443), app.Shell.Tunnel.Endpoints.Current);
         Assert.Equal(new Credentials("10.2.3.4", 8443), await new DefaultAccountService(app.Directory).FetchAsync());
-        settings.LogoutCommand.Execute(null);
+        settings.ResetEndpointCommand.Execute(null);
         Assert.Null(app.Shell.Tunnel.Endpoints.Current);
         Assert.Null(await new DefaultAccountService(app.Directory).FetchAsync());
     }
@@ -159,7 +159,7 @@ public class SettingsTests
         var settings = app.Shell.Settings;
         try
         {
-            settings.LocationIndex = 1;
+            settings.LanguageIndex = 1;
             settings.WindowThemeIndex = (int)WindowTheme.Dark;
 
             Assert.Equal(CultureCatalog.SupportedTags[1], Core.Localizer.Instance.Label);

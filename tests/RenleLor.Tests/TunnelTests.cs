@@ -19,7 +19,7 @@ public class TunnelTests
         await app.SignedInAsync("ann");
         app.Shell.Settings.Host = "8.8.4.4";
         app.Shell.Settings.Port = "8443";
-        app.Shell.Settings.LoginCommand.Execute(null);
+        app.Shell.Settings.SaveEndpointCommand.Execute(null);
         app.Choose(301, "us", "New York");
         var toggle = app.Shell.MainViewModel.ConnectCommand;
 

@@ -49,9 +49,7 @@ public sealed record Country : IShutdown
     /// Set by the client, never sent: the service answered a non-strict region request, so every
     /// country it listed is shown as recommended.
     /// </summary>
-    [JsonIgnore] public bool Selected { get; init; }
-
-    [JsonIgnore] public bool IsRecommended => Selected;
+    [JsonIgnore] public bool IsRecommended { get; init; }
 
     public void Validate()
     {

@@ -165,7 +165,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
         CancellationToken cancellationToken = default)
     {
         // A strict request is tried first. If the service rejects it with that code, the request
-        // is resent non-strict and every returned item is marked Selected.
+        // is resent non-strict and every returned item is marked IsRecommended.
         var payload = new PagePayload { Session = session, Language = language, Strict = true };
         try
         {
@@ -180,7 +180,7 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
                     payload with { Strict = false },
                     cancellationToken)
                 .ConfigureAwait(false);
-            return response.Countries.Select(country => country with { Selected = true }).ToArray();
+            return response.Countries.Select(country => country with { IsRecommended = true }).ToArray();
         }
     }
 

@@ -30,9 +30,9 @@ public sealed class PurchaseViewModel : ObservableObject
     private AccountInfo? catalogProfile;
     private int epoch;
     private bool isRefreshing;
-    private bool awaitingExpiring;
-    private DateTimeOffset? lastExpiringObtain;
-    private Task obtainTask = Task.CompletedTask;
+    private bool purchasePending;
+    private DateTimeOffset? lastRenewalAt;
+    private Task renewTask = Task.CompletedTask;
 
     public PurchaseViewModel(FeatureAccess ipc, SessionViewModel auth, ILocalizer localizer, INavigator navigator, ILease lease)
     {
@@ -131,8 +131,8 @@ public sealed class PurchaseViewModel : ObservableObject
         private set => SetProperty(ref isRefreshing, value, StringResources.CachedString216());
     }
 
-    public bool IsPurchasePending => awaitingExpiring;
-    public Task RefreshTask => obtainTask;
+    public bool IsPurchasePending => purchasePending;
+    public Task RefreshTask => renewTask;
     public IAsyncRelayCommand LoadCommand { get; }
     public IRelayCommand PurchaseCommand { get; }
     public IRelayCommand RestoreCommand { get; }
@@ -218,28 +218,28 @@ public sealed class PurchaseViewModel : ObservableObject
     {
         // This is a poll for a pending purchase that re-obtains the session at most one at a time,
         // and only while a purchase is being awaited.
-        if (!awaitingExpiring || !obtainTask.IsCompleted) return;
+        if (!purchasePending || !renewTask.IsCompleted) return;
         AccountInfo? profile = auth.Profile;
         // Once signed out there is nothing left to renew, so the pending flag is dropped rather
         // than kept for later.
-        if (profile is null) { awaitingExpiring = false; return; }
+        if (profile is null) { purchasePending = false; return; }
         if (ipc.State != ClientState.Ready) return;
         DateTimeOffset now = lease.Expiry;
         // Attempts are throttled to one per RetryInterval (30 s), measured against the time that
         // lease.Expiry reports.
-        if (lastExpiringObtain is { } last && now - last < RetryInterval) return;
+        if (lastRenewalAt is { } last && now - last < RetryInterval) return;
         // The flag is cleared before the request is sent; RenewSessionAsync sets it again on
         // failure, so a failed attempt is retried on a later call.
-        awaitingExpiring = false;
-        lastExpiringObtain = now;
-        obtainTask = RenewSessionAsync(profile);
+        purchasePending = false;
+        lastRenewalAt = now;
+        renewTask = RenewSessionAsync(profile);
     }
 
     public void Reset()
     {
         epoch++;
-        awaitingExpiring = false;
-        lastExpiringObtain = null;
+        purchasePending = false;
+        lastRenewalAt = null;
         IsRefreshing = false;
         payUrl = StringResources.CachedString23();
         catalogProfile = null;
@@ -261,11 +261,11 @@ public sealed class PurchaseViewModel : ObservableObject
         {
             // A failure with this code stops further retries, while every other failure keeps the
             // purchase pending as long as the profile has not changed.
-            awaitingExpiring = ex.Code != StringResources.CachedString241() && ReferenceEquals(auth.Profile, profile);
+            purchasePending = ex.Code != StringResources.CachedString241() && ReferenceEquals(auth.Profile, profile);
         }
         catch (Exception)
         {
-            awaitingExpiring = ReferenceEquals(auth.Profile, profile);
+            purchasePending = ReferenceEquals(auth.Profile, profile);
         }
     }
 
@@ -327,7 +327,7 @@ public sealed class PurchaseViewModel : ObservableObject
 
     private void MarkPurchasePending()
     {
-        awaitingExpiring = true;
+        purchasePending = true;
         IsRefreshing = true;
     }
 

@@ -36,8 +36,8 @@ public sealed class SettingsViewModel : ObservableObject
     private readonly IRelayCommand _activateCommand;
     private readonly IRelayCommand _resetCommand;
     private IVisitor _statusNotifier = NoOpCommandHandler.Instance;
-    private readonly IRelayCommand _loginCommand;
-    private readonly IRelayCommand _logoutCommand;
+    private readonly IRelayCommand _saveEndpointCommand;
+    private readonly IRelayCommand _resetEndpointCommand;
     private readonly IRelayCommand _navigateCommand;
 
     /// <summary>
@@ -65,8 +65,8 @@ public sealed class SettingsViewModel : ObservableObject
         _lease = lease;
         _features = features;
         _endpoints = endpoints ?? new DefaultAccountService(null);
-        _loginCommand = new RelayCommand(SaveEndpoint);
-        _logoutCommand = new RelayCommand(ResetEndpoint);
+        _saveEndpointCommand = new RelayCommand(SaveEndpoint);
+        _resetEndpointCommand = new RelayCommand(ResetEndpoint);
         _navigateCommand = new RelayCommand(() => navigation?.Dismiss());
         _startup = startup ?? NullStartupRegistration.Instance;
         // An unknown stored protocol falls back to the first entry rather than -1.
@@ -105,15 +105,15 @@ public sealed class SettingsViewModel : ObservableObject
 
     public event EventHandler? SnapshotChanged;
 
-    public IReadOnlyList<string> LocationNames => CultureCatalog.DisplayNames;
+    public IReadOnlyList<string> LanguageNames => CultureCatalog.DisplayNames;
 
-    public int LocationIndex
+    public int LanguageIndex
     {
         get => CultureCatalog.SupportedTags.ToList().IndexOf(_localizer.Label);
         set
         {
             // Out-of-range indexes and re-selecting the current locale are ignored.
-            if (value < 0 || value >= CultureCatalog.SupportedTags.Count || value == LocationIndex)
+            if (value < 0 || value >= CultureCatalog.SupportedTags.Count || value == LanguageIndex)
             {
                 return;
             }
@@ -610,9 +610,9 @@ public sealed class SettingsViewModel : ObservableObject
 
     public bool HasEndpointConfig => _endpoints.Current is not null;
 
-    public IRelayCommand LoginCommand => _loginCommand;
+    public IRelayCommand SaveEndpointCommand => _saveEndpointCommand;
 
-    public IRelayCommand LogoutCommand => _logoutCommand;
+    public IRelayCommand ResetEndpointCommand => _resetEndpointCommand;
 
     public async Task LoadAccountAsync()
     {
