@@ -34,7 +34,7 @@ public sealed class NoticeCoordinator : IDisposable
 
     public static TimeSpan GetRepeatInterval => RepeatInterval;
 
-    public Task GetPendingTask { get; private set; } = Task.CompletedTask;
+    public Task PendingTask { get; private set; } = Task.CompletedTask;
 
     public NoticeCoordinator(FeatureAccess access, SessionViewModel session, ILocalizer localizer, ILease clock,
         TunnelController tunnels, IFilter filter, Func<bool> isSuppressed)
@@ -131,7 +131,7 @@ public sealed class NoticeCoordinator : IDisposable
                     _lostSessionId = previousSessionId;
                     // Each call to CancelPendingLoss bumps _generation, so an older delayed task
                     // sees a mismatch and does nothing.
-                    GetPendingTask = ShowLossAfterDelayAsync(++_generation);
+                    PendingTask = ShowLossAfterDelayAsync(++_generation);
                     return;
                 }
                 CancelPendingLoss();

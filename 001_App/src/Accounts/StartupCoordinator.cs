@@ -74,9 +74,9 @@ public sealed class StartupCoordinator
 
         // Only guest sessions that have a saved guest code are signed in again; every other session
         // is cleared and the user is sent to settings.
-        if (profile.Kind == SessionKind.Guest && profile.GuestCode is { Length: > 0 } email)
+        if (profile.Kind == SessionKind.Guest && profile.GuestCode is { Length: > 0 } guestCode)
         {
-            await SignInAsync(profile, email);
+            await SignInAsync(profile, guestCode);
             return;
         }
 
@@ -117,12 +117,12 @@ public sealed class StartupCoordinator
         }
     }
 
-    private async Task SignInAsync(AccountInfo account, string email)
+    private async Task SignInAsync(AccountInfo account, string guestCode)
     {
         LoginResult result;
         try
         {
-            result = await api.SignInAsync(account.Id.ToString(CultureInfo.InvariantCulture), email, default);
+            result = await api.SignInAsync(account.Id.ToString(CultureInfo.InvariantCulture), guestCode, default);
         }
         catch (IpcException ex) when (IsSessionMissing(ex.Code))
         {

@@ -2,11 +2,11 @@ namespace Accounts;
 
 public static class TimeBudget
 {
-    /// <summary>True when the spent and pending time fit the budget; an infinite or NaN budget always fits.</summary>
-    public static bool FitsWithinBudget(double elapsed, double pending, double extra, double budget)
+    /// <summary>True when two lengths and the gap between them fit the available length; an infinite or NaN limit always fits.</summary>
+    public static bool FitsWithinBudget(double first, double second, double gap, double available)
     {
-        // The half-unit slack lets totals up to 0.5 over budget still fit; negative extra counts
+        // The half-unit slack lets totals up to 0.5 over the limit still fit; a negative gap counts
         // as zero.
-        return double.IsInfinity(budget) || double.IsNaN(budget) || elapsed + Math.Max(0d, extra) + pending <= budget + 0.5;
+        return double.IsInfinity(available) || double.IsNaN(available) || first + Math.Max(0d, gap) + second <= available + 0.5;
     }
 }
