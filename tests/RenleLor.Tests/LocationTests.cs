@@ -138,6 +138,7 @@ public class LocationTests
         await LinkHarness.WaitUntil(() => app.Service.TunnelRequest?.ServerId == 302 && app.Client.CurrentSnapshot.Line == 302);
         await LinkHarness.WaitUntil(() => app.Shell.Session.State.RecentConnections.Count == 2);
         locations.SetSelectedTab(1);
+        await LinkHarness.WaitUntil(() => locations.GetVisibleServers().Count == 2);
         Assert.Equal(new[] { 302, 301 }, locations.GetVisibleServers().Select(line => line.GetServerId()));
     }
 }
