@@ -427,15 +427,15 @@ public sealed partial class IpcClient : FeatureAccess, INotifyPropertyChanged, I
                     continue;
                 }
 
-                if (envelope is StatusPush statusPush)
+                if (envelope is SessionPush sessionPush)
                 {
-                    if (connection.GetLastReceived() == 0 || statusPush.Sequence != connection.GetReceivedSequence() + 1)
+                    if (connection.GetLastReceived() == 0 || sessionPush.Sequence != connection.GetReceivedSequence() + 1)
                     {
                         return;
                     }
 
-                    connection.SetReceivedSequence(statusPush.Sequence);
-                    ApplyActiveSessionIfCurrent(connection.GetLastReceived(), statusPush.Session);
+                    connection.SetReceivedSequence(sessionPush.Sequence);
+                    ApplyActiveSessionIfCurrent(connection.GetLastReceived(), sessionPush.Session);
                     continue;
                 }
 

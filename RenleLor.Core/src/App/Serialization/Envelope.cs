@@ -320,9 +320,9 @@ namespace App.Serialization
             JsonElement payload = value.GetProperty(StringResources.CachedString463());
             string name = type.GetString();
             if (name == StringResources.CachedString200())
-                return new StatusRequest(number, DeserializeElement<ClientStatus>(payload));
+                return new SnapshotPush(number, DeserializeElement<ClientStatus>(payload));
             if (name == StringResources.CachedString647())
-                return new SessionRequest(number, DeserializeElement<ActiveSession>(payload));
+                return new SessionPush(number, DeserializeElement<ActiveSession>(payload));
             throw new ParseException(StringResources.CachedString635());
         }
 

@@ -2,10 +2,8 @@
 // those names at the single type that carries it on the wire.
 global using ResponseFrame = App.Models.SettingsRecord;
 global using TransferResult = App.Models.SettingsRecord;
-global using StatusRequest = App.Models.NumberedEntry;
 global using SnapshotPush = App.Models.NumberedEntry;
-global using SessionRequest = App.Models.KeyedEntry;
-global using StatusPush = App.Models.KeyedEntry;
+global using SessionPush = App.Models.KeyedEntry;
 global using ConnectPayload = App.Serialization.LoginCredentials;
 global using LoginResult = App.Models.SessionAccountRequest;
 global using AuthResult = App.Models.GuestLoginRequest;
