@@ -7,15 +7,13 @@ namespace Accounts
 {
     public interface IDataSource
     {
-        Task<ConnectResult?> FetchAsync();
+        Task<Credentials?> FetchAsync();
         void Refresh();
 
         /// <summary>
         /// The endpoint last loaded or saved; null until loaded or when none is saved.
         /// </summary>
         Credentials? Current { get; }
-
-        Task<Credentials?> LoadAsync() => FetchAsync();
 
         void Save(Credentials credentials);
     }

@@ -17,6 +17,5 @@ global using Catalog = App.Models.ProductCatalog;
 global using CatalogEntry = App.Models.Product;
 global using AckAccepted = App.Models.GenerationRequest;
 global using ConnectRequest = ConfigRecord;
-global using ConnectResult = Accounts.Credentials;
 global using Endpoint = Accounts.Credentials;
 global using Offer = Accounts.PriceOffer;

@@ -1098,7 +1098,7 @@ public sealed class MainViewModel : ObservableObject
 
     private async Task RefreshLocationsAsync()
     {
-        Task<Credentials> loading = this.tunnel.Endpoints.LoadAsync();
+        Task<Credentials?> loading = this.tunnel.Endpoints.FetchAsync();
         // Already loaded: the constructor's RefreshStatus has used the endpoints, so no second
         // refresh is needed.
         if (loading.IsCompleted)
