@@ -24,13 +24,13 @@ namespace Accounts
     }
 
     /// <summary>
-    /// Expiry is an absolute offset time, so comparisons with now do not depend on local time zone.
+    /// Now is an absolute offset time, so comparisons with it do not depend on local time zone.
     /// </summary>
     public interface ILease
     {
-        DateTimeOffset Expiry { get; }
+        DateTimeOffset Now { get; }
 
-        Task RenewAsync(TimeSpan duration);
+        Task DelayAsync(TimeSpan duration);
     }
 
     public interface INavigator

@@ -170,7 +170,7 @@ public sealed class NoticeCoordinator : IDisposable
 
     private async Task ShowLossAfterDelayAsync(int generation)
     {
-        await _clock.RenewAsync(GetShowDelay);
+        await _clock.DelayAsync(GetShowDelay);
         // All of these can change during the delay. Any one of them means the held loss is
         // dropped.
         if (_disposed || generation != _generation || _loss != Loss.Pending || _isSuppressed())
@@ -179,7 +179,7 @@ public sealed class NoticeCoordinator : IDisposable
         }
         // Another loss within RepeatInterval (60 s) is not shown. Marking it Suppressed still
         // silences a reconnect to the same session, and a later stop still reports it.
-        if (_lastLossShownAt is { } shownAt && _clock.Expiry - shownAt < GetRepeatInterval)
+        if (_lastLossShownAt is { } shownAt && _clock.Now - shownAt < GetRepeatInterval)
         {
             _loss = Loss.Suppressed;
             return;
@@ -201,7 +201,7 @@ public sealed class NoticeCoordinator : IDisposable
             return;
         }
 
-        DateTimeOffset now = _clock.Expiry;
+        DateTimeOffset now = _clock.Now;
         // The same kind for the same session within 60 s is dropped. A loss at 10 s and again at
         // 50 s shows once.
         if (_lastNotice is { } last && last.Kind == kind && last.SessionId == sessionId && now - last.At < GetRepeatInterval)

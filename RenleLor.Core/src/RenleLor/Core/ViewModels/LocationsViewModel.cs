@@ -616,12 +616,12 @@ public sealed class LocationsViewModel : ObservableObject
 
 	private CachedLocations Store(AccountInfo profile, string locale, IReadOnlyList<Country> countries)
 	{
-		// CachedAt is taken from the lease expiry, not the current clock.
+		// CachedAt is taken from the lease's Now, not read from the system clock.
 		CachedLocations cached = new CachedLocations
 		{
 			AccountId = profile.Id,
 			Locale = locale,
-			CachedAt = _lease.Expiry,
+			CachedAt = _lease.Now,
 			Countries = countries
 		};
 		_cached = cached;
@@ -774,7 +774,7 @@ public sealed class LocationsViewModel : ObservableObject
 		List<ServerGroup> groups = new List<ServerGroup>();
 		Dictionary<int, ServerLocation> recentServers = new Dictionary<int, ServerLocation>();
 		HashSet<int> recentIds = _session.State.RecentConnections.Select((ProfileEntry entry) => entry.GetServerId()).ToHashSet();
-		bool tokenValid = TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
+		bool tokenValid = TokenValidator.IsValid(_session.SessionInfo, _lease.Now);
 		string statusText = LocalizerExtensions.Localize(_loc, StringResources.CachedString53());
 		string dynamicText = LocalizerExtensions.Localize(_loc, StringResources.CachedString54());
 		string selectedText = LocalizerExtensions.Localize(_loc, StringResources.CachedString55());

@@ -454,10 +454,10 @@ public sealed class MainViewModel : ObservableObject
         // enabled only when no tunnel command is in flight and the state is connected or idle.
         this.CanToggle = ready && (pending || !this.tunnel.CanConnectOrDisconnect && (connected || state == StringResources.CachedString17()));
 
-        // Elapsed time is lease.Expiry minus ConnectedAt in Unix seconds; FormatDuration clamps a
+        // Elapsed time is lease.Now minus ConnectedAt in Unix seconds; FormatDuration clamps a
         // negative result to zero.
         this.GetUploadText = connected
-            ? FormatDuration(this.lease.Expiry.ToUnixTimeSeconds() - status.ConnectedAt)
+            ? FormatDuration(this.lease.Now.ToUnixTimeSeconds() - status.ConnectedAt)
             : StringResources.CachedString23();
 
         this.RefreshTraffic();
@@ -475,8 +475,8 @@ public sealed class MainViewModel : ObservableObject
 
         AccountInfo? profile = this.session.Profile;
         SessionInfo? token = profile is not null ? this.session.SessionInfo : null;
-        // True only when a token exists and TokenValidator rejects it against lease.Expiry.
-        this.GetIsOnline = token is not null && !TokenValidator.IsValid(token, this.lease.Expiry);
+        // True only when a token exists and TokenValidator rejects it against lease.Now.
+        this.GetIsOnline = token is not null && !TokenValidator.IsValid(token, this.lease.Now);
 
         if (profile is null)
         {
@@ -499,7 +499,7 @@ public sealed class MainViewModel : ObservableObject
                     {
                         LocalizerExtensions.Localize(
                             this.localizer,
-                            TokenValidator.IsValid(current, this.lease.Expiry) ? StringResources.CachedString128() : StringResources.CachedString127()),
+                            TokenValidator.IsValid(current, this.lease.Now) ? StringResources.CachedString128() : StringResources.CachedString127()),
                         accountNumber,
                     });
         }
@@ -598,7 +598,7 @@ public sealed class MainViewModel : ObservableObject
         ClientStatus status = this.client.CurrentSnapshot;
         if (this.client.State == ClientState.Ready && status.State == StringResources.CachedString8())
         {
-            this.GetUploadText = FormatDuration(this.lease.Expiry.ToUnixTimeSeconds() - status.ConnectedAt);
+            this.GetUploadText = FormatDuration(this.lease.Now.ToUnixTimeSeconds() - status.ConnectedAt);
         }
     }
 
@@ -790,7 +790,7 @@ public sealed class MainViewModel : ObservableObject
         long generation = this.client.Version;
         // Marked before the await so concurrent calls for the same generation return early.
         this.syncedGeneration = generation;
-        DateTimeOffset startedAt = this.lease.Expiry;
+        DateTimeOffset startedAt = this.lease.Now;
         this.lastSyncAt = startedAt;
         if (alreadyCached)
         {
@@ -826,7 +826,7 @@ public sealed class MainViewModel : ObservableObject
 
         // Resyncs once at least expiryRetryDelay (30 s) has passed since the last attempt, or when
         // no attempt is recorded.
-        if (!this.lastSyncAt.HasValue || this.lease.Expiry - this.lastSyncAt.Value >= expiryRetryDelay)
+        if (!this.lastSyncAt.HasValue || this.lease.Now - this.lastSyncAt.Value >= expiryRetryDelay)
         {
             _ = this.RefreshSessionCacheAsync();
         }
@@ -879,7 +879,7 @@ public sealed class MainViewModel : ObservableObject
             return;
         }
 
-        DateTimeOffset now = this.lease.Expiry;
+        DateTimeOffset now = this.lease.Now;
         // Rate limit: within expiryWarningDelay (3 s) of the last sync, one delayed retry is
         // scheduled for the rest of the window. Example: 1 s after the last sync, the wait is 2 s.
         if (this.lastSyncAt is { } last && now - last < expiryWarningDelay)
@@ -900,8 +900,8 @@ public sealed class MainViewModel : ObservableObject
     {
         try
         {
-            // The wait goes through lease.RenewAsync; if it throws, the retry is dropped.
-            await this.lease.RenewAsync(delay);
+            // The wait goes through lease.DelayAsync; if it throws, the retry is dropped.
+            await this.lease.DelayAsync(delay);
         }
         catch (Exception)
         {
@@ -943,7 +943,7 @@ public sealed class MainViewModel : ObservableObject
 
         // Cleared before the await so status ticks during the sync do not schedule another one.
         this.pendingRefresh = false;
-        DateTimeOffset startedAt = this.lease.Expiry;
+        DateTimeOffset startedAt = this.lease.Now;
         this.lastSyncAt = startedAt;
         try
         {

@@ -93,7 +93,7 @@ public sealed class PurchaseViewModel : ObservableObject
 
     public string ActionLabel => LocalizerExtensions.Localize(localizer, IsSubscriptionActive ? StringResources.CachedString213() : StringResources.CachedString212());
 
-    public bool IsSubscriptionActive => TokenValidator.IsValid(auth.SessionInfo, lease.Expiry);
+    public bool IsSubscriptionActive => TokenValidator.IsValid(auth.SessionInfo, lease.Now);
 
     public string SubscriptionStatusText
     {
@@ -224,9 +224,9 @@ public sealed class PurchaseViewModel : ObservableObject
         // than kept for later.
         if (profile is null) { purchasePending = false; return; }
         if (ipc.State != ClientState.Ready) return;
-        DateTimeOffset now = lease.Expiry;
+        DateTimeOffset now = lease.Now;
         // Attempts are throttled to one per RetryInterval (30 s), measured against the time that
-        // lease.Expiry reports.
+        // lease.Now reports.
         if (lastRenewalAt is { } last && now - last < RetryInterval) return;
         // The flag is cleared before the request is sent; RenewSessionAsync sets it again on
         // failure, so a failed attempt is retried on a later call.

@@ -516,7 +516,7 @@ public sealed class SettingsViewModel : ObservableObject
     /// </summary>
     private async Task RefreshSnapshotLaterAsync(int version)
     {
-        await _lease.RenewAsync(ApplyDelay);
+        await _lease.DelayAsync(ApplyDelay);
         // A mismatch means another change or an explicit RefreshSnapshot happened during the wait,
         // so this stale refresh is dropped.
         if (version == _version)
@@ -690,7 +690,7 @@ public sealed class SettingsViewModel : ObservableObject
     public bool HasSessionDisplayName => SessionDisplayName.Length > 0;
 
     public string SessionPlanLabel => _session.SessionInfo is not null
-        ? _localizer.Localize(TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry)
+        ? _localizer.Localize(TokenValidator.IsValid(_session.SessionInfo, _lease.Now)
             ? StringResources.CachedString128()
             : StringResources.CachedString127())
         : StringResources.CachedString23();
@@ -721,14 +721,14 @@ public sealed class SettingsViewModel : ObservableObject
     public bool HasSessionExpiry => SessionExpiryText.Length > 0;
 
     /// <summary>
-    /// A profile with a token that is no longer valid for the lease expiry.
+    /// A profile with a token that is no longer valid at the lease's Now.
     /// </summary>
     public bool IsOtherSession => _session.Profile is not null
         && _session.SessionInfo is not null
-        && !TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
+        && !TokenValidator.IsValid(_session.SessionInfo, _lease.Now);
 
     public bool IsCurrentSessionActive => _session.Profile is not null
-        && TokenValidator.IsValid(_session.SessionInfo, _lease.Expiry);
+        && TokenValidator.IsValid(_session.SessionInfo, _lease.Now);
 
     public IRelayCommand NavigateCommand => _navigateCommand;
 
