@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using Accounts;
 
 namespace AppHelpers;
 
@@ -8,7 +9,7 @@ namespace AppHelpers;
 /// Reads and writes the per-user Run entry named "RenleLor" and its matching StartupApproved value;
 /// every call works on HKCU only.
 /// </summary>
-internal sealed class StartupRegistry : StartupEntryBase
+internal sealed class StartupRegistry : ISecureStore
 {
 	private const string RunKeyPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Run";
 
